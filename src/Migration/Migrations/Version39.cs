@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+using Serilog;
+using SQLite;
+using LandeTec.Database;
+using LandeTec.Database.Models;
+using LandeTec.GarneLorMods;
+
+namespace LandeTec.Migration.Migrations
+{
+    /// <summary>
+    /// Rebuilds ClientURLTable to match the current model, keeping existing rows.
+    /// </summary>
+    public class Version39 : Patch
+    {
+        public Version39()
+        {
+            ApplicationVersion = 39; 
+        }
+
+        public override void Apply()
+        {
+            try
+            {
+                if (File.Exists(ClientDatabaseHelper.DatabasePath))
+                {
+                    var database = new SQLiteAsyncConnection(ClientDatabaseHelper.DatabasePath, true);
+                    // Rows are read into memory before the drop, since the drop loses them.
+                    var urlList = database.Table<ClientURLTable>().ToListAsync().Result;
+
+                    using (SQLiteConnection conn = new SQLiteConnection(ClientDatabaseHelper.DatabasePath, true))
+                    {
+                        // Drop and create use separate connections, each committed before the next
+                        // step.
+                        conn.DropTable<ClientURLTable>();
+                        conn.Commit();
+                    }
+
+                    using (SQLiteConnection conn = new SQLiteConnection(ClientDatabaseHelper.DatabasePath, true))
+                    {
+                        conn.CreateTable<ClientURLTable>();
+                        conn.Commit();
+                    }
+
+                    // Rows are reinserted through the async connection opened before the drop.
+                    foreach (ClientURLTable item in urlList)
+                    {
+                        // might not have the color for some of the servers
+                        item.Color = string.IsNullOrEmpty(item.Color) ? "#6696C8" : item.Color;
+                        database.InsertAsync(item).Wait();
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                // Any failure is only logged; rows read before a failed drop stay on disk, rows
+                // lost after it are not restored.
+                Utilities.Log("Exception Version39 Failed to update ClientURLTable: " + e);
+            }
+
+            Log.Information("Migration to version 3.9 completed.");
+        }
+    }
+}
