@@ -11,11 +11,8 @@ using LandeTec.Database;
 using static LandeTec.Database.DatabaseHelper;
 using LandeTec.Application;
 using LandeTec.Ui.Dynamic;
-using LandeTec.VCareMods;
-using LandeTec.Utilities.Ui;
 using LandeTec.Application.ActionLogic;
 using System.Net.NetworkInformation;
-using LandeTec.Application.Security;
 using Xamarin.Forms.Xaml;
 using LandeTec.Database.Models;
 
@@ -173,7 +170,7 @@ namespace LandeTec
                                         "                                        <ul data-role=\"listview\" class=\"km-widget km-listview km-list\" style=\"width:100%\">" +
                                         "                                            <li id=\"inputList\">" +
                                         "                                                <label class=\"km-listview-label\" style=\"height: 2.7em; width:100%;\">" +
-                         "                               <label class=\"right_column_single_client\" style=\"font-size:1em;float:right;\">" + Settings.VCARE_SERVER_URL+"</label>" +
+                         "                               <label class=\"right_column_single_client\" style=\"font-size:1em;float:right;\">" + Settings.GARNELOR_SERVER_URL+"</label>" +
                                         "                                                </label>" +
                                         "                                            </li>" +
                                         "                                        </ul>" +
@@ -396,7 +393,7 @@ namespace LandeTec
             /*Sorry for this being so damn horid, im not proud of it*/
 
 
-            if (VcareXamarinApplication.strEq(OldDateTime, "0", true))
+            if (GarnelorXamarinApplication.strEq(OldDateTime, "0", true))
             {
                 if (!NewDateTime.Contains("-"))
                 {
@@ -407,7 +404,7 @@ namespace LandeTec
                     return true;
                 }
             }
-            if (VcareXamarinApplication.strEq(NewDateTime, "0", true))
+            if (GarnelorXamarinApplication.strEq(NewDateTime, "0", true))
             {
                 return false;
             }

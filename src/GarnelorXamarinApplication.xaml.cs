@@ -18,7 +18,7 @@ using Serilog;
 
 namespace LandeTec
 {
-    public partial class GarnelorXamarinApplication : Application
+    public partial class GarnelorXamarinApplication : Xamarin.Forms.Application
     {
         public static event EventHandler ApplicationOnResume;
 
@@ -60,7 +60,7 @@ namespace LandeTec
         /// <summary>
         /// The cast throws if Application.Current is not this type.
         /// </summary>
-        public static GarnelorXamarinApplication Instance { get { return (GarnelorXamarinApplication)Application.Current; } }
+        public static GarnelorXamarinApplication Instance { get { return (GarnelorXamarinApplication)Xamarin.Forms.Application.Current; } }
         public readonly Dictionary<string, string> ManagedSettings = new Dictionary<string, string>();
 
         public void InitialiseXamarinApplication()
@@ -153,14 +153,14 @@ namespace LandeTec
                     {
                         SetHomeAppSelectionPage();
 
-                        if (Settings.EstimoteConfig != EstimoteConfig.NonConversion)
+                        if (Settings.EstimoteConfig != Settings.ESTIMOTE_NONE)
                             BeaconManagement.LaunchBeaconMonitoring();
                     });
 
                 }
                 catch (Exception e)
                 {
-                    Utilities.Log(e.ToString());
+                    GarneLorMods.Utilities.Log(e.ToString());
                 }
                 
                 return;
@@ -179,12 +179,12 @@ namespace LandeTec
                 
                 catch (ContentServerOfflineException co)
                 {
-                    Utilities.Log("GarneLor Content Server Unavailable: " + co.ToString());
+                    GarneLorMods.Utilities.Log("GarneLor Content Server Unavailable: " + co.ToString());
                     ReturnInstallPage();
                 }
                 catch (Exception ex)
                 {
-                    Utilities.Log("Exception Starting Installation: " + ex.ToString());
+                    GarneLorMods.Utilities.Log("Exception Starting Installation: " + ex.ToString());
                     ReturnInstallPage();
                 }
             }
@@ -315,13 +315,13 @@ namespace LandeTec
                 }
                 catch (Exception e)
                 {
-                    Utilities.Log("Exception refreshing page for Application: " + Settings.APP_NAME + " " + e.ToString());
+                    GarneLorMods.Utilities.Log("Exception refreshing page for Application: " + Settings.APP_NAME + " " + e.ToString());
                 }
 
             }
             catch (Exception e)
             {
-                Utilities.Log("Exception refreshing page for Application: " + Settings.APP_NAME + " " + e.ToString());
+                GarneLorMods.Utilities.Log("Exception refreshing page for Application: " + Settings.APP_NAME + " " + e.ToString());
                 SetHome();
             }
         }
@@ -442,7 +442,7 @@ namespace LandeTec
             }
             catch (Exception e)
             {
-                Utilities.Log("Exception retrieving the current page for Application: " + Settings.APP_NAME + " " + e.ToString());
+                GarneLorMods.Utilities.Log("Exception retrieving the current page for Application: " + Settings.APP_NAME + " " + e.ToString());
                 return null;
             }
         }
@@ -458,7 +458,7 @@ namespace LandeTec
             }
             catch (Exception e)
             {
-                Utilities.Log("Exception retrieving page for Application: " + Settings.APP_NAME + " " + e.ToString());
+                GarneLorMods.Utilities.Log("Exception retrieving page for Application: " + Settings.APP_NAME + " " + e.ToString());
                 return null;
             }
         }
@@ -494,7 +494,7 @@ namespace LandeTec
             }
             catch (Exception ex)
             {
-                Utilities.Log(ex.ToString());
+                GarneLorMods.Utilities.Log(ex.ToString());
             }
 
             Dictionary<string, string> deviceSettings = new Dictionary<string, string> {

@@ -5,7 +5,6 @@ using System;
 using LandeTec.Database.Models;
 using LandeTec.Interfaces;
 using Xamarin.Forms;
-using LandeTec.VCareMods;
 
 namespace LandeTec
 {
@@ -50,7 +49,7 @@ namespace LandeTec
         public const string ACTIVATION_CODE_KEY = "activation_code";
         public const string IS_VCARE_DEV = "isVCareDev";
 
-        public static bool IsVCareDev;
+        public static bool IsGarneLorDev;
 
         /// <summary>
         /// auto detect of what the Client ID was set to, mainly used for address book
@@ -145,9 +144,9 @@ namespace LandeTec
         public static int AppID
         {
             get {
-                if(VcareXamarinApplication.VcareApplications.ContainsKey(APP_NAME))
+                if(GarnelorXamarinApplication.GarnelorApplications.ContainsKey(APP_NAME))
                 {
-                    return VcareXamarinApplication.VcareApplications[APP_NAME].Id;
+                    return GarnelorXamarinApplication.GarnelorApplications[APP_NAME].Id;
                 }
                 else
                 {
@@ -163,7 +162,7 @@ namespace LandeTec
         public const string IS_UPDATE_KEY = "isUpdateKey";
         //The location of the Jade server
 
-        public static string VCARE_SERVER_URL;
+        public static string GARNELOR_SERVER_URL;
 
         public static int os = ANDROID;
         public static int ClientID = 3;
@@ -203,7 +202,7 @@ namespace LandeTec
                 {
                     ServerIndicatorColor = DEFAULT_SERVER_COLOR;
                 }
-                VCARE_SERVER_URL = db.getSavedSetting(Settings.CLIENT_SERVER_KEY, "");
+                GARNELOR_SERVER_URL = db.getSavedSetting(Settings.CLIENT_SERVER_KEY, "");
                 id = db.getSavedSetting(Settings.CLIENT_ID, "");
                 name = db.getSavedSetting(Settings.CLIENT_NAME, "");
                 int useAlt = 0;
@@ -233,11 +232,11 @@ namespace LandeTec
                 int Dev;
                 Int32.TryParse(db.getSavedSetting(Settings.IS_VCARE_DEV, ""), out Dev);
                 // Only an exact 1 counts as development; other positive numbers do not.
-                IsVCareDev = Dev == 1;
+                IsGarneLorDev = Dev == 1;
             }
             catch(Exception ex)
             {
-                VCareMods.Utilities.Log("Exception loading settings: " + ex.ToString());
+                GarneLorMods.Utilities.Log("Exception loading settings: " + ex.ToString());
             }
 
 

@@ -2,7 +2,6 @@ using System;
 using LandeTec.Ui.Dynamic;
 using System.Collections.Generic;
 using LandeTec;
-using LandeTec.VCareMods;
 using Serilog;
 
 namespace LandeTec
@@ -39,7 +38,7 @@ namespace LandeTec
                 {
                     VOID = form.vOID == null ? VOID : form.vOID;
                 }
-                LandeTec.VCareMods.Utilities.Log("Exception loading question response: Method " + method + " Form: " + VOID + " " + e.ToString());
+                LandeTec.GarneLorMods.Utilities.Log("Exception loading question response: Method " + method + " Form: " + VOID + " " + e.ToString());
 
 
 
@@ -61,7 +60,7 @@ namespace LandeTec
             // For sign-in calls, the credentials are copied into Settings before the request is
             // sent, so they are stored even when the call then fails. Parameter keys are matched
             // by substring, so for example "UserName" fills Settings.USER.
-            if (VcareXamarinApplication.strEq(method, "signIn", true) || method.Contains("signInFromApp"))
+            if (GarnelorXamarinApplication.strEq(method, "signIn", true) || method.Contains("signInFromApp"))
             {
                 foreach (string key in prams.Keys)
                 {
@@ -78,7 +77,7 @@ namespace LandeTec
 
             try
             {
-                VcareXamarinApplication.Instance.getCurrentPage();
+                GarnelorXamarinApplication.Instance.getCurrentPage();
                 string response = LandeTec.Utilities.Soap.Net.ExecuteSoapMethod(method, prams);
 
                 // onUpdate gets the raw response before TestForError checks it, so error responses
@@ -103,7 +102,7 @@ namespace LandeTec
                     // A null page gives "Page not set", so a missing page does not throw inside
                     // the catch block.
                     Page = sentFrom.page != null ? sentFrom.page.Name : Page;                }
-                LandeTec.VCareMods.Utilities.Log("Exception processing Question Submission Method: " + method + " TAG: " + Tag + " Page: " + Page + " " + e.ToString());
+                LandeTec.GarneLorMods.Utilities.Log("Exception processing Question Submission Method: " + method + " TAG: " + Tag + " Page: " + Page + " " + e.ToString());
                 return false;
             }
         }
@@ -128,7 +127,7 @@ namespace LandeTec
                 {
                     VOID = form.vOID == null ? VOID : form.vOID;
                 }
-                LandeTec.VCareMods.Utilities.Log("Exception sending Form Answers Method: " + method + " " + e.ToString());
+                LandeTec.GarneLorMods.Utilities.Log("Exception sending Form Answers Method: " + method + " " + e.ToString());
             }
         }
 
@@ -148,7 +147,7 @@ namespace LandeTec
         {
             if (data.Length < 1)
             { //We are offline
-                VcareXamarinApplication.Instance.getCurrentPage().DisplayAlert("Request failed", "Your request could not be completed in off-line mode.", "Ok");
+                GarnelorXamarinApplication.Instance.getCurrentPage().DisplayAlert("Request failed", "Your request could not be completed in off-line mode.", "Ok");
             }
             return data;
         }

@@ -6,9 +6,7 @@
    using LandeTec.Application.FormFactory;
    using LandeTec.Database;
    using LandeTec.Utilities;
-   using LandeTec.Utilities.Extensions;
    using LandeTec.GarneLorMods;
-   using LandeTec.Views;
    using Xamarin.Forms;
 
    namespace LandeTec.Application

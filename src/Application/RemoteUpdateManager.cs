@@ -149,7 +149,7 @@ namespace LandeTec.Application
             HttpRequestMessage messageUrl = new HttpRequestMessage(HttpMethod.Get, url);
 
 
-            GarneLorRequest req = new GarneLorRequest()
+            VCareRequest req = new VCareRequest()
             {
                 RequestMessage = messageUrl,
                 OnSuccessCallback = (response) =>

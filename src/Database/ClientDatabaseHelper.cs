@@ -10,6 +10,7 @@ using LandeTec.GarneLorMods;
 
 namespace LandeTec.Database
 {
+    using Utilities = LandeTec.GarneLorMods.Utilities;
     /// <summary>
     /// Singleton over ClientURLdb.db3 holding server addresses and application ids per server.
     /// </summary>

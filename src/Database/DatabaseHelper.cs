@@ -20,6 +20,7 @@ using Serilog;
 
 namespace LandeTec.Database
 {
+    using Utilities = LandeTec.GarneLorMods.Utilities;
     public class DatabaseHelper
     {
         #region Properties

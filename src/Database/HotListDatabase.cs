@@ -11,6 +11,7 @@ using SQLite;
 
 namespace LandeTec.Database
 {
+    using Utilities = LandeTec.GarneLorMods.Utilities;
     /// <summary>
     /// Singleton over landetecHotListdb.db3 holding recently used items per list, app and key.
     /// </summary>

@@ -7,6 +7,7 @@ using LandeTec.GarneLorMods;
 
 namespace LandeTec.Database
 {
+    using Utilities = LandeTec.GarneLorMods.Utilities;
     // Local storage for system settings
     public class SystemSettingHelper
     {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net.Http;
 using LandeTec.Database;
 using LandeTec.Network.Http;
-using LandeTec.Unofficial;
 using LandeTec.Database.Models;
 
 

@@ -1,5 +1,3 @@
-using Android.Graphics;
-using Java.Time;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using LandeTec.Database;
 using LandeTec.Database.Models;
-using Models.Transfer;
+using LandeTec.Models.Transfer;
 using LandeTec.Network;
 using LandeTec.Network.Http;
 using LandeTec.nodes;
@@ -15,10 +15,16 @@ using LandeTec.Ui.Pages;
 
 namespace LandeTec.Service
 {
+    using Utilities = LandeTec.GarneLorMods.Utilities;
     /// <summary>
     /// Downloads each application's content into the local database and raises ContentDownloaded as
     /// each content kind finishes.
     /// </summary>
+    /// <summary>
+    /// Content kinds reported by Update.ContentDownloaded.
+    /// </summary>
+    public enum PageData { Images, MeataData, Pages, TemplateMeta, Templates }
+
     public class Update
     {
         public delegate void ContentDownloadedEventHandler(string applicationId, PageData pageData);

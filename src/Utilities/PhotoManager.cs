@@ -1,4 +1,3 @@
-using Acr.UserDialogs;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 using System;

@@ -15,7 +15,7 @@ namespace LandeTec.Utilities
         /// </summary>
         /// <returns>The text without emoji.</returns>
         /// <param name="text">Text.</param>
-        public static string RemoveEmoji(string text)
+        public static string RemoveEmoji(this string text)
         {
             try
             {

@@ -1,9 +1,6 @@
-using Android.Graphics;
-using Rg.Plugins.Popup.Extensions;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using LandeTec.models;
 using LandeTec.Ui.Controls;
 using LandeTec.Utilities;
 using Xamarin.Forms;

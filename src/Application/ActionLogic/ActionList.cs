@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using LandeTec.Ui.Controls;
 using LandeTec.Ui.Dynamic;
-using LandeTec.Application.Main;
 
 namespace LandeTec.Application.ActionLogic
 {

@@ -8,6 +8,7 @@ using Xamarin.Forms;
 
 namespace LandeTec.Application.AlertLogic
 {
+    using Utilities = LandeTec.GarneLorMods.Utilities;
     /// <summary>
     /// This class will be used to display the patients alerts as a paneled row. Alerts are managed by Alert Items.
     /// </summary>

@@ -7,7 +7,6 @@ using System.Net;
 using LandeTec.Ui.Controls;
 using LandeTec.Utilities;
 
-using Xamarin;
 using Xamarin.Forms;
 using XLabs;
 

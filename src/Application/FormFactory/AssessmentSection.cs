@@ -1,16 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Android.Util;
-using LandeTec.Droid;
-using LandeTec.Droid.Ui;
 using LandeTec.Exceptions;
-using LandeTec.Mods;
 using LandeTec.Ui.Controls;
 using LandeTec.Utilities;
 using LandeTec.GarneLorMods;
 using Xamarin.Forms;
-using LandeTec.Droid.Ui.Utilities;
 
 namespace LandeTec.Application.FormFactory
 {

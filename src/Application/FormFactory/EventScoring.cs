@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using LandeTec.Application.Data.DB;
-using LandeTec.Application.Pages;
 
 namespace LandeTec.Application.FormFactory
 {

@@ -17,6 +17,7 @@ using TextAlignment = Xamarin.Forms.TextAlignment;
 
 namespace LandeTec.Application.FormFactory
 {
+    using Utilities = LandeTec.GarneLorMods.Utilities;
     /// <summary>
     ///  Layout factory
     /// </summary>

@@ -2,9 +2,7 @@ namespace LandeTec.Application.FormFactory
 {
     using LandeTec;
     using System.Collections.Generic;
-    using Forms9Patch;
     using GarneLorMods;
-    using GarneLorMods.Services;
     using LandeTec.Ui.Dynamic;
     using LandeTec.Ui.Controls;
     using Xamarin.Forms;

@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using LandeTec;
-using GarneLorMods;
 
 
 namespace LandeTec.Application.FormFactory
 {
+    using Utilities = LandeTec.GarneLorMods.Utilities;
     /// <summary>
     /// Tree built from question XML: leaf elements become name/text pairs in node, and elements
     /// with nested structure become child QuestionNodes.

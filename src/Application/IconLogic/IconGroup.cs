@@ -6,7 +6,6 @@ using LandeTec.Ui.Controls;
 using LandeTec.Ui.Models;
 using LandeTec.Ui.Dynamic;
 using LandeTec.Application.ActionLogic;
-using LandeTec.Application.Util;
 
 namespace LandeTec.Application.IconLogic
 {

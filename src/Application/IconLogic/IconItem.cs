@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using LandeTec.Ui.Controls;
 using LandeTec.Ui.Dynamic;
 using System.Runtime.CompilerServices;
-using LandeTec.Application.Util;
 using LandeTec.GarneLorMods;
 
 namespace LandeTec.Application.IconLogic

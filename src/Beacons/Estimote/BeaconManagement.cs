@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using LandeTec.Beacons.Estimote.Interface;
 using LandeTec.Models.Transfer;
-using Xamarin.Estimote.Android;
 using Xamarin.Forms;
 
 namespace LandeTec.Beacons.Estimote

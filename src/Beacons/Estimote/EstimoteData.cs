@@ -23,7 +23,7 @@ namespace LandeTec.Beacons.Estimote
         public const string MINUTES = "minutes";
         public const string DAY = "day";
 
-        GarnelorCore net = new GarnelorCore();
+        VcareCore net = new VcareCore();
 
         DateTime CacheTimeToLive;
         string CacheAdd = DAY;

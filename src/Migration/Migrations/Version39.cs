@@ -8,6 +8,7 @@ using LandeTec.GarneLorMods;
 
 namespace LandeTec.Migration.Migrations
 {
+    using Utilities = LandeTec.GarneLorMods.Utilities;
     /// <summary>
     /// Rebuilds ClientURLTable to match the current model, keeping existing rows.
     /// </summary>

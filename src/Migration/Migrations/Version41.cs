@@ -8,6 +8,7 @@ using LandeTec.GarneLorMods;
 
 namespace LandeTec.Migration.Migrations
 {
+    using Utilities = LandeTec.GarneLorMods.Utilities;
     /// <summary>
     /// Adds the PageSaveDataTableV2 table to the main database.
     /// </summary>

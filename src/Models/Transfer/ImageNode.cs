@@ -1,4 +1,4 @@
-namespace Models.Transfer
+namespace LandeTec.Models.Transfer
 {
     /// <summary>
     /// Record describing one image sent to the device; the property names mirror the incoming field

@@ -1,7 +1,6 @@
 using System;
 using Xamarin.Forms;
 using LandeTec.Ui.Dynamic;
-using static LandeTec.Application.ActionLogic.Action;
 
 namespace LandeTec.Ui.Controls
 {

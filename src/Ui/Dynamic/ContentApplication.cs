@@ -5,7 +5,6 @@ using LandeTec.Application.FormFactory;
 using LandeTec.Database;
 using System.Collections.Concurrent;
 using Serilog;
-using LandeTec.Application.EventService;
 using LandeTec.GarneLorMods;
 using LandeTec.Beacons.Estimote;
 using LandeTec.Application;
@@ -149,7 +148,7 @@ namespace LandeTec.Ui.Dynamic
                     {
 						// Beacon updates reach this page only once it has loaded and a user is
 						// logged in.
-						BeaconManagement.BeaconsUpdatedHandler += (object sender, List<Models.Transfer.EstimoteBeacon> list) => {
+						BeaconManagement.BeaconsUpdatedHandler += (object sender, List<LandeTec.Models.Transfer.EstimoteBeacon> list) => {
 							try
 							{
 								if (newPage.hasLoaded && Utilities.Soap.HasLoggedIn)

@@ -11,6 +11,7 @@ using Xamarin.Forms;
 
 namespace LandeTec.Ui.Dynamic
 {
+    using Utilities = LandeTec.GarneLorMods.Utilities;
     /// <summary>
     /// Activates the app for an access code and pulls the client's configuration and server
     /// addresses from the content server.
@@ -89,7 +90,7 @@ namespace LandeTec.Ui.Dynamic
                     DatabaseHelper helper = DatabaseHelper.Instance;
                     // Save configuration
                     
-                    helper.SaveSettings("isGarneLorDev", client.client_vcaredev.Trim());
+                    helper.SaveSettings(Settings.IS_VCARE_DEV, client.client_vcaredev.Trim());
 
                     Settings.Database = client.client_version;
                     

@@ -5,14 +5,11 @@ using System.IO;
 using System.Linq;
 using System.Windows.Input;
 using System.Xml;
-using ImageCircle.Plugin;
-using Rg.Plugins.Popup.Extensions;
 using Serilog;
 using LandeTec.Application;
 using LandeTec.Application.FormFactory;
 using LandeTec.Application.IconLogic;
 using LandeTec.Database;
-using LandeTec.Database.DataModels;
 using LandeTec.nodes;
 using LandeTec.Ui.Controls;
 using LandeTec.GarneLorMods;
@@ -21,6 +18,7 @@ using XLabs.Forms.Controls;
 
 namespace LandeTec.Ui.Dynamic
 {
+    using Utilities = LandeTec.GarneLorMods.Utilities;
     /// <summary>
     /// Builds Xamarin.Forms views from XML screen descriptions. Element names are matched
     /// case-insensitively. Each named control is registered with the page through addView, so the
@@ -2399,7 +2397,6 @@ namespace LandeTec.Ui.Dynamic
             {
                 if (s.GetType() == typeof(VC_ListView<ListViewData>))
                 {
-                    TriggerCollection a = ((VC_ListView<ListViewData>)s).Triggers;
                 }
             };
             // The source node is kept on the list so it can read its template settings later.

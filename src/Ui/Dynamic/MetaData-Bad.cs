@@ -7,7 +7,6 @@ using LandeTec.Application.ActionLogic.SubActions;
 using LandeTec.Application.AlertLogic;
 using LandeTec.Database;
 using LandeTec.Database.Models;
-using LandeTec.Threads.Logic;
 using LandeTec.Ui.Controls;
 using LandeTec.Utilities;
 using LandeTec.GarneLorMods;
@@ -25,7 +24,7 @@ namespace LandeTec.Ui.Dynamic
         /// </summary>
         public void update()
         {
-            // Set only by displayTrigger=true, and then passed to every GarnelorCore.update call
+            // Set only by displayTrigger=true, and then passed to every VcareCore.update call
             // below as the list-update flag.
             var HastListUpdat = false;
             // Stays empty unless exData names a page. Only loadEx reads it, as a fallback source
@@ -120,7 +119,7 @@ namespace LandeTec.Ui.Dynamic
                             case "isnew":
                                 if (AssessmentManager.Instance.HasMethodPramsData && page.IsReturningForm)
                                 {
-                                    var vcore = new GarnelorCore();
+                                    var vcore = new VcareCore();
                                     var mp = AssessmentManager.Instance.GetLastMethodPrams();
                                     vcore.update(mp.Method, mp.Prams, this, HastListUpdat);
                                     AssessmentManager.Instance.SaveMethodPrams(mp);
@@ -361,7 +360,7 @@ namespace LandeTec.Ui.Dynamic
                             newVars.Add(Prams[i], page.getValueForTag(Prams[++i]));
 
                     }
-                    var core = new GarnelorCore();
+                    var core = new VcareCore();
                     updateWait();
                     // When sendconfig is present, the call is made only if SendConfig approves the
                     // values. Otherwise it always runs, and the cache is never checked in this
@@ -433,7 +432,7 @@ namespace LandeTec.Ui.Dynamic
                             i++;
                         }
                     }
-                    var core = new GarnelorCore();
+                    var core = new VcareCore();
                     // Results go to the element named by SendTo when one exists, otherwise to this
                     // one. SendConfig runs here, but its result is ignored. UseCache may satisfy
                     // the call without a server round trip.
@@ -665,7 +664,7 @@ namespace LandeTec.Ui.Dynamic
                     // Unlike load, SendConfig always gates this send.
                     if (SendConfig(newVars))
                     {
-                        var core = new GarnelorCore();
+                        var core = new VcareCore();
                         var vcore = page.SendTo(update) == null ? this : page.SendTo(update);
                         if (!UseCache(update, method, newVars))
                             core.update(method, newVars, vcore, false);
@@ -763,7 +762,7 @@ namespace LandeTec.Ui.Dynamic
                         method = data.Method;
                         newVars = data.Prams;
                     }
-                    var core = new GarnelorCore();
+                    var core = new VcareCore();
                     if (ActionList.ContainsKey("sendconfig"))
                     {
                         if (SendConfig(newVars))

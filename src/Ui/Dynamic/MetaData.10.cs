@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Serilog;
-using LandeTec.VCareMods;
 using LandeTec.Application.ActionLogic;
 
 namespace LandeTec.Ui.Dynamic
 {
+    using Utilities = LandeTec.GarneLorMods.Utilities;
     public partial class MetaData
     {
         /// <summary>
@@ -84,7 +84,7 @@ namespace LandeTec.Ui.Dynamic
                     string[] up = ActionRoute.GetPrams(pi.buttonSettings["update"]);
                     for (int c = 0; c < up.Length; c++)
                     {
-                        if (VcareXamarinApplication.strEq(up[c], "tag", true))
+                        if (GarnelorXamarinApplication.strEq(up[c], "tag", true))
                         {
                             pi.ph.page.updateView(up[++c]);
                         }
@@ -94,7 +94,7 @@ namespace LandeTec.Ui.Dynamic
                 {
                     // "setPage=logic" runs only when the holder's action list also has a "logic"
                     // entry. Any other "setPage" text is treated as a page name.
-                    if (VcareXamarinApplication.strEq(pi.buttonSettings["setPage"], "logic", true) && pi.ph.ActionList.ContainsKey("logic"))
+                    if (GarnelorXamarinApplication.strEq(pi.buttonSettings["setPage"], "logic", true) && pi.ph.ActionList.ContainsKey("logic"))
                     {
                         Dictionary<string, string> sub = ActionRoute.GetSubActions(pi.ph.ActionList, "logic");
                         if (sub.ContainsKey("node"))
@@ -144,7 +144,7 @@ namespace LandeTec.Ui.Dynamic
                     }
                     // The page is refreshed after any "setPage" action, whether or not logic or
                     // navigation actually took place.
-                    VcareXamarinApplication.Instance.RefreshPage(true);
+                    GarnelorXamarinApplication.Instance.RefreshPage(true);
                 }
             }
         }
@@ -230,7 +230,7 @@ namespace LandeTec.Ui.Dynamic
                     string[] up = ActionRoute.GetPrams(holder.buttonSettings["update"]);
                     for (int c = 0; c < up.Length; c++)
                     {
-                        if (VcareXamarinApplication.strEq(up[c], "tag", true))
+                        if (GarnelorXamarinApplication.strEq(up[c], "tag", true))
                         {
                             holder.ph.page.updateView(up[++c]);
                         }
@@ -238,7 +238,7 @@ namespace LandeTec.Ui.Dynamic
                 }
                 if (holder.buttonSettings.ContainsKey("setPage"))
                 {
-                    if (VcareXamarinApplication.strEq(holder.buttonSettings["setPage"], "logic", true) && holder.ph.ActionList.ContainsKey("logic"))
+                    if (GarnelorXamarinApplication.strEq(holder.buttonSettings["setPage"], "logic", true) && holder.ph.ActionList.ContainsKey("logic"))
                     {
                         Dictionary<string, string> sub = ActionRoute.GetSubActions(holder.ph.ActionList, "logic");
                         if (sub.ContainsKey("node"))
@@ -277,7 +277,7 @@ namespace LandeTec.Ui.Dynamic
                     {
                         holder.ph.page.ContentApplication.setPage(holder.buttonSettings["setPage"]);
                     }
-                    VcareXamarinApplication.Instance.RefreshPage(true);
+                    GarnelorXamarinApplication.Instance.RefreshPage(true);
                 }
 
             }
@@ -334,7 +334,7 @@ namespace LandeTec.Ui.Dynamic
                     string[] up = ActionRoute.GetPrams(holder.buttonSettings["update"]);
                     for(int c = 0; c< up.Length; c++)
                     {
-                        if (VcareXamarinApplication.strEq(up[c], "tag", true))
+                        if (GarnelorXamarinApplication.strEq(up[c], "tag", true))
                         {
                             holder.ph.page.updateView(up[++c]);
                         }
@@ -342,7 +342,7 @@ namespace LandeTec.Ui.Dynamic
                 }
                 if (holder.buttonSettings.ContainsKey("setPage"))
                 {
-                    if (VcareXamarinApplication.strEq(holder.buttonSettings["setPage"], "logic", true) && holder.ph.ActionList.ContainsKey("logic"))
+                    if (GarnelorXamarinApplication.strEq(holder.buttonSettings["setPage"], "logic", true) && holder.ph.ActionList.ContainsKey("logic"))
                     {
                         Dictionary<string, string> sub = ActionRoute.GetSubActions(holder.ph.ActionList, "logic");
                         if (sub.ContainsKey("node"))
@@ -380,7 +380,7 @@ namespace LandeTec.Ui.Dynamic
                     {
                         holder.ph.page.ContentApplication.setPage(holder.buttonSettings["setPage"]);
                     }
-                    VcareXamarinApplication.Instance.RefreshPage(true);
+                    GarnelorXamarinApplication.Instance.RefreshPage(true);
                 }
             }
         }
@@ -443,7 +443,7 @@ namespace LandeTec.Ui.Dynamic
                     string[] up = ActionRoute.GetPrams(holder.buttonSettings["update"]);
                     for (int c = 0; c < up.Length; c++)
                     {
-                        if (VcareXamarinApplication.strEq(up[c], "tag", true))
+                        if (GarnelorXamarinApplication.strEq(up[c], "tag", true))
                         {
                             holder.ph.page.updateView(up[++c]);
                         }
@@ -494,7 +494,7 @@ namespace LandeTec.Ui.Dynamic
                     {
                         holder.ph.page.ContentApplication.setPage(holder.buttonSettings["setPage"]);
                     }
-                    VcareXamarinApplication.Instance.RefreshPage(true);
+                    GarnelorXamarinApplication.Instance.RefreshPage(true);
                 }
             }
 

@@ -1,4 +1,3 @@
-using LandeTec.Ui.Renderers;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -8,11 +7,8 @@ using System.Xml.Linq;
 using System.Xml.XPath;
 using LandeTec.Application.ActionLogic;
 using LandeTec.Application.FormFactory;
-using LandeTec.Display.BackGround;
-using LandeTec.Display.DaisyChain;
-using LandeTec.Display.Keyboard;
 using LandeTec.Ui.Controls;
-using LandeTec.GarneLorMods.VC_graths;
+using static LandeTec.GarneLorMods.VC_graths;
 using Xamarin.Forms;
 
 namespace LandeTec.Ui.Dynamic {

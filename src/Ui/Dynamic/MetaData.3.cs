@@ -9,7 +9,7 @@ using LandeTec.Application;
 using LandeTec.Application.ActionLogic;
 using LandeTec.nodes;
 using LandeTec.Utilities;
-using LandeTec.GarneLorMods.VC_graths;
+using static LandeTec.GarneLorMods.VC_graths;
 using LandeTec.GarneLorMods;
 using Xamarin.Forms;
 

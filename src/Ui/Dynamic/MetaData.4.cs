@@ -6,20 +6,16 @@ using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
 using LandeTec.Application;
 using LandeTec.Application.ActionLogic;
-using LandeTec.Application.ActionLogic.Actions;
 using LandeTec.Database;
 using LandeTec.Database.Models;
 using LandeTec.nodes;
 using LandeTec.Ui.Controls;
 using LandeTec.Utilities;
-using LandeTec.VCareMods;
-using LandeTec.VCareMods.Comm;
 using Xamarin.Forms;
-using XLabs.Forms.Controls;
 
 namespace LandeTec.Ui.Dynamic
 {
-    using Utilities = LandeTec.VCareMods.Utilities;
+    using Utilities = LandeTec.GarneLorMods.Utilities;
 
     public partial class MetaData
     {
@@ -256,7 +252,7 @@ namespace LandeTec.Ui.Dynamic
                                             // selection is turned off and the check handler is
                                             // removed.
                                             string[] t1 = bind[++j].Split('=');
-                                            if (t1.Length > 1 && n1.ContainsKey(t1[0]) && VcareXamarinApplication.strEq(t1[1], n1[t1[0]], true))
+                                            if (t1.Length > 1 && n1.ContainsKey(t1[0]) && GarnelorXamarinApplication.strEq(t1[1], n1[t1[0]], true))
                                             {
                                                 foundTitle = true;
                                                 listData.select = null;
@@ -298,7 +294,7 @@ namespace LandeTec.Ui.Dynamic
                                                     // Only the text "true", ignoring case, selects the
                                                     // row. When the column is missing, the row is
                                                     // selected only if selectAll is set.
-                                                    if (VcareXamarinApplication.strEq("true", n1[colTosel], true))
+                                                    if (GarnelorXamarinApplication.strEq("true", n1[colTosel], true))
                                                     { 
                                                         listData.IsSelected = true;
                                                     }
@@ -467,7 +463,7 @@ namespace LandeTec.Ui.Dynamic
 
                     // The group header template is set again for each record when GroupBy has more
                     // than one character. A failure to set it is ignored.
-                    if (GroupBy.Length > 1 && VcareXamarinApplication.strEq(Type, "listView", true))
+                    if (GroupBy.Length > 1 && GarnelorXamarinApplication.strEq(Type, "listView", true))
                     {
                         VC_ListView<ListViewData> t2 = (VC_ListView<ListViewData>)page.getView(Tag);
                         if (t2 != null)
@@ -748,7 +744,7 @@ namespace LandeTec.Ui.Dynamic
             }
             for (int i = 0; i < StoreGroupItems.Length; i++)
             {
-                if (VcareXamarinApplication.strEq(v, StoreGroupItems[i].FirstInitial,true))
+                if (GarnelorXamarinApplication.strEq(v, StoreGroupItems[i].FirstInitial,true))
                 {
                     num = i;
                     break;
@@ -778,7 +774,7 @@ namespace LandeTec.Ui.Dynamic
                                 return;
                             case MetaData.HTML:
                             case "htm":
-                                if (VcareXamarinApplication.strEq(Type, "WebView",true))
+                                if (GarnelorXamarinApplication.strEq(Type, "WebView",true))
                                 {
                                     WebView webview = (WebView)page.getView(Tag);
                                     HtmlWebViewSource htmlsrc = new HtmlWebViewSource();
@@ -886,7 +882,7 @@ namespace LandeTec.Ui.Dynamic
                 }
                 if (action.ContainsKey("appTest")) {
                     // Hides the button when there are three or fewer applications.
-                    if (VcareXamarinApplication.VcareApplications.Count <= 3 && page.viewlist.ContainsKey(Tag) && VcareXamarinApplication.strEq(Type,"button", true))
+                    if (GarnelorXamarinApplication.GarnelorApplications.Count <= 3 && page.viewlist.ContainsKey(Tag) && GarnelorXamarinApplication.strEq(Type,"button", true))
                     {
                         VC_Button gobtn = (VC_Button)page.viewlist[Tag];
                         gobtn.IsEnabled = false;
@@ -924,17 +920,17 @@ namespace LandeTec.Ui.Dynamic
                         {
                             for (int i = 0; i < prams.Length; i++)
                             {
-                                if (VcareXamarinApplication.strEq(prams[i], "getPage", true))
+                                if (GarnelorXamarinApplication.strEq(prams[i], "getPage", true))
                                 {
                                     // getPage can set newpage to null here, and a later tag or key
                                     // part then throws.
                                     newpage = page.ContentApplication.getPageL(prams[++i]);
                                 }
-                                else if (VcareXamarinApplication.strEq(prams[i], "tag", true))
+                                else if (GarnelorXamarinApplication.strEq(prams[i], "tag", true))
                                 {
                                     key += newpage.getValueForTag(prams[++i]);
                                 }
-                                else if (VcareXamarinApplication.strEq(prams[i], "key", true) && newpage.SavedData.ContainsKey(prams[i + 1]))
+                                else if (GarnelorXamarinApplication.strEq(prams[i], "key", true) && newpage.SavedData.ContainsKey(prams[i + 1]))
                                 {
                                     key += newpage.SavedData[prams[++i]];
                                 }

@@ -1,13 +1,8 @@
 using System.Collections.Generic;
-using LandeTec.Ui.Element;
-using XLabs;
 using Xamarin.Forms;
 using LandeTec.Application;
 using LandeTec.Application.ActionLogic;
-using LandeTec.Device;
-using Android.Views;
 using LandeTec.Network;
-using LandeTec.Device.Orientation;
 
 namespace LandeTec.Ui.Dynamic
 {

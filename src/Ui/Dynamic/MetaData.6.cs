@@ -7,17 +7,10 @@ using LandeTec.GarneLorMods;
 using LandeTec.nodes;
 using LandeTec.Utilities;
 using Xamarin.Forms;
-using Rg.Plugins.Popup.Services;
-using LandeTec.Popup;
 using LandeTec.Application.AlertLogic;
 using LandeTec.Application.ActionLogic;
 using LandeTec.Application.ActionLogic.SubActions;
 using LandeTec.Application.IconLogic;
-using LandeTec.Messages;
-using LandeTec.ValidationService;
-using LandeTec.Devices.Utilities;
-using LandeTec.Devices.Zebra;
-using LandeTec.Devices;
 
 namespace LandeTec.Ui.Dynamic
 {

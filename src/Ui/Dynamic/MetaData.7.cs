@@ -4,17 +4,11 @@ using LandeTec.Ui.Controls;
 using System.Collections.Generic;
 using LandeTec.Utilities;
 using LandeTec.GarneLorMods;
-using LandeTec.App_Code;
-using LandeTec.Ui.DataViews;
 using LandeTec.Application.ActionLogic;
 using static System.String;
 using System.Linq;
 using LandeTec.Beacons.Estimote;
-using LandeTec.DataModels.Base;
 using LandeTec.nodes;
-using SkiaSharp;
-using Plugin.Connectivity;
-using static LandeTec.Models.Transfer.DataModels;
 using LandeTec.Models.Transfer;
 
 namespace LandeTec.Ui.Dynamic

@@ -6,13 +6,13 @@ using Serilog;
 using Xamarin.Forms;
 using LandeTec.Application;
 using LandeTec.Application.ActionLogic;
-using LandeTec.Model.Data.Constants;
 using LandeTec.GarneLorMods;
-using LandeTec.GarneLorMods.VC_graths;
+using static LandeTec.GarneLorMods.VC_graths;
 using Path = System.IO.Path;
 
 namespace LandeTec.Ui.Dynamic
 {
+    using Utilities = LandeTec.GarneLorMods.Utilities;
     public partial class MetaData
     {
         /// <summary>

@@ -5,20 +5,14 @@ using System.Xml.Linq;
 using System.Linq;
 
 using Xamarin.Forms;
-using Android.Widget;
 using LandeTec.Application.ActionLogic;
 using LandeTec.Application.FormFactory;
-using Android.Net;
-using Android.Views.InputMethods;
 
 using LandeTec.nodes;
-using LandeTec.Main;
 using System.Xml.Xsl;
-using LandeTec.VCareMods.VC_graths;
-using LandeTec.VCareMods;
+using static LandeTec.GarneLorMods.VC_graths;
 
 
-using VCare;
 using LandeTec.Utilities;
 using LandeTec.Ui.Controls;
 namespace LandeTec.Ui.Dynamic
@@ -191,7 +185,7 @@ namespace LandeTec.Ui.Dynamic
                             {
                                 foreach (XMLGrapthData nod in Nodes.childNode)
                                 {
-                                    if (VcareXamarinApplication.strEq(nod.nodName, leafName, true))
+                                    if (GarnelorXamarinApplication.strEq(nod.nodName, leafName, true))
                                     {
                                         toUse = nod.node;
                                     }
@@ -216,7 +210,7 @@ namespace LandeTec.Ui.Dynamic
                             }
                             else
                             {
-                                LandeTec.VCareMods.Utilities.Log("SetDefaultNodes: missing key for Case: " + prams[i] + " Value: " + prams[++i] + " on Page: " + page.Name + " Tag: " + Tag);
+                                LandeTec.GarneLorMods.Utilities.Log("SetDefaultNodes: missing key for Case: " + prams[i] + " Value: " + prams[++i] + " on Page: " + page.Name + " Tag: " + Tag);
                             }
                             continue;
                         case "data":
@@ -230,13 +224,13 @@ namespace LandeTec.Ui.Dynamic
                             }
                             else
                             {
-                                LandeTec.VCareMods.Utilities.Log("SetDefaultNodes: missing key for Case: " + prams[i] + " Value: " + prams[++i] + " on Page: " + page.Name + " Tag:" + Tag);
+                                LandeTec.GarneLorMods.Utilities.Log("SetDefaultNodes: missing key for Case: " + prams[i] + " Value: " + prams[++i] + " on Page: " + page.Name + " Tag:" + Tag);
                             }
                             continue;
                         // Unknown names are logged and their value element is consumed so that the
                         // following pairs stay aligned.
                         default:
-                            LandeTec.VCareMods.Utilities.Log("SetDefaultNodes: Error handler for Case: " + prams[i] + " Value: " + prams[++i] + " on Page: " + page.Name + " Tag:" + Tag);
+                            LandeTec.GarneLorMods.Utilities.Log("SetDefaultNodes: Error handler for Case: " + prams[i] + " Value: " + prams[++i] + " on Page: " + page.Name + " Tag:" + Tag);
                             continue;
                     }
                 }
@@ -255,7 +249,7 @@ namespace LandeTec.Ui.Dynamic
             {
                 foreach (XMLGrapthData cNode in TempNode.childNode)
                 {
-                    if (cNode.node.ContainsKey(key) && VcareXamarinApplication.strEq(cNode.node[key], value, true))
+                    if (cNode.node.ContainsKey(key) && GarnelorXamarinApplication.strEq(cNode.node[key], value, true))
                     {
                         Found = cNode;
                     }
@@ -360,7 +354,7 @@ namespace LandeTec.Ui.Dynamic
                         {
                             node.Add(keys[i], page.SavedData[keys[++i]]);
                         }
-                        else if (VcareXamarinApplication.strEq(keys[i + 1], "formvOID", true))
+                        else if (GarnelorXamarinApplication.strEq(keys[i + 1], "formvOID", true))
                         {
                             if (loadVals.ContainsKey("getFormVoid"))
                             {
@@ -370,7 +364,7 @@ namespace LandeTec.Ui.Dynamic
                                     // "getFormVoid" in the form "page,<name>" takes the vOID from
                                     // that page's form. Where[1] must be present when Where[0] is
                                     // "page".
-                                    if (VcareXamarinApplication.strEq(Where[0], "page", true))
+                                    if (GarnelorXamarinApplication.strEq(Where[0], "page", true))
                                     {
                                         Page temp2 = page.ContentApplication.getPage(Where[1]);
                                         node.Add(keys[i], temp2.form.vOID);
@@ -476,7 +470,7 @@ namespace LandeTec.Ui.Dynamic
                     }
                     catch
                     {
-                        LandeTec.VCareMods.Utilities.Log(string.Format("Failed to convert Node: {0} to VCXML", nodeItem.Name));
+                        LandeTec.GarneLorMods.Utilities.Log(string.Format("Failed to convert Node: {0} to VCXML", nodeItem.Name));
                     }
                 }
             }
@@ -534,13 +528,13 @@ namespace LandeTec.Ui.Dynamic
         /// </summary>
         public void setValueToSend(string str)
         {
-            if (VcareXamarinApplication.strEq(Type, "picker", true))
+            if (GarnelorXamarinApplication.strEq(Type, "picker", true))
             {
                 if (nodes.Count > 0)
                 {
                     foreach (int key in nodes.Keys)
                     {
-                        if (nodes[key].ContainsKey(toDisplay) && VcareXamarinApplication.strEq(nodes[key][toDisplay], str, true))
+                        if (nodes[key].ContainsKey(toDisplay) && GarnelorXamarinApplication.strEq(nodes[key][toDisplay], str, true))
                         {
                             if (nodes[key].ContainsKey(toSend))
                             {
@@ -628,14 +622,14 @@ namespace LandeTec.Ui.Dynamic
                 {
                     if (node.InnerText == "true")
                     {
-                        if (VcareXamarinApplication.Instance != null)
+                        if (GarnelorXamarinApplication.Instance != null)
                         {
-                            if (VcareXamarinApplication.VcareApplications != null && VcareXamarinApplication.VcareApplications.ContainsKey(Settings.APP_NAME))
+                            if (GarnelorXamarinApplication.GarnelorApplications != null && GarnelorXamarinApplication.GarnelorApplications.ContainsKey(Settings.APP_NAME))
                             {
                                 LandeTec.Utilities.Soap.HasLoggedIn = true;
-                                VcareXamarinApplication.VcareApplications[Settings.APP_NAME].CleanPage(VcareXamarinApplication.VcareApplications[Settings.APP_NAME].homePage);
-                                VcareXamarinApplication.VcareApplications[Settings.APP_NAME].setHomePage();
-                                VcareXamarinApplication.Instance.RefreshPage(true);
+                                GarnelorXamarinApplication.GarnelorApplications[Settings.APP_NAME].CleanPage(GarnelorXamarinApplication.GarnelorApplications[Settings.APP_NAME].homePage);
+                                GarnelorXamarinApplication.GarnelorApplications[Settings.APP_NAME].setHomePage();
+                                GarnelorXamarinApplication.Instance.RefreshPage(true);
                             }
                         }
                         else
@@ -652,7 +646,7 @@ namespace LandeTec.Ui.Dynamic
                 else if (node.Name == "errorCode")
                 {
                     page.DisplayAlert("Failed to signin", "Failed to communicate with VCare, please contact your System Administrator", "Ok");
-                    LandeTec.VCareMods.Utilities.Log("Failed to correctly communicate with VCare on login: " + root.InnerXml);
+                    LandeTec.GarneLorMods.Utilities.Log("Failed to correctly communicate with VCare on login: " + root.InnerXml);
                     return;
                 }
                 if (node.Name == "sessionId")

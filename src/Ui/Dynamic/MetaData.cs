@@ -1,29 +1,21 @@
 using System;
 using System.Collections.Generic;
 using LandeTec.Ui.Controls;
-using XLabs.Forms.Mvvm;
 using Xamarin.Forms;
 using LandeTec.Application.ActionLogic;
 using Xamarin.Forms.Xaml;
 using System.Linq;
 using LandeTec.GarneLorMods;
-using LandeTec.GarneLorMods.VC_graths;
+using static LandeTec.GarneLorMods.VC_graths;
 using System.Xml;
-using XLabs;
-using DradevikLib;
 using LandeTec.Database;
-using XLabs.Forms.Controls;
-using SkiaSharp.Extended.Svg;
 using System.IO;
-using LandeTec.Constants;
-using LandeTec.GarneLorServerUpdate;
 using LandeTec.nodes;
-using LandeTec.Workflow.HardCoded;
 using LandeTec.Application.FormFactory;
-using Page = DradevikLib.Page;
 
 namespace LandeTec.Ui.Dynamic
 {
+    using Utilities = LandeTec.GarneLorMods.Utilities;
     public partial class MetaData
     {
         private const int DOWNLOAD_DEALY = 2;
@@ -330,7 +322,7 @@ namespace LandeTec.Ui.Dynamic
                             // A repeated key keeps the last value seen and is reported both in the
                             // log and in an alert on the current page, if there is one.
                             ActionList[(steps[i].Trim())] = steps[++i].Trim();
-                            DradevikLib.Page subPage = GarnelorXamarinApplication.Instance.getCurrentPage();
+                            Page subPage = GarnelorXamarinApplication.Instance.getCurrentPage();
                             if (subPage != null)
                             {
                                 subPage.DisplayAlert("Error", "Metadata has a doubled up action TAG:" + Tag + " Action:" + steps[i].Trim(), "OK");
@@ -401,7 +393,7 @@ namespace LandeTec.Ui.Dynamic
                     catch
                     {
                         Utilities.Log("Odd number of parameters on Page: " + page.Name + " Tag: " + Tag);
-                        DradevikLib.Page mypage = page.getPage();
+                        Page mypage = page.getPage();
                         if (mypage != null)
                         {
                             mypage.DisplayAlert("5434 MetaData Eror", "Page:" + PageName + ", Tag:" + Tag, "OK");
@@ -534,7 +526,7 @@ namespace LandeTec.Ui.Dynamic
                             parms.Add(cmds[i], cmds[++i]);
                         }
                     }
-                    GarnelorCore.GarneLorServerPoplate(method, parms, this);
+                    VcareCore.VCareServerPoplate(method, parms, this);
                 }
             }
            

@@ -1,4 +1,3 @@
-using LandeTec.Database.entities;
 using LandeTec.Database;
 
 namespace LandeTec.Ui.Dynamic

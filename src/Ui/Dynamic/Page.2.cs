@@ -11,6 +11,7 @@ using LandeTec.GarneLorMods;
 using LandeTec.nodes;
 
 namespace LandeTec.Ui.Dynamic {
+  using Utilities = LandeTec.GarneLorMods.Utilities;
   public partial class Page : ContentPage, ISwipeCallBack {
 
     /// <summary>

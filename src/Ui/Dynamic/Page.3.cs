@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Plugin.DeviceInfo;
-using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Services;
 using LandeTec.GarneLorMods;
 using LandeTec.Application;
@@ -322,7 +320,7 @@ namespace LandeTec.Ui.Dynamic
                     if (onClicks.ContainsKey("update"))
                     {
                         String[] pram = ActionRoute.GetPrams(onClicks["update"]);
-                        GarnelorCore core = new GarnelorCore();
+                        VcareCore core = new VcareCore();
                         string newKey;
                         Page page = ContentApplication.getPage();
                         for (int p = 0; p < pram.Length; p = p + 1)
@@ -1141,7 +1139,7 @@ namespace LandeTec.Ui.Dynamic
                                 {
                                     Initialisation.PrepareInstallation(ky);
                                     ContentApplication.SetLoadingPage(true);
-                                    GarnelorCore.SendDeviceInfo(ContentServerApiUrls.DeviceInfoUrl, GarnelorXamarinApplication.GetDeviceInformation());
+                                    VcareCore.SendDeviceInfo(ContentServerApiUrls.DeviceInfoUrl, GarnelorXamarinApplication.GetDeviceInformation());
                                 }
                                 catch (Exception e)
                                 {

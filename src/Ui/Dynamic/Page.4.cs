@@ -3,17 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 using System.IO;
-using Plugin.Media.Abstractions;
 using LandeTec.Interfaces;
 using LandeTec.Network;
 using LandeTec.Models;
-using LandeTec.XmlData;
-using LandeTec.Ui.XmlData;
 using LandeTec.Application;
 using LandeTec.Application.ActionLogic;
 using LandeTec.nodes;
 using LandeTec.Database;
-using Xamarin.CustomControls;
 using LandeTec.Ui.Controls;
 using CheckBox = XLabs.Forms.Controls.CheckBox;
 

@@ -1,21 +1,17 @@
 using Newtonsoft.Json.Linq;
-using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
-using SkiaSharp;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using LandeTec.Application;
 using LandeTec.Application.ActionLogic;
 using LandeTec.Database;
-using LandeTec.Droid.Utilities;
 using LandeTec.Interfaces;
 using LandeTec.nodes;
 using LandeTec.Ui.Controls;
 using LandeTec.Ui.Pages;
 using LandeTec.Utilities;
 using LandeTec.GarneLorMods;
-using LandeTec.GarnelorTags;
 using Xamarin.Forms;
 
 namespace LandeTec.Ui.Dynamic

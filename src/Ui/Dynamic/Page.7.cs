@@ -2,27 +2,22 @@ using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using LandeTec.Application;
-using LandeTec.attributes;
 using LandeTec.nodes;
-using LandeTec.networkOps.packageData;
 using LandeTec.Ui.Controls;
 using LandeTec.Application.ActionLogic;
 using System.Timers;
 using Xamarin.Forms.Xaml;
-using LandeTec.mQueue;
-using Xamarin.CustomControls.ProgressBarView;
 using System.Linq;
 using Newtonsoft.Json;
-using LandeTec.VCareMods;
 using LandeTec.Network;
 using Rg.Plugins.Popup.Services;
 using LandeTec.Ui.Pages;
 using LandeTec.Database;
-using PCL.Utils;
 using System.Runtime.CompilerServices;
 
 namespace LandeTec.Ui.Dynamic
 {
+    using Utilities = LandeTec.GarneLorMods.Utilities;
     /// <summary>
     /// Page.
     /// </summary>
@@ -380,7 +375,7 @@ namespace LandeTec.Ui.Dynamic
 									string[] nPageClean = ActionRoute.GetPrams(onSelection["cleanPages"]);
 									for (int i = 0; i < nPageClean.Length; i++)
 									{
-										if (VcareXamarinApplication.strEq(nPageClean[i], "page", true))
+										if (GarnelorXamarinApplication.strEq(nPageClean[i], "page", true))
 										{
 											// Not awaited; cleaning finishes in the background
 											// while the rest of the tap handling carries on.
@@ -400,7 +395,7 @@ namespace LandeTec.Ui.Dynamic
 									string page = onSelection[onSelectionKey];
 									// The literal "nodePage" means the target page name comes from
 									// the tapped row's setPage field.
-									page = VcareXamarinApplication.strEq(page, "nodePage", true) ? historyItem.setPage : page;
+									page = GarnelorXamarinApplication.strEq(page, "nodePage", true) ? historyItem.setPage : page;
 									//Check if we should goto that page with or with out clean up
 									bool ifClean = onSelection.ContainsKey("setCleanPage");
 									SetPage(page, PageLogic[historyItem.tag], ifClean);
@@ -422,7 +417,7 @@ namespace LandeTec.Ui.Dynamic
 									if (!string.IsNullOrEmpty(page))
 									{
 										ContentApplication.getPage(page).updateAll();
-										VcareXamarinApplication.Instance.RefreshPage(true);
+										GarnelorXamarinApplication.Instance.RefreshPage(true);
 									}
 									break;
 								//So if the listView was selected then follow a set of procedures
@@ -487,7 +482,7 @@ namespace LandeTec.Ui.Dynamic
 									}
 									if (wasSet)
 									{
-										VcareXamarinApplication.Instance.RefreshPage(true);
+										GarnelorXamarinApplication.Instance.RefreshPage(true);
 									}
 									break;
 								case "clearPageData":
@@ -551,7 +546,7 @@ namespace LandeTec.Ui.Dynamic
 									// Switching servers reloads app data only when the address
 									// actually changes; choosing the same address just goes back
 									// to the last page.
-									if (VcareXamarinApplication.strEq(helper.getSavedSetting("client_server", ""), historyItem.raw["Url"], true) == false)
+									if (GarnelorXamarinApplication.strEq(helper.getSavedSetting("client_server", ""), historyItem.raw["Url"], true) == false)
 									{
 										helper.SaveServerUrl(historyItem.raw["Url"]);
 										helper.SaveSettings("urlname", historyItem.raw["Name"]);
@@ -562,7 +557,7 @@ namespace LandeTec.Ui.Dynamic
 									else
 									{
 										ContentApplication.setPage("lastPage");
-										VcareXamarinApplication.Instance.RefreshPage(true);
+										GarnelorXamarinApplication.Instance.RefreshPage(true);
 									}
 									break;
 								default:
@@ -743,7 +738,7 @@ namespace LandeTec.Ui.Dynamic
 
 					// The literal key "saveKey" is an indirection: the real key comes from the
 					// saved "saveKey" entry when present.
-					if (VcareXamarinApplication.strEq(key, "saveKey", true))
+					if (GarnelorXamarinApplication.strEq(key, "saveKey", true))
 					{
 						//Key : To be saved to add an extar set of data to save in your node. saved in a hash fromat
 						/** key-value pair 

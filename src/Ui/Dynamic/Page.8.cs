@@ -12,6 +12,7 @@ using Xamarin.Forms;
 
 namespace LandeTec.Ui.Dynamic
 {
+    using Utilities = LandeTec.GarneLorMods.Utilities;
     public partial class Page : ContentPage, ISwipeCallBack
     {
         /// <summary>

@@ -36,7 +36,7 @@ namespace LandeTec.Ui.Dynamic
         public Dictionary<String, String> SavedData { get; set; } = new Dictionary<string, String>();
         public Dictionary<String, String> SavedDataDispay { get; set; } = new Dictionary<string, String>();
 
-        GarnelorCore net = new GarnelorCore();
+        VcareCore net = new VcareCore();
 
 		Image dataOnPhone = new Image()
 		{

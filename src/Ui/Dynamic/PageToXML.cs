@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Security;
-using LandeTec.VCareMods;
 using LandeTec.Application.ActionLogic;
 
 namespace LandeTec.Ui.Dynamic
 {
+    using Utilities = LandeTec.GarneLorMods.Utilities;
     public class PageToXML
     {
         public Page _temp { get; protected set; }
@@ -193,7 +193,7 @@ namespace LandeTec.Ui.Dynamic
                 if (m.getActionList().ContainsKey("saveXML"))
                 {
                     Dictionary<string, string> sub = ActionRoute.GetSubActions(m.getActionList(), "saveXML");
-                    if (sub.ContainsKey("sendBlank") && VcareXamarinApplication.strEq(sub["sendBlank"], "true", true))
+                    if (sub.ContainsKey("sendBlank") && GarnelorXamarinApplication.strEq(sub["sendBlank"], "true", true))
                     {
                         blank = true;
                     }
@@ -205,7 +205,7 @@ namespace LandeTec.Ui.Dynamic
             string value = _temp.getValueForTag(tag);
             // A value equal to the tag name is treated as empty, because this comparison reports
             // the unset placeholder that way.
-            value = VcareXamarinApplication.strEq(value, tag, true) ? "" : value;
+            value = GarnelorXamarinApplication.strEq(value, tag, true) ? "" : value;
 
             string xml = "<" + name + ">" + SecurityElement.Escape(value) + "</" + name + ">";
             // Empty values are left out completely unless saveXML sets sendBlank=true. In that

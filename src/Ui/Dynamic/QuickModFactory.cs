@@ -5,7 +5,6 @@ using LandeTec.Application.ActionLogic;
 using LandeTec.Database;
 using LandeTec.Ui.Controls;
 using Xamarin.Forms;
-using Xamarin.Forms.Platform.Android;
 
 namespace LandeTec.Ui.Dynamic
 {

@@ -8,6 +8,7 @@ using Xamarin.Forms.Xaml;
 
 namespace LandeTec.Ui.Pages
 {
+    using Utilities = LandeTec.GarneLorMods.Utilities;
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ClientKeyPage : ContentPage
     {

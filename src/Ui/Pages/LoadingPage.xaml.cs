@@ -3,7 +3,6 @@ using Serilog;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading;
-using LandeTec.Core;
 using LandeTec.Events;
 using LandeTec.Service;
 using LandeTec.Ui.Dynamic;
@@ -14,6 +13,7 @@ using Xamarin.Forms;
 
 namespace LandeTec.Ui.Pages
 {
+    using Utilities = LandeTec.GarneLorMods.Utilities;
     public partial class LoadingPage : ContentPage
     {
         private readonly ConcurrentDictionary<string, LoadingState> _loadingStateList = new ConcurrentDictionary<string, LoadingState>();
@@ -112,7 +112,7 @@ namespace LandeTec.Ui.Pages
             // missed.
             LandeTec.Service.Update.ContentDownloaded += UpdateLoading;
 
-            List<string> clientApplicationIds = GarnelorCore.GetApplicationIdsForClient(code.Trim());
+            List<string> clientApplicationIds = VcareCore.GetApplicationIdsForClient(code.Trim());
             clientApplicationIds.ForEach(appId =>
             {
                 // TryAdd keeps the first state if the same id is listed twice.
@@ -174,7 +174,7 @@ namespace LandeTec.Ui.Pages
                 // Clean up event handlers
                 Events.Events.ContentServerOfflineEvent -= ContentServerOffline;
                 LandeTec.Service.Update.ContentDownloaded -= UpdateLoading;
-                GarnelorCore.UpdateFrameworkVersion();
+                VcareCore.UpdateFrameworkVersion();
                 GarnelorXamarinApplication.Instance.SetupApplications();
             }
         }

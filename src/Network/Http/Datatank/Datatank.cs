@@ -2,10 +2,10 @@ using System;
 using System.Collections.Concurrent;
 using System.Net;
 using System.Threading;
-using LandeTec.VCareMods;
 
 namespace LandeTec.Network.Http.Datatank
 {
+    using Utilities = LandeTec.GarneLorMods.Utilities;
     public class Datatank
     {
         static Datatank _instance;
