@@ -1954,7 +1954,7 @@ namespace LandeTec.Database
             var metadataTask = _database.QueryAsync<MetaDataTable>("SELECT * FROM [MetaDataTable] WHERE " +
                                                                    "[Name] = ? " +
                                                                    "AND [Page] =? " +
-                                                                   "AND [Tag] =? limit 1;", Settings.APP_NAME, page.Name, tag);
+                                                                   "AND [Tag] =? limit 1;", page.ContentApplication.Name, page.Name, tag);
 
             foreach (var thisTask in metadataTask.Result)
             {

@@ -44,7 +44,6 @@ namespace LandeTec.Ui.Dynamic
         public VCXMLNode nodesRootUserOption;
         public bool isUserOptionSet;
         public bool bUserOptionUpdating;
-        private VC_FormFactory formFactory;
         private XmlNode parentGrathNode;
         private XmlElement parentNode;
         private bool allowMultiple;
@@ -206,7 +205,6 @@ namespace LandeTec.Ui.Dynamic
             this.Tag = Tag;
             DisplayString = value;
             Data = data;
-            formFactory = new VC_FormFactory(page);
 
             // Data of one character or less is treated as empty and never parsed.
             if (data.Length > 1)

@@ -403,7 +403,7 @@ namespace LandeTec.Ui.Dynamic
                 {
                     // The update result is checked only when there is last assessment data to
                     // restore. A failed send then puts that data back on the current page.
-                    if (!net.update(method, UpdateSendConfig(actionList, Panels), PageLogic[tag], sendToData, true) && AssessmentManager.Instance.HasLastAssessmentData)
+                    if (net.update(method, UpdateSendConfig(actionList, Panels), PageLogic[tag], sendToData, true) && AssessmentManager.Instance.HasLastAssessmentData)
                     {
                         // This blocks the calling thread for one second before the page is
                         // rebuilt.

@@ -191,7 +191,7 @@ namespace LandeTec.Ui.Dynamic
 			{
 				VerticalOptions = LayoutOptions.FillAndExpand,
 				HorizontalOptions = LayoutOptions.FillAndExpand,
-				BackgroundColor = LayoutFactory.getColor("GarneLorBlueLight")
+				BackgroundColor = LayoutFactory.getColor(LayoutFactory.GARNELOR_BLUE_LIGHT)
 			};
 
 			int rows = 0;
@@ -282,7 +282,7 @@ namespace LandeTec.Ui.Dynamic
 					{
 						VerticalOptions = LayoutOptions.FillAndExpand,
 						HorizontalOptions = LayoutOptions.FillAndExpand,
-						BackgroundColor = LayoutFactory.getColor("GarneLorBlueLight")
+						BackgroundColor = LayoutFactory.getColor(LayoutFactory.GARNELOR_BLUE_LIGHT)
 					};
 
 					AppDisplayGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(2, GridUnitType.Absolute) });
