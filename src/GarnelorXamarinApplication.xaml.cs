@@ -376,7 +376,7 @@ namespace LandeTec
 
         }
 
-        internal static void SetPage(string pageName)
+        public static void SetPage(string pageName)
         {
             if (GarnelorApplications.ContainsKey(Settings.APP_NAME))
                 GarnelorApplications[Settings.APP_NAME].setPage(pageName);

@@ -2,7 +2,7 @@ namespace LandeTec.Network.Http
 {
     public static class ContentServerApiUrls
     {
-        internal const string ContentServerUrl = "http://content.service.example/VCareappAPIL/api/";
+        internal static readonly string ContentServerUrl = System.Environment.GetEnvironmentVariable("CONTENT_SERVER_URL") ?? "http://content.service.example/VCareappAPIL/api/";
 
         internal static string SaveDiagnosticsUrl =>
             GenerateContentServerUrl("saveDiagnostics.php?isDev=");
@@ -55,6 +55,6 @@ namespace LandeTec.Network.Http
         internal static string FormTemplatesUrl(string version) => GenerateContentServerUrl("getFormTemplates.php?isDev=", true, version);
         internal static string FormMetaDataUrl(string version) => GenerateContentServerUrl("getFormTemplatesMeta.php?isDev=", true, version);
 
-        internal static readonly string ApiVersionCheckUrl = $"http://content.service.example/VCareappAPIL/api/getClintVersion.php?a={Settings.ClientID}";
+        internal static readonly string ApiVersionCheckUrl = $"{ContentServerUrl}getClintVersion.php?a={Settings.ClientID}";
     }
 }
