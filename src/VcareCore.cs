@@ -171,6 +171,7 @@ namespace LandeTec
 
         internal static void SendDeviceInfo(string url, Dictionary<string, string> prams)
         {
+            LandeTec.Network.Operations.PostRequest(url, prams);
         }
     }
 }

@@ -204,6 +204,14 @@ namespace LandeTec.Network
             return JsonConvert.DeserializeObject<List<htmlNode>>(await promise.Task);
         }
 
+        internal static async Task<List<QuickMode>> GetQuickModes(string timestamp)
+        {
+            var parameters = GetApplicationParameters("", timestamp);
+            var promise = new TaskCompletionSource<string>();
+            PostRequest(ContentServerApiUrls.QuickModesUrl, parameters, promise);
+            return JsonConvert.DeserializeObject<List<QuickMode>>(await promise.Task);
+        }
+
         public static async Task<byte[]> GetImage(string url)
         {
             var promise = new TaskCompletionSource<byte[]>();

@@ -128,6 +128,7 @@ namespace LandeTec.Service
             // Runs once per round, after all applications, since HTML content isn't fetched per
             // application.
             SyncHtmlContent();
+            SyncQuickModes();
 
             if (!DatabaseHelper.SavedWithoutError)
             {
@@ -164,6 +165,17 @@ namespace LandeTec.Service
                         htmlNode.appHTML_data, htmlNode.appHTML_lastUpdated);
             }
             Log.Information("HTML content downloaded.");
+        }
+
+        static void SyncQuickModes()
+        {
+            Log.Information("Downloading quick modes");
+            var quickModes = Operations.GetQuickModes(
+                    DatabaseHelper.Instance.getLastUpdateDate(QuickModeTable.TABLE_SEND_DATA)).Result;
+            foreach (var quickMode in quickModes)
+            {
+                DatabaseHelper.Instance.saveQuickMode(quickMode);
+            }
         }
 
         static void SyncApplicationPages(string applicationId, string applicationVersion)

@@ -23,14 +23,17 @@ namespace LandeTec.Beacons.Estimote
 
         private static void SetupBeaconManagement()
         {
+            EstimoteProvider.Setup(BeaconsUpdated);
         }
 
         private static void StartBeaconScanning()
         {
+            EstimoteProvider.StartScanning();
         }
 
         private static void StopBeaconScanning()
         {
+            EstimoteProvider.StopScanning();
         }
 
         private static void BeaconsUpdated(List<EstimoteBeacon> beacons)

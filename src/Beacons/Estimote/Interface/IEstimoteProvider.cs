@@ -1,9 +1,12 @@
 namespace LandeTec.Beacons.Estimote.Interface
 {
     /// <summary>
-    /// The device's beacon scanner.
+    /// The device's beacon scanner; it reports the beacons in range to the handler given at setup.
     /// </summary>
     public interface IEstimoteProvider
     {
+        void Setup(BeaconManagement.BeaconUpdateHandler beaconsUpdated);
+        void StartScanning();
+        void StopScanning();
     }
 }
