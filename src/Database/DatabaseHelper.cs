@@ -1935,7 +1935,7 @@ namespace LandeTec.Database
 
             if (cursor.Result.Count > 0)
             {
-                returnMe.Add(mod, cursor.Result[0].Data);
+                returnMe = ActionRoute.GetSubActions(cursor.Result[0].Data);
             }
 
             return returnMe;
