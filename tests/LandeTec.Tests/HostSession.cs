@@ -284,11 +284,6 @@ namespace LandeTec.Tests
             }
         }
 
-        // The server fixture goes here once stubs/Server lands on main: a class that starts
-        // `dotnet stubs/Server/bin/<Configuration>/<framework>/Server.dll --urls http://127.0.0.1:<free port>`
-        // as a child process (found as HostDll is), waits until the port answers, exposes
-        // ContentServerUrl = "http://127.0.0.1:<port>/VCareappAPIL/api/" for Start(home, url, args),
-        // and kills the server on Dispose.
     }
 
     /// <summary>Small helpers for reading screens.</summary>
