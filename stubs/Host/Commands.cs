@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using LandeTec.Models.Transfer;
 using Plugin.Connectivity;
 using Xamarin.Forms;
 
@@ -15,7 +16,7 @@ namespace LandeTec.Host
     {
         public const string Help =
             "commands: type NAME TEXT | enter NAME | tap NAME | pick NAME INDEX | select NAME INDEX | check NAME [ROW] | " +
-            "answer TEXT | online | offline | close | wait SECONDS | quit";
+            "answer TEXT | online | offline | beacon [MAJOR MINOR ...] | close | wait SECONDS | quit";
 
         private readonly Renderer _renderer;
         private readonly MainLoop _loop;
@@ -62,6 +63,9 @@ namespace LandeTec.Host
                 case "answer":
                     error = _renderer.Answer(rest);
                     break;
+                case "beacon":
+                    error = Beacons(rest);
+                    break;
                 case "help":
                     Console.WriteLine(Help);
                     break;
@@ -90,6 +94,23 @@ namespace LandeTec.Host
                 case "close": return Close();
                 default: return $"unknown command {Screen.Quote(verb)}; {Help}";
             }
+        }
+
+        /// <summary>The beacons now in range, as MAJOR MINOR pairs (none: out of range of all), reported by the device's scanner.</summary>
+        private static string Beacons(string rest)
+        {
+            var numbers = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            var beacons = new List<EstimoteBeacon>();
+            for (int i = 0; i + 1 < numbers.Length; i += 2)
+            {
+                if (!int.TryParse(numbers[i], out int major) || !int.TryParse(numbers[i + 1], out int minor))
+                    return "beacon [MAJOR MINOR ...]";
+                beacons.Add(new EstimoteBeacon { Major = major, Minor = minor });
+            }
+            if (numbers.Length % 2 != 0)
+                return "beacon [MAJOR MINOR ...]";
+            DeviceServices.BeaconScanner.Report(beacons);
+            return DeviceServices.BeaconScanner.IsScanning ? null : "the device is not scanning for beacons";
         }
 
         /// <summary>The first shown view of that name (NAME#N: the Nth), top popup first.</summary>

@@ -18,7 +18,7 @@ namespace LandeTec.Host
         {
             DependencyService.Register<IApplicationVersion, ApplicationVersion>();
             DependencyService.Register<Ilocalize, Localize>();
-            // The beacon scanner (read once by BeaconManagement): what it reports comes later (J19).
+            // The beacon scanner (read once by BeaconManagement): it reports what the screen's beacon command gives it.
             DependencyService.RegisterSingleton<IEstimoteProvider>(BeaconScanner);
         }
     }
