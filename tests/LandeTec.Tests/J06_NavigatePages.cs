@@ -1,0 +1,33 @@
+using Xunit;
+
+namespace LandeTec.Tests
+{
+    /// <summary>J6: pages are built from their XML with their metadata; setPage and setPage:lastPage move between them.</summary>
+    public class J06_NavigatePages : IClassFixture<ServerFixture>
+    {
+        private readonly ServerFixture _server;
+
+        public J06_NavigatePages(ServerFixture server)
+        {
+            _server = server;
+        }
+
+        [Fact]
+        public void SetPageShowsTheNamedPage_AndLastPageGoesBack()
+        {
+            using (var host = _server.StartHost("activation_code=DEMO1"))
+            {
+                host.WaitFor("(Page Login)");
+                host.Send("type txtUser demo");
+                host.Send("type txtPass demo1");
+                string main = host.Do("tap Login", "(Page Main)");
+                Assert.Contains("button btnNext \"Next page\"", main);
+
+                // Main's btnNext: onClick~setPage:Done; Done's btnBack: onClick~setPage:lastPage.
+                string done = host.Do("tap btnNext", "(Page Done)");
+                Assert.Contains("label lblDone \"Done\"", done);
+                host.Do("tap btnBack", "(Page Main)");
+            }
+        }
+    }
+}
