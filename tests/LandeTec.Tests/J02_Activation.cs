@@ -17,11 +17,12 @@ namespace LandeTec.Tests
         }
 
         [Fact]
-        public void ManagedAccessCode_SavesConfigurationAndUrls_AndShowsTheLoadingPage()
+        public void ManagedAccessCode_SavesConfigurationAndUrls_AndInstallsTheApp()
         {
             using (var host = _server.StartHost("activation_code=DEMO1"))
             {
-                host.WaitFor("(LoadingPage)");
+                // The loading page downloads the app, which then opens on its login page.
+                host.WaitFor("(Page Login)");
 
                 using (var db = new SQLiteConnection(Path.Combine(host.Documents, "landetecdb.db3"), SQLiteOpenFlags.ReadOnly))
                 {
