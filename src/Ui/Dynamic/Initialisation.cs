@@ -40,7 +40,7 @@ namespace LandeTec.Ui.Dynamic
                 Serilog.Log.Information("Start Installation failed to start entered Access Code is empty or null");
                 try
                 {
-                    Page currPage = GarnelorXamarinApplication.Instance.getCurrentPage();
+                    Xamarin.Forms.Page currPage = GarnelorXamarinApplication.Instance.MainPage;
                     if (currPage != null)
                     {
                         // Any failure while showing the alert is swallowed, so an empty code never
