@@ -36,7 +36,15 @@ namespace StandInServer
 
             bool offline;
             lock (state.Lock)
+            {
                 offline = state.Offline;
+                // "offline?on=1&after=<name>": this answer is the last one before going offline.
+                if (!offline && string.Equals(state.OfflineAfter, name, StringComparison.OrdinalIgnoreCase))
+                {
+                    state.Offline = true;
+                    state.OfflineAfter = null;
+                }
+            }
             if (offline)
                 return Results.StatusCode(503);
 
@@ -47,9 +55,12 @@ namespace StandInServer
                 case "hartbeat":
                     return Json(new JsonArray());
                 case "getClintVersion":
-                    return Json(Configuration(data.ClientByCode(code)));
                 case "getURL":
-                    return Json(Urls(data.ClientByCode(code), ctx.Request));
+                    // An access code no client has is refused (the app shows its activation error).
+                    var byCode = data.ClientByCode(code);
+                    if (byCode == null)
+                        return Results.Text("Unknown access code", "text/plain", statusCode: 404);
+                    return Json(name == "getURL" ? Urls(byCode, ctx.Request) : Configuration(byCode));
                 case "getFileList":
                     return Json(Images(app));
                 case "getImage":
@@ -103,11 +114,9 @@ namespace StandInServer
             return mine.Count > 0 ? mine : clients;
         }
 
-        // [ClientConfiguration]; [] for an unknown code.
+        // [ClientConfiguration]
         static JsonArray Configuration(ClientData client)
         {
-            if (client == null)
-                return new JsonArray();
             var c = client.Json["configuration"] as JsonObject;
             string F(string n, string d) => DataFiles.Str(c, n, d);
             return new JsonArray(Obj(
@@ -124,8 +133,6 @@ namespace StandInServer
         static JsonArray Urls(ClientData client, HttpRequest request)
         {
             var rows = new JsonArray();
-            if (client == null)
-                return rows;
             foreach (var server in DataFiles.Objects(client.Json, "servers"))
             {
                 var url = DataFiles.Str(server, "URL");

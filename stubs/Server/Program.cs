@@ -32,13 +32,17 @@ app.MapGet("/admin/received", (string name = null) =>
     }
 });
 
-// While on, the content server answers 503 (heartbeat and every content endpoint).
-app.MapPost("/admin/offline", (string on = null) =>
+// While on, the content server answers 503 (heartbeat and every content endpoint). With after=<endpoint>
+// it stays online until it has answered that endpoint once more (e.g. after=getURL: offline once the
+// download of the app's content starts).
+app.MapPost("/admin/offline", (string on = null, string after = null) =>
 {
     lock (state.Lock)
     {
-        state.Offline = on == "1" || string.Equals(on, "true", StringComparison.OrdinalIgnoreCase);
-        return Results.Json(new { offline = state.Offline });
+        bool turnOn = on == "1" || string.Equals(on, "true", StringComparison.OrdinalIgnoreCase);
+        state.OfflineAfter = turnOn && !string.IsNullOrEmpty(after) ? (after.EndsWith(".php", StringComparison.OrdinalIgnoreCase) ? after[..^4] : after) : null;
+        state.Offline = turnOn && state.OfflineAfter == null;
+        return Results.Json(new { offline = state.Offline, after = state.OfflineAfter });
     }
 });
 
@@ -75,6 +79,7 @@ app.MapPost("/admin/reset", () =>
     lock (state.Lock)
     {
         state.Offline = false;
+        state.OfflineAfter = null;
         state.Received.Clear();
         state.Sessions.Clear();
         state.Stored.Clear();
@@ -92,6 +97,8 @@ namespace StandInServer
     {
         public readonly object Lock = new();
         public bool Offline;
+        /// <summary>The endpoint whose next answer is the last before going offline, or null.</summary>
+        public string OfflineAfter;
         public readonly Dictionary<string, List<object>> Received = new();
         /// <summary>Data-server session id → user name.</summary>
         public readonly Dictionary<string, string> Sessions = new();
