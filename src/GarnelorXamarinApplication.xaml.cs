@@ -202,15 +202,15 @@ namespace LandeTec
 
         private void ContentServerOffline(System.Object sender, EventArgs e)
         {
+            // The handler detaches itself before showing the dialog, so a further offline
+            // event does not push a second popup. The retry runs without it.
+            Events.Events.ContentServerOfflineEvent -= ContentServerOffline;
             Device.BeginInvokeOnMainThread(() =>
             {
                 AwaitingContentDialog awaitingContent = new AwaitingContentDialog(() =>
                 {
                 Ui.Dynamic.Initialisation.StartInstallation(Settings.APP_CODE);
             }, false);
-                // The handler detaches itself before showing the dialog, so a further offline
-                // event does not push a second popup. The retry runs without it.
-                Events.Events.ContentServerOfflineEvent -= ContentServerOffline;
                 PopupNavigation.Instance.PushAsync(awaitingContent, true);
 
             });

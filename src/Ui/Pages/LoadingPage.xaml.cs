@@ -63,7 +63,6 @@ namespace LandeTec.Ui.Pages
             if (!_offlineDialogVisible)
             {
                 _offlineDialogVisible = true;
-                _downloadThread.Abort();
                 _downloadThread = null;
                 // Clearing the states lets the retry rebuild them from a fresh list of application
                 // ids.
