@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using LandeTec.Database.Models;
@@ -6,7 +7,8 @@ using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>J2: activating with an access code fetches and saves the client's configuration and URLs.</summary>
+    /// <summary>J2: activating with an access code fetches and saves the client's configuration and URLs;
+    /// an empty or unknown code is refused with an alert; an offline server is waited for.</summary>
     public class J02_Activation : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture _server;
@@ -40,6 +42,47 @@ namespace LandeTec.Tests
                     Assert.Equal(_server.BaseUrl + "/soap", url.URL);
                 }
                 Assert.Contains("DEMO1", _server.Received("getClintVersion"));
+            }
+        }
+
+        [Fact]
+        public void EmptyCode_ShowsTheAlert_AndUnknownCode_TheActivationError()
+        {
+            using (var host = _server.StartHost())
+            {
+                host.WaitFor("(ClientKeyPage)");
+                host.Do("tap loadButton", "alert \"Access Code Exception\" \"The failed to load key []\"");
+                host.Send("answer Ok");
+
+                // The content server refuses a code no client has: the error alert, still on the access-code page.
+                host.Send("type keyEntry NOPE");
+                string screen = host.Do("enter keyEntry", "alert \"Activation Error\"");
+                Assert.Contains("(ClientKeyPage)", screen);
+                Assert.Contains("NOPE", _server.Received("getClintVersion"));
+            }
+        }
+
+        [Theory]
+        [InlineData(null)]       // offline from the start: the heartbeat fails
+        [InlineData("getURL")]   // offline once the loading page downloads the app's content
+        public void ServerOffline_ShowsTheWaitingDialog_ThenGoesOnWhenItIsBack(string after)
+        {
+            _server.Admin("offline?on=1" + (after == null ? "" : "&after=" + after));
+            try
+            {
+                using (var host = _server.StartHost("activation_code=DEMO1"))
+                {
+                    string waiting = host.WaitFor("(AwaitingContentDialog)");
+                    Assert.Single(Screens.Lines(waiting, "=== popup "));
+
+                    _server.Admin("offline?on=0");
+                    string login = host.WaitFor("(Page Login)", TimeSpan.FromSeconds(60));
+                    Assert.DoesNotContain("=== popup ", login);
+                }
+            }
+            finally
+            {
+                _server.Admin("offline?on=0");
             }
         }
     }
