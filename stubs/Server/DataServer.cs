@@ -48,6 +48,7 @@ namespace StandInServer
             state.Record("soap", new
             {
                 time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"),
+                path = ctx.Request.Path.Value,
                 method,
                 @params = prms,
                 session,
