@@ -1,0 +1,50 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using LandeTec.Database.Models;
+using SQLite;
+using Xunit;
+
+namespace LandeTec.Tests
+{
+    /// <summary>J3: the loading page downloads and stores an app's content (here again, from update:cleanupdate), then opens the app.</summary>
+    public class J03_ContentDownload : IClassFixture<ServerFixture>
+    {
+        private readonly ServerFixture _server;
+
+        public J03_ContentDownload(ServerFixture server)
+        {
+            _server = server;
+        }
+
+        [Fact]
+        public void CleanUpdate_DownloadsAndStoresTheContent_AndOpensTheApp()
+        {
+            using (var host = _server.StartHost("activation_code=JOBA1"))
+            {
+                host.WaitFor("(Page Login)");
+                host.Send("type txtUser ops");
+                host.Send("type txtPass ops1");
+                host.Do("tap Login", "(Page Main)");
+
+                // The loading page opens the app only once its progress reaches 100 (LoadingPage.UpdateLoading).
+                host.Do("tap btnCleanUpdate", "(LoadingPage)");
+                host.WaitFor("(Page Login)");
+                Assert.Equal(2, JsonDocument.Parse(_server.Received("sendCode")).RootElement.GetArrayLength());
+
+                using (var db = new SQLiteConnection(Path.Combine(host.Documents, "landetecdb.db3"), SQLiteOpenFlags.ReadOnly))
+                {
+                    Assert.Equal(new[] { "Icon", "logo" }, db.Table<ImagesTable>().ToList().Select(i => i.Name).OrderBy(n => n, StringComparer.Ordinal));
+                    Assert.Equal(15, db.Table<MetaDataTable>().Count(m => m.Name == "Ops"));
+                    Assert.Equal(new[] { "Login", "Main", "Servers", "Settings" },
+                        db.Table<AppsTable>().ToList().Where(a => a.APP_APPID == "101").Select(a => a.PageName).OrderBy(n => n, StringComparer.Ordinal));
+                    Assert.Equal("opsCheck", Assert.Single(db.Table<FormTemplatesTable>().ToList()).Name);
+                    Assert.Equal("txtCheck", Assert.Single(db.Table<FormTemplatesMetadataTable>().ToList()).Tag);
+                    Assert.Contains("Ops help", Assert.Single(db.Table<HTMLTable>().ToList()).Data);
+                    Assert.Equal("opsTitle", Assert.Single(db.Table<QuickModeTable>().ToList()).Name);
+                }
+            }
+        }
+    }
+}

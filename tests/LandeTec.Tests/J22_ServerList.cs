@@ -1,0 +1,65 @@
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using LandeTec.Database.Models;
+using SQLite;
+using Xunit;
+
+namespace LandeTec.Tests
+{
+    /// <summary>J22: the server list shows the stored data servers; choosing another makes it the data server and downloads the app again.</summary>
+    public class J22_ServerList : IClassFixture<ServerFixture>
+    {
+        private readonly ServerFixture _server;
+
+        public J22_ServerList(ServerFixture server)
+        {
+            _server = server;
+        }
+
+        [Fact]
+        public void ChoosingAnotherServer_MakesItTheDataServer_AndDownloadsAgain()
+        {
+            using (var host = _server.StartHost("activation_code=JOBA1"))
+            {
+                host.WaitFor("(Page Login)");
+                SignIn(host);
+
+                string servers = host.Do("tap btnServers", "list lstServers (2 rows)");
+                Assert.Contains($"  row 0: \"Local \" | \"{_server.BaseUrl}/soap \"", servers);
+                Assert.Contains($"  row 1: \"Backup \" | \"{_server.BaseUrl}/soap/backup \"", servers);
+
+                // The server in use: back to the last page, nothing downloaded.
+                host.Do("select lstServers 0", "(Page Main)");
+                Assert.Equal(1, Count("sendCode"));
+
+                host.Do("tap btnServers", "list lstServers (2 rows)");
+                host.Do("select lstServers 1", "(LoadingPage)");
+                host.WaitFor("(Page Login)");
+                Assert.Equal(2, Count("sendCode"));
+
+                SignIn(host);
+                using (var soap = JsonDocument.Parse(_server.Received("soap")))
+                {
+                    var last = soap.RootElement.EnumerateArray().Last();
+                    Assert.Equal("/soap/backup", last.GetProperty("path").GetString());
+                }
+                using (var db = new SQLiteConnection(Path.Combine(host.Documents, "landetecdb.db3"), SQLiteOpenFlags.ReadOnly))
+                {
+                    var settings = db.Table<SettingsTable>().ToList().ToDictionary(s => s.Name, s => s.Value);
+                    Assert.Equal("Backup", settings["urlname"]);
+                    Assert.Equal(_server.BaseUrl + "/soap/backup", settings["client_server"]);
+                }
+            }
+        }
+
+        private static void SignIn(HostSession host)
+        {
+            host.Send("type txtUser ops");
+            host.Send("type txtPass ops1");
+            host.Do("tap Login", "(Page Main)");
+        }
+
+        private int Count(string endpoint) => JsonDocument.Parse(_server.Received(endpoint)).RootElement.GetArrayLength();
+    }
+}
