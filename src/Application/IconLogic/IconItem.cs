@@ -14,7 +14,7 @@ namespace LandeTec.Application.IconLogic
 	/// </summary>
 	public class IconItem : VC_StackLayout
 	{
-		private VC_Label OnClickLabel;
+		private VC_Label OnClickLabel = new VC_Label();
 		public int Order { get; set; }
 		public string Code { get; set; }
 		public string ImageName { get; set; }
@@ -28,7 +28,7 @@ namespace LandeTec.Application.IconLogic
 		public string TextColor { get; set; }
 		public string IconBackgroundColor { get; set; }
 		public string IconBorderColor { get; set; }
-		public StackLayout Display { get; protected set; }
+		public StackLayout Display { get; protected set; } = new StackLayout();
 		public VC_Image IconImage { get; protected set; }
 		public VC_Label IconDescription { get; protected set; }
 
@@ -150,12 +150,15 @@ namespace LandeTec.Application.IconLogic
 				if (NotNullOrEmpty(SetPage))
 				{
 					currentPage.ContentApplication.setPage(SetPage);
+					currentPage.ContentApplication.RefreshPage(true);
 				}
 				else if (NotNullOrEmpty(SetPageMeta) && currentPage.PageLogic.ContainsKey(SetPageMeta))
 				{
 					currentPage.action(SetPageMeta);
 				}
 			};
+			// MakeIcon runs more than once on the same label: one tap, one handler.
+			OnClickLabel.GestureRecognizers.Clear();
 			OnClickLabel.GestureRecognizers.Add(tgr);
 			subGrid.Children.Add(OnClickLabel);
 			Display.Children.Add(subGrid);
