@@ -168,6 +168,13 @@ namespace StandInServer
                         (exact ? string.Equals(v, value, StringComparison.OrdinalIgnoreCase)
                                : v.Contains(value, StringComparison.OrdinalIgnoreCase))));
                 }
+                // "page": {"after", "size"}: the rows whose vOID is past that parameter's, size of them.
+                if (spec["page"] is JsonObject paging)
+                {
+                    long.TryParse(prms.GetValueOrDefault(DataFiles.Str(paging, "after"), ""), out var after);
+                    rows = rows.Where(r => long.TryParse(r.GetValueOrDefault("vOID", ""), out var id) && id > after)
+                        .Take(int.Parse(DataFiles.Str(paging, "size", "10")));
+                }
                 object content = rows.Select(r => RowElement(node, r)).ToList();
                 var root = DataFiles.Str(spec, "root");
                 if (root != "")
