@@ -152,7 +152,7 @@ namespace LandeTec.Ui.Dynamic
                             // caught, logged and shown to the user, and processing goes on.
                             if (urls.Length > 0)
                             {
-                                var url = urls[0];
+                                var url = Actions.decodeCommen(urls[0]);
                                 try
                                 {
                                     Xamarin.Forms.Device.OpenUri(new Uri(url));

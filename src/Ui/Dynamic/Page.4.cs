@@ -325,7 +325,7 @@ namespace LandeTec.Ui.Dynamic
             {
                 // new Uri throws on a malformed or relative string, and that is caught here along
                 // with open failures.
-                Device.OpenUri(new Uri(url));
+                Device.OpenUri(new Uri(Actions.decodeCommen(url)));
             }
             catch (Exception e)
             {
