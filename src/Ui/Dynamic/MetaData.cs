@@ -354,6 +354,11 @@ namespace LandeTec.Ui.Dynamic
             {
                 ListNode = new Pagination(ActionRoute.GetSubActions(ActionList["pagination"]));
             }
+            // A beacon view's look-up of the ids near each beacon (method, node, key, criteria, prams).
+            if (ActionList.ContainsKey("beaconsConfig"))
+            {
+                _estimoteData = new LandeTec.Beacons.Estimote.EstimoteData(this, ActionRoute.GetSubActions(ActionList, "beaconsConfig"));
+            }
 
 
             if (ActionList.ContainsKey("meta"))
