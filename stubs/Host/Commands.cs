@@ -6,6 +6,8 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using LandeTec.Models.Transfer;
 using Plugin.Connectivity;
 using Xamarin.Forms;
@@ -17,6 +19,9 @@ namespace LandeTec.Host
         public const string Help =
             "commands: type NAME TEXT | enter NAME | tap NAME | pick NAME INDEX | select NAME INDEX | check NAME [ROW] | " +
             "answer TEXT | online | offline | beacon [MAJOR MINOR ...] | close | wait SECONDS | quit";
+
+        /// <summary>The device's network while it is on line.</summary>
+        private static readonly IWebProxy DeviceNetwork = HttpClient.DefaultProxy;
 
         private readonly Renderer _renderer;
         private readonly MainLoop _loop;
@@ -56,9 +61,12 @@ namespace LandeTec.Host
                     break;
                 case "online":
                     CrossConnectivity.Current.IsConnected = true;
+                    HttpClient.DefaultProxy = DeviceNetwork;
                     break;
                 case "offline":
                     CrossConnectivity.Current.IsConnected = false;
+                    // The device's network is down: every request fails to connect (a proxy no one listens on).
+                    HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:9");
                     break;
                 case "answer":
                     error = _renderer.Answer(rest);

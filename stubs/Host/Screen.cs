@@ -356,8 +356,8 @@ namespace LandeTec.Host
                         text = Regex.Replace(text, "<[^>]*>", " ");
                         text = System.Net.WebUtility.HtmlDecode(text);
                         text = Regex.Replace(text, "\\s+", " ").Trim();
-                        if (text.Length > 160)
-                            text = text.Substring(0, 160) + "...";
+                        if (text.Length > 400)
+                            text = text.Substring(0, 400) + "...";
                         return Quote(text);
                     }
                 case UrlWebViewSource url:
