@@ -1,0 +1,36 @@
+using Xunit;
+
+namespace LandeTec.Tests
+{
+    /// <summary>J19: with client_estimote on, the device scans; beacons it reports are looked up (updateCache,
+    /// beaconsConfig) and the beacon view shows the residents near them.</summary>
+    public class J19_Beacons : IClassFixture<ServerFixture>
+    {
+        private readonly ServerFixture _server;
+
+        public J19_Beacons(ServerFixture server)
+        {
+            _server = server;
+        }
+
+        [Fact]
+        public void ReportedBeacons_AreLookedUp_AndShowTheirResidents()
+        {
+            using (var host = ExtrasSession.SignedIn(_server))
+            {
+                // isbeacon views show only while beacons are configured.
+                host.WaitFor("button btnWatch \"Watch residents nearby\"");
+                host.Send("tap btnWatch");
+
+                // Beacon 10/1 is hot spot "101" (Carol White); 99/9 is near no one.
+                string screen = host.Do("beacon 10 1 99 9", "label lblName \"Carol White\"");
+                Assert.DoesNotContain("not scanning", host.Output);
+                Assert.DoesNotContain("Dan Green", screen);
+
+                string soap = _server.Received("soap");
+                Assert.Contains("\"psHotSpot\":\"101\"", soap);
+                Assert.Contains("\"psHotSpot\":\"999\"", soap);
+            }
+        }
+    }
+}

@@ -1,0 +1,51 @@
+using Xunit;
+
+namespace LandeTec.Tests
+{
+    /// <summary>J20: update:senddiagostics posts the diagnostics; LoadCode posts the device information
+    /// (here from the Device page's btnLoad: onClick~LoadCode:txtKey).</summary>
+    public class J20_DiagnosticsAndDeviceInfo : IClassFixture<ServerFixture>
+    {
+        private readonly ServerFixture _server;
+
+        public J20_DiagnosticsAndDeviceInfo(ServerFixture server)
+        {
+            _server = server;
+        }
+
+        [Fact]
+        public void ContentServerReceivesDiagnosticsAndDeviceInfo_NotWhileItIsOffline()
+        {
+            using (var host = ExtrasSession.SignedIn(_server))
+            {
+                host.Do("tap btnSettings", "(Page Settings)");
+                host.Do("tap btnDiagnostics", "alert \"Sending\"");
+                string diagnostics = _server.Received("saveDiagnostics");
+                Assert.Contains("\"routing\":\"usersettings\"", diagnostics);
+                Assert.Contains("\"user\":\"demo\"", diagnostics);
+                Assert.Contains("\"key\":\"" + ExtrasSession.Code + "\"", diagnostics);
+                Assert.Contains("\"url\":\"" + _server.BaseUrl + "/soap\"", diagnostics);
+                Assert.Contains("\"apps\":\"[Extras,1]\"", diagnostics);
+                host.Send("answer Ok");
+
+                host.Do("tap btnBack", "(Page Main)");
+                host.Do("tap btnDevice", "(Page Device)");
+                host.Send("type txtKey " + ExtrasSession.Code);
+
+                // Content server offline: the key can't be loaded, nothing is sent.
+                _server.Admin("offline?on=1");
+                host.Do("tap btnLoad", "alert \"Key Error:\"");
+                _server.Admin("offline?on=0");
+                Assert.Equal("[]", _server.Received("saveDeviceInfo"));
+                host.Send("answer Ok");
+
+                // Back on line: the key is loaded again (the app re-installs) and the device information is sent.
+                host.Do("tap btnLoad", "(Page Login)", System.TimeSpan.FromSeconds(60));
+                string device = _server.Received("saveDeviceInfo");
+                Assert.Contains("\"APP_CODE\":\"" + ExtrasSession.Code + "\"", device);
+                Assert.Contains("\"platform\":\"Android\"", device);
+                Assert.Contains("\"DeviceType\":\"Phone\"", device);
+            }
+        }
+    }
+}
