@@ -48,7 +48,7 @@ namespace LandeTec.Application.FormFactory
         /// Keys are hotspot tags; the zoom, selection and scoring code all look hotspots up by
         /// these keys.
         /// </summary>
-        public Dictionary<string, AssessmentHotSpot> AssessmentHotStop { get; }
+        public Dictionary<string, AssessmentHotSpot> AssessmentHotStop { get; } = new Dictionary<string, AssessmentHotSpot>();
         public StackLayout OnClickview;
         private StackLayout _section;
 
