@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml;
-using Serilog;
 using Xamarin.Forms;
 using LandeTec.Application;
 using LandeTec.Application.ActionLogic;
@@ -77,6 +76,7 @@ namespace LandeTec.Ui.Dynamic
                     if (stackLayout != null)
                     {
                         var buttonSettings = ActionRoute.GetSubActions(ActionList, "setOnClick");
+                        var holder = new di { ph = this, buttonSettings = buttonSettings };
                         var innerLimisNode = "";
                         // The limit value and its inner value come from the button settings. They
                         // are used only by the "isLabel" layout, to show just the records whose
@@ -113,8 +113,8 @@ namespace LandeTec.Ui.Dynamic
                                 {
                                     var imgButton = new Controls.VC_Image();
                                     var tapImageRecognizer = new TapGestureRecognizer();
-                                    // Tap handler for the image. Its steps match the SingleTap
-                                    // handler below, so a change to one should be made to both.
+                                    // Tap handler for the image. Its steps match PageChanger, the
+                                    // SingleTap handler below, so a change to one should be made to both.
                                     tapImageRecognizer.Tapped += (s, e) =>
                                     {
                                         // Saved data goes to the current page unless "getPage"
@@ -277,115 +277,7 @@ namespace LandeTec.Ui.Dynamic
                                     imgButton.GestureRecognizers.Add(tapImageRecognizer);
                                     // The SingleTap handler repeats the tap handler above step for
                                     // step. Only the log call on a missing page differs.
-                                    imgButton.SingleTap += (s2, e2) =>
-                                    {
-                                        Page tempPage = page;
-                                        NodeID = nodeNum;
-                                        page.CopyToo(buttonSettings);
-                                        var key = "";
-                                        var value = "";
-                                        if (buttonSettings.ContainsKey("getPage"))
-                                        {
-                                            tempPage = page.ContentApplication.getPageL(buttonSettings["getPage"]);
-                                            if (tempPage == null)
-                                            {
-                                                Log.Error("Failed to find Page: {0}, Tag: {1}", buttonSettings["getPage"], Tag);
-                                            }
-                                        }
-                                        if (buttonSettings.ContainsKey("key"))
-                                        {
-                                            key = buttonSettings["key"];
-                                        }
-                                        else
-                                        {
-                                            Utilities.Log("No key is set for Tag: " + Tag + " on Page: " + page.Name);
-                                        }
-                                        if (buttonSettings.ContainsKey("value"))
-                                        {
-                                            if (nodes[nodeNum].ContainsKey(buttonSettings["value"]))
-                                            {
-                                                value = nodes[nodeNum][buttonSettings["value"]];
-                                            }
-                                        }
-                                        else
-                                        {
-                                            Utilities.Log(" No value set for Tag: " + Tag);
-                                        }
-                                        if (tempPage.SavedDataDispay.ContainsKey(key))
-                                        {
-                                            tempPage.SavedDataDispay[key] = nodes[nodeNum][buttonSettings["isImage"]];
-                                        }
-                                        else
-                                        {
-                                            var key2 = buttonSettings["isImage"];
-                                            var value2 = nodes[nodeNum][key2];
-                                            tempPage.SavedDataDispay.Add(key, value2);
-                                        }
-                                        tempPage.setSaveData(key, value);
-                                        setSaveData(nodeNum);
-                                        SetNodeDefalutsKeys(nodes[nodeNum]);
-                                        page.AddToHotList(ActionList, nodes[nodeNum], Tag);
-
-                                        if (buttonSettings.ContainsKey("update"))
-                                        {
-                                            var prams = ActionRoute.GetPrams(buttonSettings["update"]);
-                                            for (int paraCount = 0; paraCount < prams.Length; paraCount++)
-                                            {
-                                                if (GarnelorXamarinApplication.strEq(prams[paraCount], "tag", true))
-                                                {
-                                                    paraCount++;
-                                                    page.updateView(prams[paraCount]);
-                                                }
-                                            }
-                                        }
-                                        if (buttonSettings.ContainsKey("setPage"))
-                                        {
-                                            if ((GarnelorXamarinApplication.strEq(buttonSettings["setPage"], "logic", true)) && ActionList.ContainsKey("logic"))
-                                            {
-                                                var logicSub = ActionRoute.GetSubActions(ActionList, "logic");
-                                                if (logicSub.ContainsKey("node"))
-                                                {
-                                                    var go = ActionRoute.GetPrams(logicSub["node"])[0];
-                                                    if (go == "popupmenu")
-                                                    {
-                                                        value = page.popupMenuValue;
-                                                    }
-                                                    else if (page.SavedData.ContainsKey(value))
-                                                    {
-                                                        value = page.SavedData[value];
-                                                    }
-
-                                                    if (logicSub.ContainsKey("options"))
-                                                    {
-                                                        var prams = ActionRoute.GetPrams(logicSub["options"]);
-                                                        var options = new Dictionary<string, string>();
-                                                        if (prams.Length > 1)
-                                                        {
-                                                            for (int count = 0; count < prams.Length; count++)
-                                                            {
-                                                                options.Add(prams[count], prams[count + 1]);
-                                                                count++;
-                                                            }
-                                                        }
-                                                        if (options.ContainsKey(value))
-                                                        {
-                                                            if (page.PageLogic.ContainsKey(value))
-                                                            {
-                                                                page.PageLogic[value].Logic();
-                                                            }
-                                                        }
-                                                    }
-                                                }
-
-                                            }
-                                            else
-                                            {
-                                                page.ContentApplication.setPage(buttonSettings["setPage"]);
-                                            }
-                                            GarnelorXamarinApplication.Instance.RefreshPage(true);
-                                        }
-
-                                    };
+                                    imgButton.SingleTap += new PageChanger { nodeNum = nodeNum, pi = holder }.pageChangerClicked;
 
                                     // A record without the image field gets no tile and is only
                                     // logged. It also takes no grid cell, so the following tiles
@@ -479,223 +371,11 @@ namespace LandeTec.Ui.Dynamic
                                     var tapButtonRecognizer = new TapGestureRecognizer();
                                     // For text buttons, the display text saved under the key is
                                     // the record's "isText" field.
-                                    tapButtonRecognizer.Tapped += (s, e) =>
-                                    {
-                                        page.CopyToo(buttonSettings);
-                                        // The tap recognizer and the Clicked handler run the same
-                                        // steps. The difference is that only the tap path adds the
-                                        // record to the hot list, and neither path sets NodeID.
-                                        Page tempPage = page;
-                                        var key = "";
-                                        var value = "";
-
-                                        if (buttonSettings.ContainsKey("getPage"))
-                                        {
-                                            tempPage = page.ContentApplication.getPageL(buttonSettings["getPage"]);
-                                            if (tempPage == null)
-                                            {
-                                                Log.Error("Failed to find Page: {0} Tag: {1}", buttonSettings["getPage"], Tag);
-                                            }
-                                        }
-                                        if (buttonSettings.ContainsKey("key"))
-                                        {
-                                            key = buttonSettings["key"];
-                                        }
-                                        else
-                                        {
-                                            Utilities.Log("No key is set for Tag: " + Tag + " Page: " + page.Name);
-                                        }
-                                        if (buttonSettings.ContainsKey("value"))
-                                        {
-                                            if (nodes[nodeNum].ContainsKey(buttonSettings["value"]))
-                                            {
-                                                value = nodes[nodeNum][buttonSettings["value"]];
-                                            }
-                                        }
-                                        else
-                                        {
-                                            Utilities.Log("No value node set for Tag: " + Tag);
-                                        }
-                                        // The value is saved before the display text, both on the
-                                        // target page.
-                                        tempPage.setSaveData(key, value);
-                                        tempPage.setSaveDataDisplay(key, nodes[nodeNum][buttonSettings["isText"]]);
-                                        SetNodeDefalutsKeys(nodes[nodeNum]);
-                                        setSaveData(nodeNum);
-                                        page.AddToHotList(ActionList, nodes[nodeNum], Tag);
-                                        // "localPage" also writes the key, value and display text
-                                        // to this view's own page. This matters when "getPage"
-                                        // sent them to another page.
-                                        if (buttonSettings.ContainsKey("localPage"))
-                                        {
-                                            page.setSaveData(key, value);
-                                            page.setSaveDataDisplay(key, nodes[nodeNum][buttonSettings["isText"]]);
-                                        }
-                                        if (buttonSettings.ContainsKey("update"))
-                                        {
-                                            var prams = ActionRoute.GetPrams(buttonSettings["update"]);
-                                            for (int paraCount = 0; paraCount < prams.Length; paraCount++)
-                                            {
-                                                if (GarnelorXamarinApplication.strEq(prams[paraCount], "tag", true))
-                                                {
-                                                    paraCount++;
-                                                    page.updateView(prams[paraCount]);
-                                                }
-                                            }
-                                        }
-                                        if (buttonSettings.ContainsKey("setPage"))
-                                        {
-                                            if ((GarnelorXamarinApplication.strEq(buttonSettings["setPage"], "logic", true)) && ActionList.ContainsKey("logic"))
-                                            {
-                                                var logicSub = ActionRoute.GetSubActions(ActionList, "logic");
-                                                if (logicSub.ContainsKey("node"))
-                                                {
-                                                    var go = ActionRoute.GetPrams(logicSub["node"])[0];
-                                                    if (go == "popupmenu")
-                                                    {
-                                                        value = page.popupMenuValue;
-                                                    }
-                                                    else if (page.SavedData.ContainsKey(value))
-                                                    {
-                                                        value = page.SavedData[value];
-                                                    }
-
-                                                    if (logicSub.ContainsKey("options"))
-                                                    {
-                                                        var prams = ActionRoute.GetPrams(logicSub["options"]);
-                                                        var options = new Dictionary<string, string>();
-                                                        if (prams.Length > 1)
-                                                        {
-                                                            for (int count = 0; count < prams.Length; count++)
-                                                            {
-                                                                options.Add(prams[count], prams[count + 1]);
-                                                                count++;
-                                                            }
-                                                        }
-                                                        if (options.ContainsKey(value))
-                                                        {
-                                                            if (page.PageLogic.ContainsKey(value))
-                                                            {
-                                                                page.PageLogic[value].Logic();
-                                                            }
-                                                        }
-                                                    }
-                                                }
-
-                                            }
-                                            else
-                                            {
-                                                page.ContentApplication.setPage(buttonSettings["setPage"]);
-                                            }
-                                            GarnelorXamarinApplication.Instance.RefreshPage(true);
-                                        }
-                                    };
+                                    tapButtonRecognizer.Tapped += new ImageChanger { nodeNum = nodeNum, holder = holder }.saveImageChangerClicked;
                                     button.GestureRecognizers.Add(tapButtonRecognizer);
                                     // Clicked is wired as well as the tap recognizer. Both
                                     // handlers save, refresh and navigate in the same way.
-                                    button.Clicked += (s, e) =>
-                                    {
-                                        page.CopyToo(buttonSettings);
-                                        Page tempPage = page;
-                                        var key = "";
-                                        var value = "";
-
-                                        if (buttonSettings.ContainsKey("getPage"))
-                                        {
-                                            tempPage = page.ContentApplication.getPageL(buttonSettings["getPage"]);
-                                            if (tempPage == null)
-                                            {
-                                                Log.Error("Failed to find Page: {0} Tag: {1}", buttonSettings["getPage"], Tag);
-                                            }
-                                        }
-                                        if (buttonSettings.ContainsKey("key"))
-                                        {
-                                            key = buttonSettings["key"];
-                                        }
-                                        else
-                                        {
-                                            Utilities.Log("No key is set for Tag: " + Tag + " Page: " + page.Name);
-                                        }
-                                        if (buttonSettings.ContainsKey("value"))
-                                        {
-                                            if (nodes[nodeNum].ContainsKey(buttonSettings["value"]))
-                                            {
-                                                value = nodes[nodeNum][buttonSettings["value"]];
-                                            }
-                                        }
-                                        else
-                                        {
-                                            Utilities.Log("No value node set for Tag: " + Tag);
-                                        }
-                                        tempPage.setSaveData(key, value);
-                                        tempPage.setSaveDataDisplay(key, nodes[nodeNum][buttonSettings["isText"]]);
-                                        SetNodeDefalutsKeys(nodes[nodeNum]);
-                                        setSaveData(nodeNum);
-                                        if (buttonSettings.ContainsKey("localPage"))
-                                        {
-                                            page.setSaveData(key, value);
-                                            page.setSaveDataDisplay(key, nodes[nodeNum][buttonSettings["isText"]]);
-                                        }
-                                        if (buttonSettings.ContainsKey("update"))
-                                        {
-                                            var prams = ActionRoute.GetPrams(buttonSettings["update"]);
-                                            for (int paraCount = 0; paraCount < prams.Length; paraCount++)
-                                            {
-                                                if (GarnelorXamarinApplication.strEq(prams[paraCount], "tag", true))
-                                                {
-                                                    paraCount++;
-                                                    page.updateView(prams[paraCount]);
-                                                }
-                                            }
-                                        }
-                                        if (buttonSettings.ContainsKey("setPage"))
-                                        {
-                                            if ((GarnelorXamarinApplication.strEq(buttonSettings["setPage"], "logic", true)) && ActionList.ContainsKey("logic"))
-                                            {
-                                                var logicSub = ActionRoute.GetSubActions(ActionList, "logic");
-                                                if (logicSub.ContainsKey("node"))
-                                                {
-                                                    var go = ActionRoute.GetPrams(logicSub["node"])[0];
-                                                    if (go == "popupmenu")
-                                                    {
-                                                        value = page.popupMenuValue;
-                                                    }
-                                                    else if (page.SavedData.ContainsKey(value))
-                                                    {
-                                                        value = page.SavedData[value];
-                                                    }
-
-                                                    if (logicSub.ContainsKey("options"))
-                                                    {
-                                                        var prams = ActionRoute.GetPrams(logicSub["options"]);
-                                                        var options = new Dictionary<string, string>();
-                                                        if (prams.Length > 1)
-                                                        {
-                                                            for (int count = 0; count < prams.Length; count++)
-                                                            {
-                                                                options.Add(prams[count], prams[count + 1]);
-                                                                count++;
-                                                            }
-                                                        }
-                                                        if (options.ContainsKey(value))
-                                                        {
-                                                            if (page.PageLogic.ContainsKey(value))
-                                                            {
-                                                                page.PageLogic[value].Logic();
-                                                            }
-                                                        }
-                                                    }
-                                                }
-
-                                            }
-                                            else
-                                            {
-                                                page.ContentApplication.setPage(buttonSettings["setPage"]);
-                                            }
-                                            GarnelorXamarinApplication.Instance.RefreshPage(true);
-                                        }
-
-                                    };
+                                    button.Clicked += new ImageChanger { nodeNum = nodeNum, holder = holder }.pageChangerHistoryClicked;
                                     // The text is set again here before placement, and only
                                     // buttons whose record has the text field are placed.
                                     button.BorderWidth = 0;
@@ -742,105 +422,7 @@ namespace LandeTec.Ui.Dynamic
                                         // Whenever the view has a "logic" action, the logic path
                                         // is taken, and "setPage" is used as a page name only when
                                         // there is no "logic" action.
-                                        tapButtonRecognizer.Tapped += (s, e) =>
-                                        {
-                                            page.CopyToo(buttonSettings);
-                                            Page tempPage = page;
-                                            var key = "";
-                                            var value = "";
-                                            if (buttonSettings.ContainsKey("getPage"))
-                                            {
-                                                tempPage = page.ContentApplication.getPageL(buttonSettings["getPage"]);
-                                                if (tempPage == null)
-                                                {
-                                                    Utilities.Log("Failed to find Page: " + buttonSettings["getPage"] + " Tag: " + Tag);
-                                                }
-                                            }
-                                            if (buttonSettings.ContainsKey("key"))
-                                            {
-                                                key = buttonSettings["key"];
-                                            }
-                                            else
-                                            {
-                                                Utilities.Log("No key is set for Tag: " + Tag + " Page: " + page.Name);
-                                            }
-                                            if (buttonSettings.ContainsKey("value"))
-                                            {
-                                                if (nodes[nodeNum].ContainsKey(buttonSettings["value"]))
-                                                {
-                                                    value = nodes[nodeNum][buttonSettings["value"]];
-                                                }
-                                            }
-                                            else
-                                            {
-                                                Utilities.Log("No value node set for Tag: " + Tag);
-                                            }
-                                            tempPage.setSaveData(key, value);
-                                            tempPage.setSaveDataDisplay(key, nodes[nodeNum][buttonSettings["isLabel"]]);
-                                            SetNodeDefalutsKeys(nodes[nodeNum]);
-                                            if (buttonSettings.ContainsKey("localPage"))
-                                            {
-                                                page.setSaveData(key, value);
-                                                page.setSaveDataDisplay(key, nodes[nodeNum][buttonSettings["isLabel"]]);
-                                            }
-                                            setSaveData(nodeNum);
-                                            if (buttonSettings.ContainsKey("update"))
-                                            {
-                                                var prams = ActionRoute.GetPrams(buttonSettings["update"]);
-                                                for (int paraCount = 0; paraCount < prams.Length; paraCount++)
-                                                {
-                                                    if (GarnelorXamarinApplication.strEq(prams[paraCount], "tag", true))
-                                                    {
-                                                        paraCount++;
-                                                        page.updateView(prams[paraCount]);
-                                                    }
-                                                }
-                                            }
-                                            if (buttonSettings.ContainsKey("setPage"))
-                                            {
-                                                if (ActionList.ContainsKey("logic"))
-                                                {
-                                                    var logicSub = ActionRoute.GetSubActions(ActionList, "logic");
-                                                    if (logicSub.ContainsKey("node"))
-                                                    {
-                                                        // The logic key is the record's field named by the
-                                                        // logic "node" setting. If the record lacks that
-                                                        // field, the setting text itself is used.
-                                                        var key2 = nodes[nodeNum].ContainsKey(logicSub["node"]) ? nodes[nodeNum][logicSub["node"]] : logicSub["node"];
-                                                        if (logicSub.ContainsKey("options"))
-                                                        {
-                                                            var prams = ActionRoute.GetPrams(logicSub["options"]);
-                                                            var options = new Dictionary<string, string>();
-                                                            if (prams.Length > 1)
-                                                            {
-                                                                for (int count = 0; count < prams.Length; count++)
-                                                                {
-                                                                    options.Add(prams[count], prams[count + 1]);
-                                                                    count++;
-                                                                }
-                                                            }
-                                                            // Page logic runs only when the logic key is an
-                                                            // option and the stored value names a page logic
-                                                            // entry. Otherwise the page named by that key's
-                                                            // option is opened.
-                                                            if (options.ContainsKey(key2) && page.PageLogic.ContainsKey(value))
-                                                            {
-                                                                page.PageLogic[value].Logic();
-                                                            }
-                                                            else
-                                                            {
-                                                                page.ContentApplication.setPage(options[key2]);
-                                                            }
-                                                        }
-                                                    }
-                                                }
-                                                else
-                                                {
-                                                    page.ContentApplication.setPage(buttonSettings["setPage"]);
-                                                }
-                                                GarnelorXamarinApplication.Instance.RefreshPage(true);
-                                            }
-                                        };
+                                        tapButtonRecognizer.Tapped += new SetTextCommand { nodeNum = nodeNum, holder = holder }.logic;
                                         button.GestureRecognizers.Add(tapButtonRecognizer);
 
                                         // Records missing the label field are logged and get no
