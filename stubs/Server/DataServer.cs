@@ -76,7 +76,12 @@ namespace StandInServer
                 {
                     foreach (var (name, spec) in methods)
                         if (spec is JsonObject o)
+                        {
+                            // A reply "@path" is that file's text, relative to the client's folder.
+                            if (DataFiles.Str(o, "reply").StartsWith('@'))
+                                o["reply"] = DataFiles.Text(c.Dir, o, "reply");
                             rules.Methods.TryAdd(name, o);
+                        }
                 }
                 if (c.Soap["tables"] is JsonObject tables)
                 {
@@ -175,7 +180,9 @@ namespace StandInServer
                 return Reply(session, new XElement(Ns + method + "Response", content));
             }
 
-            return Reply(session, new XElement(Ns + method + "Response", DataFiles.Str(spec, "reply", "ok")));
+            // A reply that is XML goes in as its elements (e.g. nested question data).
+            var reply = DataFiles.Str(spec, "reply", "ok");
+            return Reply(session, new XElement(Ns + method + "Response", reply.TrimStart().StartsWith('<') ? XElement.Parse(reply) : reply));
         }
 
         /// <summary>A stored field's value: "$user" (the session's user), "$now", "$date", "$time", a
