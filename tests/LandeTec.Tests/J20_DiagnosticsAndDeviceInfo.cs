@@ -32,19 +32,27 @@ namespace LandeTec.Tests
                 host.Do("tap btnDevice", "(Page Device)");
                 host.Send("type txtKey " + ExtrasSession.Code);
 
-                // Content server offline: the key can't be loaded, nothing is sent.
-                _server.Admin("offline?on=1");
-                host.Do("tap btnLoad", "alert \"Key Error:\"");
-                _server.Admin("offline?on=0");
-                Assert.Equal("[]", _server.Received("saveDeviceInfo"));
-                host.Send("answer Ok");
-
-                // Back on line: the key is loaded again (the app re-installs) and the device information is sent.
+                // The key is loaded again (the app re-installs) and the device information is sent.
                 host.Do("tap btnLoad", "(Page Login)", System.TimeSpan.FromSeconds(60));
                 string device = _server.Received("saveDeviceInfo");
                 Assert.Contains("\"APP_CODE\":\"" + ExtrasSession.Code + "\"", device);
                 Assert.Contains("\"platform\":\"Android\"", device);
                 Assert.Contains("\"DeviceType\":\"Phone\"", device);
+
+                // Content server offline: the key can't be loaded, nothing more is sent.
+                ExtrasSession.SignIn(host);
+                host.Do("tap btnDevice", "(Page Device)");
+                host.Send("type txtKey " + ExtrasSession.Code);
+                _server.Admin("offline?on=1");
+                try
+                {
+                    host.Do("tap btnLoad", "alert \"Key Error:\"");
+                }
+                finally
+                {
+                    _server.Admin("offline?on=0");
+                }
+                Assert.Equal(device, _server.Received("saveDeviceInfo"));
             }
         }
     }
