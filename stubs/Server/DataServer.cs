@@ -77,7 +77,12 @@ namespace StandInServer
                 {
                     foreach (var (name, spec) in methods)
                         if (spec is JsonObject o)
+                        {
+                            // A reply "@path" is that file's text, relative to the client's folder.
+                            if (DataFiles.Str(o, "reply").StartsWith('@'))
+                                o["reply"] = DataFiles.Text(c.Dir, o, "reply");
                             rules.Methods.TryAdd(name, o);
+                        }
                 }
                 if (c.Soap["tables"] is JsonObject tables)
                 {
@@ -169,6 +174,13 @@ namespace StandInServer
                         (exact ? string.Equals(v, value, StringComparison.OrdinalIgnoreCase)
                                : v.Contains(value, StringComparison.OrdinalIgnoreCase))));
                 }
+                // "page": {"after", "size"}: the rows whose vOID is past that parameter's, size of them.
+                if (spec["page"] is JsonObject paging)
+                {
+                    long.TryParse(prms.GetValueOrDefault(DataFiles.Str(paging, "after"), ""), out var after);
+                    rows = rows.Where(r => long.TryParse(r.GetValueOrDefault("vOID", ""), out var id) && id > after)
+                        .Take(int.Parse(DataFiles.Str(paging, "size", "10")));
+                }
                 object content = rows.Select(r => RowElement(node, r)).ToList();
                 var root = DataFiles.Str(spec, "root");
                 if (root != "")
@@ -176,7 +188,9 @@ namespace StandInServer
                 return Reply(session, new XElement(Ns + method + "Response", content));
             }
 
-            return Reply(session, new XElement(Ns + method + "Response", DataFiles.Str(spec, "reply", "ok")));
+            // A reply that is XML goes in as its elements (e.g. nested question data).
+            var reply = DataFiles.Str(spec, "reply", "ok");
+            return Reply(session, new XElement(Ns + method + "Response", reply.TrimStart().StartsWith('<') ? XElement.Parse(reply) : reply));
         }
 
         /// <summary>A stored field's value: "$user" (the session's user), "$now", "$date", "$time", a
