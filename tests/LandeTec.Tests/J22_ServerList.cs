@@ -25,16 +25,16 @@ namespace LandeTec.Tests
                 host.WaitFor("(Page Login)");
                 SignIn(host);
 
-                string servers = host.Do("tap btnServers", "list lstServers (2 rows)");
+                string servers = host.Do("tap btnServers", "list VC_ListView (2 rows)");
                 Assert.Contains($"  row 0: \"Local \" | \"{_server.BaseUrl}/soap \"", servers);
                 Assert.Contains($"  row 1: \"Backup \" | \"{_server.BaseUrl}/soap/backup \"", servers);
 
                 // The server in use: back to the last page, nothing downloaded.
-                host.Do("select lstServers 0", "(Page Main)");
+                host.Do("select VC_ListView 0", "(Page Main)");
                 Assert.Equal(1, Count("sendCode"));
 
-                host.Do("tap btnServers", "list lstServers (2 rows)");
-                host.Do("select lstServers 1", "(LoadingPage)");
+                host.Do("tap btnServers", "list VC_ListView (2 rows)");
+                host.Do("select VC_ListView 1", "(LoadingPage)");
                 host.WaitFor("(Page Login)");
                 Assert.Equal(2, Count("sendCode"));
 
