@@ -23,9 +23,12 @@ namespace LandeTec.Tests
             using (var host = _server.StartHost("activation_code=JOBA1"))
             {
                 host.WaitFor("(Page Login)");
+                // Activation took the server marked default (isDefult "1"), not the first listed.
+                Assert.Equal(("Local", _server.BaseUrl + "/soap"), (Setting(host, "urlname"), Setting(host, "client_server")));
                 SignIn(host);
 
                 string servers = host.Do("tap btnServers", "list VC_ListView (2 rows)");
+                // Listed by name, descending.
                 Assert.Contains($"  row 0: \"Local \" | \"{_server.BaseUrl}/soap \"", servers);
                 Assert.Contains($"  row 1: \"Backup \" | \"{_server.BaseUrl}/soap/backup \"", servers);
 
@@ -44,13 +47,14 @@ namespace LandeTec.Tests
                     var last = soap.RootElement.EnumerateArray().Last();
                     Assert.Equal("/soap/backup", last.GetProperty("path").GetString());
                 }
-                using (var db = new SQLiteConnection(Path.Combine(host.Documents, "landetecdb.db3"), SQLiteOpenFlags.ReadOnly))
-                {
-                    var settings = db.Table<SettingsTable>().ToList().ToDictionary(s => s.Name, s => s.Value);
-                    Assert.Equal("Backup", settings["urlname"]);
-                    Assert.Equal(_server.BaseUrl + "/soap/backup", settings["client_server"]);
-                }
+                Assert.Equal(("Backup", _server.BaseUrl + "/soap/backup"), (Setting(host, "urlname"), Setting(host, "client_server")));
             }
+        }
+
+        private static string Setting(HostSession host, string name)
+        {
+            using (var db = new SQLiteConnection(Path.Combine(host.Documents, "landetecdb.db3"), SQLiteOpenFlags.ReadOnly))
+                return db.Table<SettingsTable>().Where(s => s.Name == name).First().Value;
         }
 
         private static void SignIn(HostSession host)
