@@ -21,6 +21,7 @@ namespace LandeTec.Tests
         [Fact]
         public void CleanUpdate_DownloadsAndStoresTheContent_AndOpensTheApp()
         {
+            _server.Admin("reset");
             using (var host = _server.StartHost("activation_code=JOBA1"))
             {
                 host.WaitFor("(Page Login)");
@@ -43,6 +44,33 @@ namespace LandeTec.Tests
                     Assert.Equal("txtCheck", Assert.Single(db.Table<FormTemplatesMetadataTable>().ToList()).Tag);
                     Assert.Contains("Ops help", Assert.Single(db.Table<HTMLTable>().ToList()).Data);
                     Assert.Equal("opsTitle", Assert.Single(db.Table<QuickModeTable>().ToList()).Name);
+                }
+            }
+        }
+
+        [Fact]
+        public void FrameworkVersionChange_DownloadsAgainAtTheStart()
+        {
+            // The start compares the saved framework version on the home path, so a client with several
+            // apps (JobB's: Home, Care, Tasks). An older saved version stands for an app update.
+            _server.Admin("reset");
+            using (var host = _server.StartHost("activation_code=JOBB1"))
+            {
+                host.WaitFor("(Page Apps)");
+                Assert.Equal(0, host.Quit());
+                int downloads = JsonDocument.Parse(_server.Received("sendCode")).RootElement.GetArrayLength();
+                string db = Path.Combine(host.Documents, "landetecdb.db3");
+                using (var conn = new SQLiteConnection(db))
+                    conn.Execute("UPDATE SettingsTable SET Value = '0.9' WHERE Name = 'savedVersion'");
+
+                using (var again = HostSession.Start(host.Home, _server.ContentServerUrl))
+                {
+                    again.WaitFor("(LoadingPage)");
+                    again.WaitFor("(Page Apps)");
+                    Assert.Equal(2 * downloads, JsonDocument.Parse(_server.Received("sendCode")).RootElement.GetArrayLength());
+                    using (var conn = new SQLiteConnection(db, SQLiteOpenFlags.ReadOnly))
+                        Assert.Equal(typeof(GarnelorXamarinApplication).Assembly.GetName().Version.ToString(),
+                            conn.Table<SettingsTable>().Where(x => x.Name == "savedVersion").First().Value);
                 }
             }
         }
