@@ -724,8 +724,8 @@ namespace LandeTec.Utilities
                 // webServiceProg is read as pairs of parameter name and source token. The
                 // exception is "method", which is followed by the SOAP method name. When the
                 // source is "photonode", "namenode" or "datenode", that parameter is refilled for
-                // each photo below, and its first value is looked up in SavedData under that same
-                // token. For example "method M p photonode n namenode" sends each photo with p set
+                // each photo below (until then it holds the token itself). For example
+                // "method M p photonode n namenode" sends each photo with p set
                 // to its base64 and n to its name.
                 for (int i = 0; i < webServiceProg.Length; i++)
                 {
@@ -736,17 +736,17 @@ namespace LandeTec.Utilities
                     else if (string.Compare(webServiceProg[1 + i], "photonode", true) == 0)
                     {
                         pName = webServiceProg[i];
-                        StextoPass.Add(webServiceProg[i], pg.SavedData[webServiceProg[++i]]);
+                        StextoPass.Add(webServiceProg[i], webServiceProg[++i]);
                     }
                     else if (string.Compare(webServiceProg[1 + i], "namenode", true) == 0)
                     {
                         nName = webServiceProg[i];
-                        StextoPass.Add(webServiceProg[i], pg.SavedData[webServiceProg[++i]]);
+                        StextoPass.Add(webServiceProg[i], webServiceProg[++i]);
                     }
                     else if (string.Compare(webServiceProg[1 + i], "datenode", true) == 0)
                     {
                         dName = webServiceProg[i];
-                        StextoPass.Add(webServiceProg[i], pg.SavedData[webServiceProg[++i]]);
+                        StextoPass.Add(webServiceProg[i], webServiceProg[++i]);
                     }
                     else
                     {

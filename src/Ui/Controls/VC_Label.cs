@@ -10,7 +10,7 @@ namespace LandeTec.Ui.Controls
     {
         public string name { get; set; }
         public string DefaultText { get; set; }
-        public string DefaultColor { get; set; }
+        public string DefaultColor { get; set; } = "";
         public string UpdateTextColor { get; set; } = "";
         public bool HideEmpty { get; set; }
     }

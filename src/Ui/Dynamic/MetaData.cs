@@ -614,6 +614,13 @@ namespace LandeTec.Ui.Dynamic
 
                 }
             }
+            // A picker whose onClick keeps its value (saveValue, Page.OnPickerClicked) shows the
+            // value kept last again.
+            Dictionary<string, string> clicks = ActionList.ContainsKey("onClick") ? ActionRoute.GetSubActions(ActionList, "onClick") : new Dictionary<string, string>();
+            if (clicks.ContainsKey("saveValue"))
+            {
+                setDropDown(DatabaseHelper.Instance.getLastInput($"{Settings.AppID}", page.Name, ActionRoute.GetPrams(clicks["saveValue"])[0]));
+            }
             // The view is hidden and disabled when no nodes were loaded, and shown again once
             // there are some.
             if (ActionList.ContainsKey("hideNoNodes"))

@@ -32,6 +32,12 @@ namespace LandeTec.Ui.Dynamic
                     PageLogic.Add(meta.Tag, meta);
                 }
             }
+            // The values saveKey kept for this page and user (SaveKeyData) come back.
+            foreach (LandeTec.Database.Models.PageSaveDataTableV2 row in helper.getPageSaveData($"{Settings.AppID}", name))
+            {
+                setSaveData(row.Key, row.Data);
+                setSaveDataDisplay(row.Key, row.Display);
+            }
             SizeChanged += PageSizeChanged;
         }
 
