@@ -1,0 +1,61 @@
+using Xunit;
+
+namespace LandeTec.Tests
+{
+    /// <summary>J10: saved page values (save, picker saveValue, saveKey, saveXML) come back into the views and the sent data, also after a restart.</summary>
+    public class J10_SavePageData : IClassFixture<ServerFixture>
+    {
+        private readonly ServerFixture _server;
+
+        public J10_SavePageData(ServerFixture server)
+        {
+            _server = server;
+        }
+
+        [Fact]
+        public void SavedValuesComeBack_InTheViewsAndTheSentData()
+        {
+            using (var first = _server.StartHost("activation_code=JOBC1"))
+            {
+                SignIn(first);
+                // Visit's picker: onClick~save:mood and saveValue; VisitDone's label: update~getSaveDispay of Visit's mood.
+                first.Do("tap btnVisit", "[Happy | Calm | Upset]");
+                first.Send("type txtName Mrs Smith");
+                first.Send("pick pkMood 1");
+                first.Do("tap btnSend", "label lblMood \"C\"");
+                Assert.Equal("C", SoapCalls.WaitFor(_server, "saveVisit")["psMood"]);
+                first.Do("tap btnBack", "(Page Visit)");
+                first.Do("tap btnBack", "(Page Main)");
+
+                // Care: no task chosen yet, so the label (still its default text) and the empty need are left out of the XML.
+                first.Do("tap btnCare", "row 1: \"Medication \"");
+                first.Do("tap btnSendCare", "(Page Care)");
+                Assert.Equal("<care></care>", SoapCalls.WaitFor(_server, "saveCare")["psCareXML"]);
+                // A task chosen: setOnClick~key:task:saveKey:task keeps it for the page.
+                first.Do("select lstTasks 1", "label lblTask \"Medication \"");
+                Assert.Equal(0, first.Quit());
+
+                // Started again on the same files: the kept values are shown and sent again.
+                using (var again = HostSession.Start(first.Home, _server.ContentServerUrl))
+                {
+                    SignIn(again);
+                    again.Do("tap btnVisit", "picker pkMood \"Mood\" [Happy | Calm | Upset] = \"Calm\"");
+                    again.Do("tap btnBack", "(Page Main)");
+                    again.Do("tap btnCare", "label lblTask \"Medication \"");
+                    again.Send("type txtNeed Stairs");
+                    again.Do("tap btnSendCare", "(Page Care)");
+                    Assert.Equal("<care><lblTask>T2</lblTask><txtNeed>Stairs</txtNeed></care>",
+                        SoapCalls.WaitFor(_server, "saveCare", p => p["psCareXML"].Contains("Stairs"))["psCareXML"]);
+                }
+            }
+        }
+
+        private static void SignIn(HostSession host)
+        {
+            host.WaitFor("(Page Login)");
+            host.Send("type txtUser clerk");
+            host.Send("type txtPass clerk1");
+            host.Do("tap Login", "(Page Main)");
+        }
+    }
+}

@@ -1,0 +1,77 @@
+using System;
+using System.Linq;
+using LandeTec.Utilities;
+using Xunit;
+
+namespace LandeTec.Tests
+{
+    /// <summary>J15: the stand-in camera's picture is shown, listed and sent (base64) to the data server.</summary>
+    public class J15_Photos : IClassFixture<ServerFixture>
+    {
+        private static readonly byte[] PngSignature = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A };
+
+        private readonly ServerFixture _server;
+
+        public J15_Photos(ServerFixture server)
+        {
+            _server = server;
+        }
+
+        [Fact]
+        public void TakenPhotoIsListedShownAndSent_AndANamelessPhotoIsRefused()
+        {
+            using (var host = _server.StartHost("activation_code=JOBC1"))
+            {
+                host.WaitFor("(Page Login)");
+                host.Send("type txtUser clerk");
+                host.Send("type txtPass clerk1");
+                host.Do("tap Login", "(Page Main)");
+                host.Do("tap btnPhotos", "(Page Photos)");
+
+                // photo:update,imgPhoto,takephoto: the picture is shown.
+                host.Do("tap btnTake", "image imgPhoto (stream)");
+                // savetolist with config nametag,txtCaption: no caption, no entry.
+                host.Do("tap btnKeep", "alert \"Error:\" \"Please provide a Name for this correspondent\"");
+                host.Do("answer Ok", "list lstPhotos (0 rows)");
+
+                host.Send("type txtCaption Garden");
+                string kept = host.Do("tap btnKeep", "alert \"Photo\" \"Photo added\"");
+                Assert.Contains("row 0: \"Garden ", kept);
+                Assert.Contains("image imgPhoto (none)", kept);   // config clear,imgPhoto
+                host.Do("answer Ok", "(Page Photos)");
+
+                // sendex with &photo sends the last picture; sendPhoto sends every listed one.
+                host.Do("tap btnSendLast", "(Page Photos)");
+                byte[] last = Convert.FromBase64String(SoapCalls.WaitFor(_server, "savePhoto", p => p["psName"] == "Garden")["psPhoto"]);
+                Assert.Equal(PngSignature, last.Take(8));
+                host.Do("tap btnUpload", "(Page Photos)");
+                var sent = SoapCalls.WaitFor(_server, "savePhoto", p => p["psName"] == "Garden", count: 2);
+                Assert.Equal(last, Convert.FromBase64String(sent["psPhoto"]));
+
+                host.Do("select lstPhotos 0", "(Page Photos)");
+                host.Do("tap btnDelete", "list lstPhotos (0 rows)");
+            }
+        }
+
+        [Theory]
+        // Rows keep the collection's order; removing one renumbers the rest (their localId is what delete reads back).
+        [InlineData(new[] { "a", "b", "c" }, 1, "0:a,1:c")]
+        [InlineData(new[] { "a", "b" }, 0, "0:b")]
+        // An id not in the collection removes nothing.
+        [InlineData(new[] { "a" }, 5, "0:a")]
+        public void PhotoRows_AreNumberedInOrder_AndRenumberedAfterADelete(string[] names, int delete, string expected)
+        {
+            var manager = new PhotoManager();
+            var list = new PhotoList();
+            foreach (string name in names)
+                list.AddPhoto = new PhotoEntry { Name = name, String64 = "AA==" };
+            manager.Photos.Add(PhotoManager.DEFAULT, list);
+
+            manager.RemovePhoto(delete);
+
+            var rows = manager.PhotoListToNode(new[] { "attid", PhotoManager.DEFAULT });
+            Assert.Equal(expected, string.Join(",", rows.Values.Select(r => r["localId"] + ":" + r["name"])));
+            Assert.All(rows.Values, r => Assert.Equal("AA==", r["photo"]));
+        }
+    }
+}
