@@ -1446,7 +1446,7 @@ namespace LandeTec.Database
             var timeStamp = GetTimestamp();
             data = data.Replace("'", "&quot;");
 
-            var sqlStr = "INSERT INTO [StoredAssessmentTable] ( [appId],[Method], [Prams],[Void],[Name],[Data],[HasSent],[Date],[User]) VALUES (" +
+            var sqlStr = "INSERT INTO [StoredAssessmentTable] ( [APP_APPID],[Method], [Prams],[Void],[Name],[Data],[HasSent],[Date],[User]) VALUES (" +
                          "?,?,?,?,?,?,0,'" +
                          timeStamp + "'," +
                          Settings.USER_id + ");";

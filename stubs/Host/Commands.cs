@@ -20,8 +20,8 @@ namespace LandeTec.Host
             "commands: type NAME TEXT | enter NAME | tap NAME | pick NAME INDEX | select NAME INDEX | check NAME [ROW] | " +
             "answer TEXT | online | offline | beacon [MAJOR MINOR ...] | close | wait SECONDS | quit";
 
-        /// <summary>The device's network while it is on line.</summary>
-        private static readonly IWebProxy DeviceNetwork = HttpClient.DefaultProxy;
+        /// <summary>The device's network while it is on line (taken when the host starts, before any "offline").</summary>
+        private readonly IWebProxy DeviceNetwork = HttpClient.DefaultProxy;
 
         private readonly Renderer _renderer;
         private readonly MainLoop _loop;

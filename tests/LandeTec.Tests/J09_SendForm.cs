@@ -2,7 +2,8 @@ using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>J9: a filled-in form reaches the data server (send, sendex with xmlBuilder); the reply picks the next page.</summary>
+    /// <summary>J9: a filled-in form reaches the data server (send, sendex with xmlBuilder, submiteform); the reply or
+    /// setPageForm picks the next page; missing mandatory answers are listed instead.</summary>
     public class J09_SendForm : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture _server;
@@ -13,7 +14,7 @@ namespace LandeTec.Tests
         }
 
         [Fact]
-        public void EnteredValuesAreSent_AndAMissingNameIsReported()
+        public void EnteredValuesAreSent_AndMissingOnesAreReported()
         {
             using (var host = _server.StartHost("activation_code=JOBC1"))
             {
@@ -44,6 +45,26 @@ namespace LandeTec.Tests
                 var xml = SoapCalls.WaitFor(_server, "saveVisitXml");
                 Assert.Equal("<visit><psName>Mrs Smith</psName><psRoom>12</psRoom><psMood>C</psMood></visit>", xml["psVisitXML"]);
                 Assert.False(xml.ContainsKey("psName"));
+
+                // The review form: submiteform lists the missing mandatory answers and sends nothing;
+                // submiteIncompletform sends what there is; a complete form is sent and setPageForm follows.
+                host.Do("tap btnBack", "(Page Visit)");
+                host.Do("tap btnBack", "(Page Main)");
+                host.Do("tap btnReview", "picker RATING \"How was the visit?\" [  | Good | Poor] = none");
+                host.Do("tap btnSubmit", "alert \"The following mandatory fields need to be completed\" \"* How was the visit?\\n\\n* Notes\\n\\n\"");
+                host.Do("answer OK", "(Page Review)");
+                Assert.Empty(SoapCalls.Of(_server, "saveReview"));
+                host.Send("tap btnDraft");
+                Assert.Equal("<answers></answers>", SoapCalls.WaitFor(_server, "saveReview", p => p["psDate"] == "draft")["psAssessmentXML"]);
+                host.Send("pick RATING 1");
+                host.Send("type VC_Editor Nice");
+                host.Do("tap btnSubmit", "(Page VisitDone)");
+                var review = SoapCalls.WaitFor(_server, "saveReview", p => p["psDate"] != "draft");
+                Assert.Matches(@"^\d\d/\d\d/\d{4}$", review["psDate"]);
+                Assert.Equal(
+                    "<answers><answer><questionCode>RATING</questionCode><oid>Q-RATING</oid><answerType>CComboBox</answerType><answerNum>1</answerNum><code>GOOD</code><answerDescription>Good</answerDescription></answer>" +
+                    "<answer><questionCode>NOTE</questionCode><oid>Q-NOTE</oid><answerType>CTextBox</answerType><answerNum>1</answerNum><code></code><answerDescription>Nice</answerDescription></answer></answers>",
+                    review["psAssessmentXML"]);
             }
         }
     }

@@ -2,7 +2,8 @@ using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>J10: saved page values (save, picker saveValue, saveKey, saveXML) come back into the views and the sent data, also after a restart.</summary>
+    /// <summary>J10: saved page values (save, picker saveValue, saveKey, saveXML, a stored assessment through loadStored
+    /// and loadDB) come back into the views and the sent data, also after a restart.</summary>
     public class J10_SavePageData : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture _server;
@@ -33,6 +34,24 @@ namespace LandeTec.Tests
                 Assert.Equal("<care></care>", SoapCalls.WaitFor(_server, "saveCare")["psCareXML"]);
                 // A task chosen: setOnClick~key:task:saveKey:task keeps it for the page.
                 first.Do("select lstTasks 1", "label lblTask \"Medication \"");
+                first.Do("tap btnBack", "(Page Main)");
+
+                // A review submitted off line is stored; the Reviews list adds it (loadStored), and
+                // opening it puts its answers back in the form (loadDB), which then sends them.
+                first.Do("tap btnReview", "picker RATING");
+                first.Send("pick RATING 2");
+                first.Send("type VC_Editor Too short");
+                first.Send("offline");
+                first.Do("tap btnSubmit", "(Page VisitDone)");
+                first.Send("online");
+                first.Do("tap btnBack", "(Page Visit)");
+                first.Do("tap btnBack", "(Page Main)");
+                first.Do("tap btnDrafts", "row 0: \"Visit review\"");
+                string draft = first.Do("select lstDrafts 0", "(Page DraftView)");
+                Assert.Contains("picker RATING \"How was the visit?\" [  | Good | Poor] = \"Poor\"", draft);
+                Assert.Contains("editor VC_Editor \"Too short\"", draft);
+                first.Do("tap btnSubmit", "(Page Drafts)");
+                Assert.Contains("<answerDescription>Too short</answerDescription>", SoapCalls.WaitFor(_server, "saveReview")["psAssessmentXML"]);
                 Assert.Equal(0, first.Quit());
 
                 // Started again on the same files: the kept values are shown and sent again.

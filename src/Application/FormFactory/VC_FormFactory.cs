@@ -141,6 +141,9 @@ namespace LandeTec.Application.FormFactory
                     continue;
                 }
                 Details[key] = value;
+                // As setupView does: the title names an assessment stored off line.
+                if (key == "title")
+                    AssessmentTitle = value;
             }
         }
 
