@@ -2,7 +2,7 @@ using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>J10: saved page values (save, picker saveValue, saveKey, saveXML, a stored assessment through loadStored
+    /// <summary>J10: saved page values (save, picker saveValue, saveKey, saveAllChecks, saveXML, a stored assessment through loadStored
     /// and loadDB) come back into the views and the sent data, also after a restart.</summary>
     public class J10_SavePageData : IClassFixture<ServerFixture>
     {
@@ -34,6 +34,10 @@ namespace LandeTec.Tests
                 Assert.Equal("<care></care>", SoapCalls.WaitFor(_server, "saveCare")["psCareXML"]);
                 // A task chosen: setOnClick~key:task:saveKey:task keeps it for the page.
                 first.Do("select lstTasks 1", "label lblTask \"Medication \"");
+                // saveAllChecks: the ticked rows' ids joined by "+", shown by update~getSave.
+                first.Do("select lstChecks 0", "(Page Care)");
+                first.Do("select lstChecks 1", "(Page Care)");
+                first.Do("tap btnKeepTasks", "label lblTasks \"T1+T2\"");
                 first.Do("tap btnBack", "(Page Main)");
 
                 // A review submitted off line is stored; the Reviews list adds it (loadStored), and
