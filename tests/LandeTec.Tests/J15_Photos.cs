@@ -48,8 +48,15 @@ namespace LandeTec.Tests
                 var sent = SoapCalls.WaitFor(_server, "savePhoto", p => p["psName"] == "Garden", count: 2);
                 Assert.Equal(last, Convert.FromBase64String(sent["psPhoto"]));
 
+                // A second photo; delete drops the selected row, clearphoto the rest.
+                host.Send("type txtCaption Hall");
+                host.Do("tap btnTake", "image imgPhoto (stream)");
+                host.Do("tap btnKeep", "row 1: \"Hall ");
+                host.Do("answer Ok", "(Page Photos)");
                 host.Do("select lstPhotos 0", "(Page Photos)");
-                host.Do("tap btnDelete", "list lstPhotos (0 rows)");
+                string left = host.Do("tap btnDelete", "list lstPhotos (1 rows)");
+                Assert.Contains("row 0: \"Hall ", left);
+                host.Do("tap btnClear", "list lstPhotos (0 rows)");
             }
         }
 
