@@ -374,8 +374,6 @@ namespace LandeTec.Host
             if (string.IsNullOrEmpty(n))
                 n = MemberString(e, "Name");
             if (string.IsNullOrEmpty(n))
-                n = MemberString(e, "Tag"); // VC_ListView keeps its name in Tag
-            if (string.IsNullOrEmpty(n))
                 n = e.StyleId;
             if (string.IsNullOrEmpty(n))
                 n = TypeName(e);

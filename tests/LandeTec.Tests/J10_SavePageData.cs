@@ -24,7 +24,7 @@ namespace LandeTec.Tests
                 first.Send("type txtName Mrs Smith");
                 first.Send("pick pkMood 1");
                 first.Do("tap btnSend", "label lblMood \"C\"");
-                Assert.Equal("C", SoapCalls.WaitFor(_server, "saveVisit")["psMood"]);
+                Assert.Equal("C", SoapCalls.WaitFor(_server, "recordVisit")["psMood"]);
                 first.Do("tap btnBack", "(Page Visit)");
                 first.Do("tap btnBack", "(Page Main)");
 
@@ -33,10 +33,10 @@ namespace LandeTec.Tests
                 first.Do("tap btnSendCare", "(Page Care)");
                 Assert.Equal("<care></care>", SoapCalls.WaitFor(_server, "saveCare")["psCareXML"]);
                 // A task chosen: setOnClick~key:task:saveKey:task keeps it for the page.
-                first.Do("select lstTasks 1", "label lblTask \"Medication \"");
+                first.Do("select VC_ListView 1", "label lblTask \"Medication \"");
                 // saveAllChecks: the ticked rows' ids joined by "+", shown by update~getSave.
-                first.Do("select lstChecks 0", "(Page Care)");
-                first.Do("select lstChecks 1", "(Page Care)");
+                first.Do("select VC_ListView#2 0", "(Page Care)");
+                first.Do("select VC_ListView#2 1", "(Page Care)");
                 first.Do("tap btnKeepTasks", "label lblTasks \"T1+T2\"");
                 first.Do("tap btnBack", "(Page Main)");
 
@@ -51,7 +51,7 @@ namespace LandeTec.Tests
                 first.Do("tap btnBack", "(Page Visit)");
                 first.Do("tap btnBack", "(Page Main)");
                 first.Do("tap btnDrafts", "row 0: \"Visit review\"");
-                string draft = first.Do("select lstDrafts 0", "(Page DraftView)");
+                string draft = first.Do("select VC_ListView 0", "(Page DraftView)");
                 Assert.Contains("picker RATING \"How was the visit?\" [  | Good | Poor] = \"Poor\"", draft);
                 Assert.Contains("editor VC_Editor \"Too short\"", draft);
                 first.Do("tap btnSubmit", "(Page Drafts)");

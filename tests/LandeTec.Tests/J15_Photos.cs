@@ -32,7 +32,7 @@ namespace LandeTec.Tests
                 host.Do("tap btnTake", "image imgPhoto (stream)");
                 // savetolist with config nametag,txtCaption: no caption, no entry.
                 host.Do("tap btnKeep", "alert \"Error:\" \"Please provide a Name for this correspondent\"");
-                host.Do("answer Ok", "list lstPhotos (0 rows)");
+                host.Do("answer Ok", "list VC_ListView (0 rows)");
 
                 host.Send("type txtCaption Garden");
                 string kept = host.Do("tap btnKeep", "alert \"Photo\" \"Photo added\"");
@@ -53,10 +53,10 @@ namespace LandeTec.Tests
                 host.Do("tap btnTake", "image imgPhoto (stream)");
                 host.Do("tap btnKeep", "row 1: \"Hall ");
                 host.Do("answer Ok", "(Page Photos)");
-                host.Do("select lstPhotos 0", "(Page Photos)");
-                string left = host.Do("tap btnDelete", "list lstPhotos (1 rows)");
+                host.Do("select VC_ListView 0", "(Page Photos)");
+                string left = host.Do("tap btnDelete", "list VC_ListView (1 rows)");
                 Assert.Contains("row 0: \"Hall ", left);
-                host.Do("tap btnClear", "list lstPhotos (0 rows)");
+                host.Do("tap btnClear", "list VC_ListView (0 rows)");
             }
         }
 

@@ -28,17 +28,17 @@ namespace LandeTec.Tests
                 string pdf = Path.Combine(host.Documents, "correspondence.pdf");
 
                 // A row without data: DisplayDocument opens nothing.
-                host.Do("select lstDocs 2", "(Page DocView)");
+                host.Do("select VC_ListView 2", "(Page DocView)");
                 SoapCalls.WaitFor(_server, "getDocument", p => p["psDocId"] == "3");
                 string back = host.Do("tap btnBack", "(Page Docs)");
                 Assert.DoesNotContain("document ", back);
                 Assert.False(File.Exists(pdf));
 
                 // onUpdate~method:DisplayDocument: the file, then the viewer; closing it goes back.
-                host.Do("select lstDocs 0", $"document correspondence.pdf application/pdf {pdf}");
+                host.Do("select VC_ListView 0", $"document correspondence.pdf application/pdf {pdf}");
                 Assert.Equal("%PDF-1.4", new string(File.ReadAllBytes(pdf).Take(8).Select(b => (char)b).ToArray()));
                 host.Do("close", "(Page Docs)");
-                host.Do("select lstDocs 1", "document correspondence.docx application/msword");
+                host.Do("select VC_ListView 1", "document correspondence.docx application/msword");
                 Assert.StartsWith("Dear family", File.ReadAllText(Path.Combine(host.Documents, "correspondence.docx")));
                 host.Do("close", "(Page Docs)");
 
