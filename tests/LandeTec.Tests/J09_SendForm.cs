@@ -34,7 +34,7 @@ namespace LandeTec.Tests
                 host.Send("type txtRoom 12");
                 host.Send("pick pkMood 1");
                 host.Do("tap btnSend", "(Page VisitDone)");
-                var visit = SoapCalls.WaitFor(_server, "saveVisit", p => p["psName"] == "Mrs Smith");
+                var visit = SoapCalls.WaitFor(_server, "recordVisit", p => p["psName"] == "Mrs Smith");
                 Assert.Equal("12", visit["psRoom"]);
                 Assert.Equal("C", visit["psMood"]);
                 Assert.Equal("visit", visit["psKind"]);   // sendconfig~sendValue: the literal
@@ -42,7 +42,7 @@ namespace LandeTec.Tests
                 // sendex with xmlBuilder: the values go as one XML parameter.
                 host.Do("tap btnBack", "(Page Visit)");
                 host.Do("tap btnSendXml", "(Page VisitDone)");
-                var xml = SoapCalls.WaitFor(_server, "saveVisitXml");
+                var xml = SoapCalls.WaitFor(_server, "recordVisitXml");
                 Assert.Equal("<visit><psName>Mrs Smith</psName><psRoom>12</psRoom><psMood>C</psMood></visit>", xml["psVisitXML"]);
                 Assert.False(xml.ContainsKey("psName"));
 
