@@ -11,6 +11,7 @@ using System.Net.Http.Headers;
 using Serilog;
 using Plugin.Connectivity;
 using LandeTec.Events;
+using LandeTec.Exceptions;
 using LandeTec.Network.Http;
 using LandeTec.Network.Http.Datatank;
 using LandeTec.Models.Transfer;
@@ -50,6 +51,7 @@ namespace LandeTec.Network
             if ((int) response.StatusCode == 503)
             {
                 Events.Events.ContentServerOffline();
+                promise.TrySetException(new ContentServerOfflineException(""));
             }
             else
             {

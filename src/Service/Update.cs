@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using LandeTec.Database;
 using LandeTec.Database.Models;
+using LandeTec.Exceptions;
 using LandeTec.Models.Transfer;
 using LandeTec.Network;
 using LandeTec.Network.Http;
@@ -127,17 +128,28 @@ namespace LandeTec.Service
 
             // Runs once per round, after all applications, since HTML content isn't fetched per
             // application.
-            SyncHtmlContent();
-            SyncQuickModes();
+            try
+            {
+                SyncHtmlContent();
+                SyncQuickModes();
+            }
+            catch (AggregateException e) when (e.InnerException is ContentServerOfflineException)
+            {
+                // The content server went offline: the loading page's waiting dialog retries the
+                // round, so this one ends here.
+                Utilities.Log($@"Content server offline, download round ended: {e}");
+                return;
+            }
 
             if (!DatabaseHelper.SavedWithoutError)
             {
-                // Counts this failed round and shows the loading page again. At MAX_ATTEMPT the
-                // counter goes back to 0 instead.
+                // Counts this failed round and shows the loading page again (not on a first
+                // install, which has no current page). At MAX_ATTEMPT the counter goes back to 0
+                // instead.
                 if (_DownloadAttempted < MAX_ATTEMPT)
                 {
                     _DownloadAttempted++;
-                    GarnelorXamarinApplication.Instance.getCurrentPage().ContentApplication.SetLoadingPage(true);
+                    GarnelorXamarinApplication.Instance.getCurrentPage()?.ContentApplication.SetLoadingPage(true);
                 }
                 else
                 {

@@ -377,11 +377,29 @@ namespace LandeTec.Ui.Dynamic
                                     // The loading dialog is closed before the update starts, so
                                     // the update's own UI is not left behind it.
                                     CloseLoadingDialog();
-                                    Initialisation.NonContentUpdate(Settings.APP_CODE);
+                                    try
+                                    {
+                                        Initialisation.NonContentUpdate(Settings.APP_CODE);
+                                    }
+                                    catch (ContentServerOfflineException ex)
+                                    {
+                                        GarneLorMods.Utilities.Log("Content Server Unavailable: " + ex.ToString());
+                                        PopupNavigation.Instance.PushAsync(new AwaitingContentDialog(() =>
+                                        {
+                                            Initialisation.NonContentUpdate(Settings.APP_CODE);
+                                        }, false), true);
+                                    }
                                     break;
                                 case "senddiagostics":
-                                    SystemDiagnostics.Instance.SendSettings();
-                                    DisplayAlert("Sending", @"Diagostics has been sent to GarneLor", "Ok");
+                                    try
+                                    {
+                                        SystemDiagnostics.Instance.SendSettings();
+                                        DisplayAlert("Sending", @"Diagostics has been sent to GarneLor", "Ok");
+                                    }
+                                    catch (AggregateException ex) when (ex.InnerException is ContentServerOfflineException)
+                                    {
+                                        GarneLorMods.Utilities.Log("Content Server Unavailable: " + ex.ToString());
+                                    }
                                     break;
                                 case "cleanupdate":
                                     CloseLoadingDialog();
