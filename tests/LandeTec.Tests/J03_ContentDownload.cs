@@ -8,7 +8,7 @@ using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>J3: the loading page downloads and stores an app's content (here again, from update:cleanupdate), then opens the app.</summary>
+    /// <summary>J3: the loading page downloads and stores an app's content (here again, from update:cleanupdate, which while the content server is offline leaves the page answering), then opens the app.</summary>
     public class J03_ContentDownload : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture _server;
@@ -28,6 +28,17 @@ namespace LandeTec.Tests
                 host.Send("type txtUser ops");
                 host.Send("type txtPass ops1");
                 host.Do("tap Login", "(Page Main)");
+
+                // Content server offline: the clean update gives up and the page goes on answering.
+                _server.Admin("offline?on=1");
+                try
+                {
+                    host.Do("tap btnCleanUpdate", "(Page Main)");
+                }
+                finally
+                {
+                    _server.Admin("offline?on=0");
+                }
 
                 // The loading page opens the app only once its progress reaches 100 (LoadingPage.UpdateLoading).
                 host.Do("tap btnCleanUpdate", "(LoadingPage)");
