@@ -335,16 +335,21 @@ namespace LandeTec.Ui.Dynamic
                                     newKey = "";
                                     string original_client_code = "";
                                     string original_content_url = Settings.URLName;
+                                    string original_client_server = DatabaseHelper.Instance.getSavedSetting(Settings.CLIENT_SERVER_KEY, "");
                                     try
                                     {
                                         if (onClicks.ContainsKey("getValue"))
                                         {
                                             original_client_code = Settings.APP_CODE;
                                             newKey = getValueForTag(onClicks["getValue"]);
-                                            // The URL is cleared so that installation resolves the
-                                            // URL belonging to the new client code. Both catch
-                                            // branches put it back.
+                                            // The URL name and the saved server are cleared so that
+                                            // installation picks the default server of the new client
+                                            // code. Both catch branches put the URL name back; the
+                                            // error one the saved ones too (the offline retry needs
+                                            // them cleared).
                                             Settings.URLName = "";//use url in new client code
+                                            DatabaseHelper.Instance.SaveSettings(Settings.URL_NAME, "");
+                                            DatabaseHelper.Instance.SaveSettings(Settings.CLIENT_SERVER_KEY, "");
                                             Initialisation.StartInstallation(newKey);
                                         }
                                     }
@@ -364,6 +369,8 @@ namespace LandeTec.Ui.Dynamic
                                         Settings.APP_CODE = original_client_code;
                                         DatabaseHelper.Instance.SaveSettings("activation_code", original_client_code);
                                         Settings.URLName = original_content_url;
+                                        DatabaseHelper.Instance.SaveSettings(Settings.URL_NAME, original_content_url);
+                                        DatabaseHelper.Instance.SaveSettings(Settings.CLIENT_SERVER_KEY, original_client_server);
                                         GarneLorMods.Utilities.Log("Exception configuring installation with client key: " + newKey + " " + e.ToString());
                                         DisplayAlert("Activation Error",
                                             @"Error registering with provided Client Key please re enter and try again",
