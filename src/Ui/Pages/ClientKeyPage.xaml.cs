@@ -88,8 +88,9 @@ namespace LandeTec.Ui.Pages
 
         void OnLoadClicked(object sender, EventArgs args)
         {
-            loadButton.IsEnabled = false;
             string clientKey = (keyEntry.Text ?? string.Empty).Trim();
+            // An empty key only raises the alert, so the button stays usable.
+            loadButton.IsEnabled = clientKey.Length == 0;
             StartInstallation(clientKey);
         }
 
