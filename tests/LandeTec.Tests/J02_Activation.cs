@@ -46,12 +46,31 @@ namespace LandeTec.Tests
         }
 
         [Fact]
+        public void KeyChange_ToAClientWithAnotherDefaultServerName_OpensThatClientsApp()
+        {
+            using (var host = _server.StartHost("activation_code=JOBA1"))
+            {
+                host.WaitFor("(Page Login)");
+                host.Send("type txtUser ops");
+                host.Send("type txtPass ops1");
+                host.Do("tap Login", "(Page Main)");
+                host.Do("tap btnSettings", "(Page Settings)");
+                host.Send("type txtKey JOBE1");
+                // JOBE1's only data server is "Alt", not JOBA1's "Local".
+                host.Do("tap btnKeyChange", "=== page \"Alt login\" (Page Login)", TimeSpan.FromSeconds(60));
+            }
+        }
+
+        [Fact]
         public void EmptyCode_ShowsTheAlert_AndUnknownCode_TheActivationError()
         {
             using (var host = _server.StartHost())
             {
                 host.WaitFor("(ClientKeyPage)");
                 host.Do("tap loadButton", "alert \"Access Code Exception\" \"The failed to load key []\"");
+                host.Send("answer Ok");
+                // Load can be used again after the alert.
+                host.Do("tap loadButton", "alert \"Access Code Exception\"");
                 host.Send("answer Ok");
 
                 // The content server refuses a code no client has: the error alert, still on the access-code page.
