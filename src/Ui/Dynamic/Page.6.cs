@@ -103,6 +103,10 @@ namespace LandeTec.Ui.Dynamic
                 {
                     case PICKER:
                         VC_Picker picker = (VC_Picker)viewlist[tag];
+                        // The refill does not raise OnPickerClicked (the cleared picker would keep ""
+                        // as its value) and shows the choice shown before again.
+                        string shown = picker.SelectedItem as string;
+                        picker.SelectedIndexChanged -= OnPickerClicked;
                         try
                         {
                             // The picker is cleared before it is refilled, so a failure partway
@@ -127,6 +131,8 @@ namespace LandeTec.Ui.Dynamic
                         {
                             GarneLorMods.Utilities.Log("Exception setting up picker on Page: " + Name + " " + ee.ToString());
                         }
+                        picker.SelectedIndex = picker.Items.IndexOf(shown);
+                        picker.SelectedIndexChanged += OnPickerClicked;
 
 
                         viewlist[tag] = picker;
