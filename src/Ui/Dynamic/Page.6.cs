@@ -167,6 +167,9 @@ namespace LandeTec.Ui.Dynamic
                                 try
                                 {
                                     listView.SetItemsSource(tag_data.GroupItems);
+                                    // Once bound (on the main thread), the rows kept under the
+                                    // page's saveNodeKey are selected again.
+                                    Device.BeginInvokeOnMainThread(() => listView.LoadSelectSavedItems(SavedData.ContainsKey("saveNodeKey") ? SavedData["saveNodeKey"] : "default"));
                                 }
                                 catch
                                 {
