@@ -673,9 +673,13 @@ namespace LandeTec.Application.FormFactory
             return xml;
         }
 
+        /// <summary>
+        /// The score of what is shown: as the mandatory check and the answers XML, hidden
+        /// questions and sections are left out.
+        /// </summary>
         public int GetTotleFormScore()
         {
-            return new EventScoring().GetScore(StoredViews, SectionsItemOids);
+            return new EventScoring().GetScore(StoredViews.Where(v => v.Value.FormData == null || IsShown(v.Value.FormData)).ToDictionary(v => v.Key, v => v.Value), SectionsItemOids);
         }
 
         /// <summary>
