@@ -42,6 +42,8 @@ namespace LandeTec.Application.FormFactory
         public string vOID;
         public string AssessmentTitle;
         public string AssessmentForm;
+        // The StoredAssessmentTable row loadDB put in the form; 0 when none.
+        public int StoredId;
         public int answerNum;
 
         public Dictionary<string, List<View>> AwnssersViews = new Dictionary<string, List<View>>();

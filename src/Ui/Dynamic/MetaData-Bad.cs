@@ -289,6 +289,7 @@ namespace LandeTec.Ui.Dynamic
                             if (data.ContainsKey(StoredAssessmentTable.DATA) && data.ContainsKey(StoredAssessmentTable.PRAMS))
                             {
                                 onUpdate(data[StoredAssessmentTable.DATA]);
+                                page.form.StoredId = id;
                                 // The saved parameters are decoded back into a map, and the
                                 // question XML is pushed into the form when present.
                                 var p = Soap.ConvertStringToArrayString(data[StoredAssessmentTable.PRAMS]);

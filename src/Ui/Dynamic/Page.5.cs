@@ -401,9 +401,12 @@ namespace LandeTec.Ui.Dynamic
                 }
                 else
                 {
-                    // The update result is checked only when there is last assessment data to
-                    // restore. A failed send then puts that data back on the current page.
-                    if (net.update(method, UpdateSendConfig(actionList, Panels), PageLogic[tag], sendToData, true) && AssessmentManager.Instance.HasLastAssessmentData)
+                    // A failed send puts the last assessment data back on the current page; a
+                    // stored assessment (loadDB) that went through is marked sent.
+                    bool failed = net.update(method, UpdateSendConfig(actionList, Panels), PageLogic[tag], sendToData, true);
+                    if (!failed && form.StoredId > 0)
+                        helper.HaveSentAssessment(form.StoredId);
+                    if (failed && AssessmentManager.Instance.HasLastAssessmentData)
                     {
                         // This blocks the calling thread for one second before the page is
                         // rebuilt.
