@@ -2,8 +2,8 @@ using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>J10: saved page values (save, picker saveValue, saveKey, saveAllChecks, saveXML, a stored assessment through loadStored
-    /// and loadDB) come back into the views and the sent data, also after a restart.</summary>
+    /// <summary>J10: saved page values (save, picker saveValue, saveKey, saveNodeKey, saveRadio, saveAllChecks, saveXML, a stored
+    /// assessment through loadStored and loadDB) come back into the views and the sent data, also after a restart.</summary>
     public class J10_SavePageData : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture _server;
@@ -26,6 +26,32 @@ namespace LandeTec.Tests
                 first.Do("tap btnSend", "label lblMood \"C\"");
                 Assert.Equal("C", SoapCalls.WaitFor(_server, "recordVisit")["psMood"]);
                 first.Do("tap btnBack", "(Page Visit)");
+                first.Do("tap btnBack", "(Page Main)");
+                // Shown again (loaded again after 2 s), the refilled picker keeps its choice and the kept value.
+                for (int i = 0; i < 2; i++)
+                {
+                    first.Send("wait 2");
+                    first.Do("tap btnVisit", "(Page Visit)");
+                    first.Do("tap btnBack", "(Page Main)");
+                }
+                first.Do("tap btnVisit", "picker pkMood \"Mood\" [Happy | Calm | Upset] = \"Calm\"");
+                first.Do("tap btnSend", "label lblMood \"C\"");
+                Assert.Equal("C", SoapCalls.WaitFor(_server, "recordVisit", count: 2)["psMood"]);
+                first.Do("tap btnBack", "(Page Visit)");
+                first.Do("tap btnBack", "(Page Main)");
+
+                // Rounds: the ticked row is kept under Main's saveNodeKey and ticked again when the
+                // page is shown again; saveRadio keeps the risk answered.
+                first.Do("tap btnRounds", "row 1: \"Medication \"");
+                first.Send("select VC_ListView 1");
+                first.Do("tap Label", "radio VC_RadioStackLayout:0 ( ) \"Yes\"");
+                first.Send("check VC_RadioStackLayout:0");
+                first.Do("tap btnBack", "(Page Main)");
+                first.Do("tap btnRounds", "row 1: \"Medication \"");
+                first.Send("tap btnSendRounds");
+                var rounds = SoapCalls.WaitFor(_server, "saveRounds");
+                Assert.Equal("T2", rounds["psTasks"]);
+                Assert.Equal("Y", rounds["psRisks"].Trim());
                 first.Do("tap btnBack", "(Page Main)");
 
                 // Care: no task chosen yet, so the label (still its default text) and the empty need are left out of the XML.
@@ -56,6 +82,10 @@ namespace LandeTec.Tests
                 Assert.Contains("editor VC_Editor \"Too short\"", draft);
                 first.Do("tap btnSubmit", "(Page Drafts)");
                 Assert.Contains("<answerDescription>Too short</answerDescription>", SoapCalls.WaitFor(_server, "saveReview")["psAssessmentXML"]);
+                // Sent, it is no longer listed as stored (HasSent); the list loads again after 2 s.
+                first.Do("tap btnBack", "(Page Main)");
+                first.Send("wait 2");
+                Assert.DoesNotContain("Visit review", first.Do("tap btnDrafts", "| \"R-1 \""));
                 Assert.Equal(0, first.Quit());
 
                 // Started again on the same files: the kept values are shown and sent again.

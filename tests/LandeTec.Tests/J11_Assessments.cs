@@ -82,6 +82,10 @@ namespace LandeTec.Tests
                     Answer("AIDS", "CTable", 1, "STICK", "Stick") +
                     Answer("AIDS", "CTable", 2, "FRAME", "Frame") +
                     "</answers>", sent);
+
+                // Only what is shown is scored: SMOKEKIND (2) stops counting once SMOKE No hides it.
+                host.Do("pick SMOKEKIND 1", "label VC_Label \"Total score: 13\"");
+                host.Do("check VC_RadioStackLayout:1", "label VC_Label \"Total score: 11\"");
             }
         }
 
