@@ -42,6 +42,8 @@ namespace LandeTec.Application.FormFactory
         public string vOID;
         public string AssessmentTitle;
         public string AssessmentForm;
+        // The StoredAssessmentTable row loadDB put in the form; 0 when none.
+        public int StoredId;
         public int answerNum;
 
         public Dictionary<string, List<View>> AwnssersViews = new Dictionary<string, List<View>>();
@@ -673,9 +675,13 @@ namespace LandeTec.Application.FormFactory
             return xml;
         }
 
+        /// <summary>
+        /// The score of what is shown: as the mandatory check and the answers XML, hidden
+        /// questions and sections are left out.
+        /// </summary>
         public int GetTotleFormScore()
         {
-            return new EventScoring().GetScore(StoredViews, SectionsItemOids);
+            return new EventScoring().GetScore(StoredViews.Where(v => v.Value.FormData == null || IsShown(v.Value.FormData)).ToDictionary(v => v.Key, v => v.Value), SectionsItemOids);
         }
 
         /// <summary>
