@@ -14,7 +14,7 @@ namespace LandeTec.Tests
         }
 
         [Fact]
-        public void ReportedBeacons_AreLookedUp_AndShowTheirResidents()
+        public void ReportedBeacons_AreLookedUp_AndShowTheirResidents_UntilOutOfRange()
         {
             using (var host = ExtrasSession.SignedIn(_server))
             {
@@ -30,6 +30,11 @@ namespace LandeTec.Tests
                 string soap = _server.Received("soap");
                 Assert.Contains("\"psHotSpot\":\"101\"", soap);
                 Assert.Contains("\"psHotSpot\":\"999\"", soap);
+
+                // Out of range of all (the page drops reports closer than 15 s apart): no panel stays.
+                host.Send("wait 16");
+                host.Send("beacon");
+                host.WaitFor(s => !s.Contains("lblName"), "no resident panel", System.TimeSpan.FromSeconds(60));
             }
         }
     }

@@ -438,7 +438,7 @@ namespace LandeTec.Ui.Dynamic
 
                         var oldNode = pageParent.PageLogic[source].nodes.Where(node => node.Value.ContainsValue(oid)).First();
 
-                        var model = groupedDataModels.SelectMany(child =>child.ToList()).Where(item => (item.Item as ListViewData).vOID == oid).First();
+                        var model = groupedDataModels.SelectMany(child =>child.ToList()).Where(item => (item.Item as ListViewData).vOID == oid).FirstOrDefault();
 
                         //remove from view nodes
                         nodes.Remove(oldNode.Key);
@@ -455,8 +455,7 @@ namespace LandeTec.Ui.Dynamic
         }
 
         /// <summary>
-        /// Builds panels for the given oids and puts them in a new scroll view. This replaces all
-        /// current children of the tagged stack layout.
+        /// Builds panels for the given oids and adds each, in its grid, to the tagged stack layout.
         /// </summary>
         private void AddToBeaconDisplay(IEnumerable<string> residentsToAdd)
         {
@@ -529,24 +528,6 @@ namespace LandeTec.Ui.Dynamic
                         var imageCol = subActions.ContainsKey("bindImage") ? ActionRoute.GetPrams(subActions["bindImage"]) : new string[0];
                         VC_StackLayout iconView = (VC_StackLayout)pageObj.getView(Tag);
 
-                        //build stack layout that will contain the resident panels
-                        VC_StackLayout residentLayout = new VC_StackLayout()
-                        {
-                            Orientation = iconView.Orientation
-                        };
-
-                        // put panel stack in scrollview
-                        ScrollView listViewScroll = new ScrollView() { Orientation = ScrollOrientation.Horizontal };
-                        try
-                        {
-                            // The scroll direction follows the host layout's orientation.
-                            if (iconView.Orientation == StackOrientation.Horizontal)
-                                listViewScroll.Orientation = ScrollOrientation.Horizontal;
-                            else
-                                listViewScroll.Orientation = ScrollOrientation.Vertical;
-                        }
-                        catch { }
-
                         LayoutFactory lf = new LayoutFactory();
 
                         foreach (var model in newItems[0])
@@ -595,23 +576,10 @@ namespace LandeTec.Ui.Dynamic
                                 else ++i;
                             }
 
-                            residentLayout.Children.Add(panel);
+                            // The grid goes straight into the tagged layout, where the removal
+                            // looks for it, beside the panels already shown.
+                            iconView.Children.Add(gr);
                         }
-
-                        listViewScroll.Content = residentLayout;
-
-                        // clear stack layout icon view children
-                        try
-                        {
-                            // The old content is cleared before the new scroll view is added, so
-                            // only one scroll view is ever in the layout.
-                            iconView.Children.Clear();
-                        }
-                        catch { }
-
-                        // add scrollview w/residentLayout to stacklayout (icon view)
-                        iconView.Children.Add(listViewScroll);
-
                     }
                     catch (Exception ex)
                     {
