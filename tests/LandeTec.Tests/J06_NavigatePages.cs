@@ -23,6 +23,11 @@ namespace LandeTec.Tests
                 string main = host.Do("tap Login", "(Page Main)");
                 Assert.Contains("button btnNext \"Next page\"", main);
 
+                // Main's lblHello: onClick~method:x. The page's loading overlay (a spinner on a
+                // dimmed background) shown for the action is hidden again when it ends.
+                string after = host.Do("tap lblHello", "(Page Main)");
+                Assert.DoesNotContain("busy", after);
+
                 // Main's btnNext: onClick~setPage:Done; Done's btnBack: onClick~setPage:lastPage.
                 string done = host.Do("tap btnNext", "(Page Done)");
                 Assert.Contains("label lblDone \"Done\"", done);

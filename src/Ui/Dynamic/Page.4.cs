@@ -187,7 +187,8 @@ namespace LandeTec.Ui.Dynamic
 
         void ShowLoading()
         {
-
+            getView("loadingOverLay").IsVisible = true;
+            getView("loadingOverLayBackground").IsVisible = true;
         }
 
         /// <summary>

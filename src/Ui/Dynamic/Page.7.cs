@@ -659,6 +659,8 @@ namespace LandeTec.Ui.Dynamic
             }
 
             IsDialogShowing = false;
+            // The loading overlay shown by the action ends with it too.
+            StopShowing();
         }
 
         public string getDisplayForTag(string tag){

@@ -676,6 +676,8 @@ namespace LandeTec.Ui.Dynamic
 
         public void StopShowing()
         {
+            getView("loadingOverLay").IsVisible = false;
+            getView("loadingOverLayBackground").IsVisible = false;
         }
 
         public void SwipView(View view)
