@@ -108,11 +108,12 @@ namespace LandeTec.Host
                 }
             }
 
-            // LoadApplication.
+            // LoadApplication: the app's page is on the screen before it initialises.
             Xamarin.Forms.Application.Current = ap;
             _app = ap;
             _renderer = new Renderer(ap, _loop, _screen);
             _commands = new Commands(_renderer, _loop);
+            _renderer.Sync();
 
             ap.InitialiseXamarinApplication();
             // The activity's OnStart.

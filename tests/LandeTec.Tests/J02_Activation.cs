@@ -85,5 +85,12 @@ namespace LandeTec.Tests
                 _server.Admin("offline?on=0");
             }
         }
+
+        [Fact]
+        public void UnknownManagedCode_ShowsTheAlertOnTheAccessCodePage()
+        {
+            using (var host = _server.StartHost("activation_code=NOPE9"))
+                Assert.Contains("entry keyEntry \"NOPE9\"", host.WaitFor("alert \"Access Code Exception\" \"The failed to load key [NOPE9]\""));
+        }
     }
 }
