@@ -1,13 +1,14 @@
 // Stand-in for the phone's touch screen, keyboard and system events: typed commands dispatched as
 // the Forms Android renderers dispatch a touch (SendClicked, gesture recognisers, Text =,
-// SelectedIndex =, ListView row taps), plus the network switch and the document viewer's return
-// (MainActivity.OnActivityResult).
+// SelectedIndex =, ListView row taps, swipes and pans), plus the network switch, the document
+// viewer's return (MainActivity.OnActivityResult) and the back key (MainActivity.OnBackPressed).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using LandeTec.Application.ActionLogic;
 using LandeTec.Models.Transfer;
 using Plugin.Connectivity;
 using Xamarin.Forms;
@@ -17,14 +18,15 @@ namespace LandeTec.Host
     public sealed class Commands
     {
         public const string Help =
-            "commands: type NAME TEXT | enter NAME | tap NAME | pick NAME INDEX | select NAME INDEX | check NAME [ROW] | " +
-            "answer TEXT | online | offline | beacon [MAJOR MINOR ...] | close | wait SECONDS | quit";
+            "commands: type NAME TEXT | enter NAME | tap NAME | swipe NAME left|right|up|down | pick NAME INDEX | select NAME INDEX | " +
+            "check NAME [ROW] | answer TEXT | online | offline | beacon [MAJOR MINOR ...] | close | back | wait SECONDS | quit";
 
         /// <summary>The device's network while it is on line (taken when the host starts, before any "offline").</summary>
         private readonly IWebProxy DeviceNetwork = HttpClient.DefaultProxy;
 
         private readonly Renderer _renderer;
         private readonly MainLoop _loop;
+        private int _panId;
 
         public Commands(Renderer renderer, MainLoop loop)
         {
@@ -96,10 +98,12 @@ namespace LandeTec.Host
                 case "type": return Type(rest);
                 case "enter": return Enter(rest);
                 case "tap": return Tap(rest);
+                case "swipe": return Swipe(rest);
                 case "pick": return WithIndex(rest, Pick);
                 case "select": return WithIndex(rest, Select);
                 case "check": return Check(rest);
                 case "close": return Close();
+                case "back": return Back();
                 default: return $"unknown command {Screen.Quote(verb)}; {Help}";
             }
         }
@@ -228,6 +232,47 @@ namespace LandeTec.Host
                     break;
             }
             return $"tapping {name} does nothing";
+        }
+
+        /// <summary>swipe NAME left|right|up|down: the swipe and pan recognisers of the view or the nearest parent that has them, as the renderer sends a finger's swipe.</summary>
+        private string Swipe(string rest)
+        {
+            int space = rest.LastIndexOf(' ');
+            string way = space < 0 ? "" : rest.Substring(space + 1).ToLowerInvariant();
+            // The finger's travel: 200 units that way.
+            double x = way == "left" ? -200 : way == "right" ? 200 : 0;
+            double y = way == "up" ? -200 : way == "down" ? 200 : 0;
+            if (space <= 0 || x == 0 && y == 0)
+                return "swipe NAME left|right|up|down";
+            string name = rest.Substring(0, space).Trim();
+            Element view = Find(name);
+            if (view == null)
+                return NotFound(name);
+            for (Element e = view; e != null && !(e is Page); e = e.Parent)
+            {
+                if (!(e is View v))
+                    continue;
+                var swipes = v.GestureRecognizers.OfType<SwipeGestureRecognizer>().ToList();
+                var pans = v.GestureRecognizers.OfType<PanGestureRecognizer>().ToList();
+                if (swipes.Count + pans.Count == 0)
+                    continue;
+                if (!v.IsEnabled)
+                    return Disabled(Screen.AppName(v));
+                int id = ++_panId;
+                foreach (var pan in pans)
+                {
+                    pan.SendPanStarted(v, id);
+                    pan.SendPan(v, x, y, id);
+                    pan.SendPanCompleted(v, id);
+                }
+                foreach (ISwipeGestureController swipe in swipes)
+                {
+                    swipe.SendSwipe(v, x, y);
+                    swipe.DetectSwipe(v, ((SwipeGestureRecognizer)swipe).Direction);
+                }
+                return null;
+            }
+            return $"swiping {name} does nothing";
         }
 
         private string WithIndex(string rest, Func<Element, string, string, string> action)
@@ -374,6 +419,33 @@ namespace LandeTec.Host
                 GarnelorXamarinApplication.SetPage("lastPage");
             }
             GarnelorXamarinApplication.Instance.RefreshPage(true);
+            return null;
+        }
+
+        /// <summary>back: the phone's back key (MainActivity.OnBackPressed): the setPage target of the page's btn_back onClick, else lastPage.</summary>
+        private static string Back()
+        {
+            var apps = GarnelorXamarinApplication.GarnelorApplications;
+            if (apps == null || !apps.ContainsKey(Settings.APP_NAME))
+                return null;
+            var p = apps[Settings.APP_NAME].getPage();
+            string toPage = "lastPage";
+            try
+            {
+                if (p != null && p.PageLogic.ContainsKey("btn_back") && p.PageLogic["btn_back"].getActionList().ContainsKey("onClick"))
+                {
+                    var l = ActionRoute.GetSubActions(p.PageLogic["btn_back"].getActionList()["onClick"]);
+                    toPage = l.ContainsKey("setPage") ? l["setPage"] : toPage;
+                    if (string.IsNullOrEmpty(toPage))
+                        toPage = "lastPage";
+                }
+            }
+            catch
+            {
+                toPage = "lastPage";
+            }
+            apps[Settings.APP_NAME].setPage(toPage);
+            apps[Settings.APP_NAME].RefreshPage(true);
             return null;
         }
     }
