@@ -2,7 +2,7 @@ using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>J6: pages are built from their XML with their metadata; setPage and setPage:lastPage move between them.</summary>
+    /// <summary>J6: pages are built from their XML with their metadata; setPage and setPage:lastPage move between them, as do the back key and swipes.</summary>
     public class J06_NavigatePages : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture _server;
@@ -27,6 +27,13 @@ namespace LandeTec.Tests
                 string done = host.Do("tap btnNext", "(Page Done)");
                 Assert.Contains("label lblDone \"Done\"", done);
                 host.Do("tap btnBack", "(Page Main)");
+
+                // The back key goes to Done's btn_back target (onClick~setPage:Notes), not the last page.
+                host.Do("tap btnNext", "(Page Done)");
+                host.Do("back", "(Page Notes)");
+                host.Do("tap btnBack", "(Page Done)");
+                // Swiping Done right clicks btnBack (swipRight~meta:onclick): the last page, Main.
+                host.Do("swipe lblDone right", "(Page Main)");
             }
         }
     }
