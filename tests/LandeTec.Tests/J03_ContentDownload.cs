@@ -76,8 +76,9 @@ namespace LandeTec.Tests
 
                 using (var again = HostSession.Start(host.Home, _server.ContentServerUrl))
                 {
-                    again.WaitFor("(LoadingPage)");
+                    // The loading page may be gone before the test looks: its screens are in the output.
                     again.WaitFor("(Page Apps)");
+                    Assert.Contains("(LoadingPage)", again.Output);
                     Assert.Equal(2 * downloads, JsonDocument.Parse(_server.Received("sendCode")).RootElement.GetArrayLength());
                     using (var conn = new SQLiteConnection(db, SQLiteOpenFlags.ReadOnly))
                         Assert.Equal(typeof(GarnelorXamarinApplication).Assembly.GetName().Version.ToString(),
