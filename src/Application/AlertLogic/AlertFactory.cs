@@ -179,7 +179,7 @@ namespace LandeTec.Application.AlertLogic
                 {
                     moreBtn.IsVisible = true;
                     moreBtn.SetValue(Grid.RowProperty, 0);
-                    moreBtn.SetValue(Grid.ColumnProperty, ++colSectionCount);
+                    moreBtn.SetValue(Grid.ColumnProperty, System.Math.Max(colSectionCount, 0));
                     grid.Children.Add(moreBtn);
                 }
                 else
