@@ -88,9 +88,10 @@ namespace LandeTec.Application.AlertLogic
                 _hasInformationMessage = true;
 
                 // Options come as name/value pairs. Each name consumes the next element with ++i,
-                // so a name at the very end throws out of range, and unknown names are skipped.
+                // so a name at the very end with no value is ignored, and unknown names are skipped.
                 for (int i = 0; i < actions.Length; i++)
                 {
+                    if (i + 1 >= actions.Length) break;
                     switch (actions[i].ToLower())
                     {
                         case "title":
