@@ -829,8 +829,8 @@ namespace LandeTec.Application.FormFactory
 
                     case "time box":
                     case "ctimebox":
-                        // Expects "date time" text; the time part must have three ':'-separated
-                        // fields once two are present.
+                        // Expects "date time" text; the time part needs at least two ':'-separated
+                        // fields, and missing seconds count as zero.
                         string[] tValues = value.Split(' ');
                         string[] tTimeValue = new string[0];
                         if (tValues.Length > 1)
@@ -839,7 +839,7 @@ namespace LandeTec.Application.FormFactory
                         }
                         if (TimeView != null && tTimeValue.Length > 1)
                         {
-                            TimeView.Time = new TimeSpan(int.Parse(tTimeValue[0]), int.Parse(tTimeValue[1]), int.Parse(tTimeValue[2]));
+                            TimeView.Time = new TimeSpan(int.Parse(tTimeValue[0]), int.Parse(tTimeValue[1]), tTimeValue.Length > 2 ? int.Parse(tTimeValue[2]) : 0);
                         }
                         break;
                     case "date box":
@@ -859,14 +859,14 @@ namespace LandeTec.Application.FormFactory
                             sTimeValue = sValues[1].Split(':');
 
                         }
-                        if (DateView != null && sDateValue.Length > 1)
+                        if (DateView != null && sDateValue.Length > 2)
                         {
                             DateView.Date = new DateTime(int.Parse(sDateValue[0].Trim()), int.Parse(sDateValue[1].Trim()), int.Parse(sDateValue[2].Trim()));
                         }
 
                         if (TimeView != null && sTimeValue.Length > 1)
                         {
-                            TimeView.Time = new TimeSpan(int.Parse(sTimeValue[0]), int.Parse(sTimeValue[1]), int.Parse(sTimeValue[2]));
+                            TimeView.Time = new TimeSpan(int.Parse(sTimeValue[0]), int.Parse(sTimeValue[1]), sTimeValue.Length > 2 ? int.Parse(sTimeValue[2]) : 0);
                         }
                         break;
 
@@ -885,9 +885,8 @@ namespace LandeTec.Application.FormFactory
                     case "option buttons":
                     case "coptionbutton":
                         VC_RadioStackLayout rb = (VC_RadioStackLayout)ControlView;
-                        // The running index starts at the current selection rather than -1, so the
-                        // new index is offset by it.
-                        int i0 = rb.SelectedIndex; 
+                        // The running index starts at -1 so it matches each item's position.
+                        int i0 = -1; 
 
                         foreach (Ui.Controls.RadioButton rbItem in rb.Items)
                         {
@@ -897,7 +896,8 @@ namespace LandeTec.Application.FormFactory
                             {
                                 rbItem.IsChecked = true;
                                 rbItem.IsEnabled = true;
-                                rb.SelectedIndex = i0;
+                                // The setter toggles, so an index already selected is left as it is.
+                                if (rb.SelectedIndex != i0) rb.SelectedIndex = i0;
                             }
                         }
                         break;
