@@ -322,8 +322,7 @@ namespace LandeTec.Application.FormFactory
 
         public Dictionary<string, string> MyDependentAnswer { get; protected set; }
         /// <summary>
-        /// True also when any expressions exist, so the single-dependency lookups below can still
-        /// reach a dictionary without "vOID" and throw.
+        /// True also when any expressions exist, even if the dictionary has no "vOID".
         /// </summary>
         public bool HasMyDependentAnswer => MyDependentAnswer.Count > 0 || allVCExpressions.Count > 0;
         public Dictionary<string, string> MyDependentQuestion { get; protected set; }
@@ -412,15 +411,13 @@ namespace LandeTec.Application.FormFactory
                 //model.MyDependentAnswer will have a single valued dictionary where the tag name is the Key, and the tag value is the value.
                 string answer = "", answerString = "";
                 bool hasAnswerString = false;
-                if (HasMyDependentAnswer)
+                if (MyDependentAnswer != null)
                 {
-
-                    answer = oForm.GetValue((MyDependentAnswer["vOID"]));
                     hasAnswerString = MyDependentAnswer.ContainsKey("vAnswerString");
                     answerString = hasAnswerString ? MyDependentAnswer["vAnswerString"] : "";
 
                 }
-                if (HasMyDependentQuestion)
+                if (MyDependentQuestion != null && MyDependentQuestion.ContainsKey("vOID"))
                 {
                     answer = oForm.GetValue((MyDependentQuestion["vOID"]));
                     // With a stored answer string the match is exact and case-sensitive. Without
