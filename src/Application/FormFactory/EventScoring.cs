@@ -43,6 +43,7 @@ namespace LandeTec.Application.FormFactory
                                     _shortedSectionsStoredViews[viewWrapper.DefinitionOID].Add(_storedViews[itemOID]);
                                 }
                             }
+                            break;
                         }
                     }
                 }
