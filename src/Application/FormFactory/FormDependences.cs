@@ -228,11 +228,11 @@ namespace LandeTec.Application.FormFactory
 
                             // Both sides go through ConvertDateString, so "12 May 2020" and
                             // "12-05-2020" both end up as "12/05/2020".
-                            var compareTo = ConvertDateString(testBox.Date.Date.ToString("dd/MM/yyyy"));
+                            var compareTo = ConvertDateString(testBox.Date.Date.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture));
 
                             // retVal is stored here so a following time picker can AND its result
                             // with this date match when the expected answer is a timestamp.
-                            nextRetVal = retVal = string.Compare(ConvertDateString(testBox.Date.Date.ToString("dd/MM/yyyy")), testForvalue, true) == 0;
+                            nextRetVal = retVal = string.Compare(ConvertDateString(testBox.Date.Date.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture)), testForvalue, true) == 0;
 
                             break;
                         }
