@@ -221,9 +221,9 @@ namespace LandeTec.Application.FormFactory
                         break;
                 }
             }
-            // The "* " mandatory marker is added only to non-blank text, so an empty label stays
-            // empty. lbl.Text must not be null at this point or Trim throws.
-            if (!string.IsNullOrEmpty(lbl.Text.Trim()))
+            // The "* " mandatory marker is added only to non-blank text, so an empty or missing
+            // label text stays as it is.
+            if (!string.IsNullOrEmpty(lbl.Text?.Trim()))
             {
                 if (raw.FirstLvlNodes.ContainsKey("mandatory") && string.Compare(raw.FirstLvlNodes["mandatory"], "true", true) == 0)
                 {
@@ -952,7 +952,7 @@ namespace LandeTec.Application.FormFactory
                         break;
                 }
             }
-            // Starts empty; only a timestamp answer that parses sets a date.
+            // Starts empty; a stored or "setValue" answer that parses sets a date.
             picker.NullableDate = null;
             // "dataType" overrides "type". If neither exists the text "node not found" drives the
             // switch below, and no time picker is added.
@@ -968,8 +968,8 @@ namespace LandeTec.Application.FormFactory
                 
                     try
                     {
-                        // Only timestamp answers are parsed. A "date" answer never sets
-                        // NullableDate here.
+                        // Timestamp answers are parsed and split into date and time parts. For
+                        // any other type the answer sets only NullableDate.
                         if ((type.ToLower() == "timestamp"))
                         {
                             var d =  DateTime.Parse(dateSet);
@@ -986,6 +986,10 @@ namespace LandeTec.Application.FormFactory
                             }
                             picker.NullableDate = d;
 
+                        }
+                        else
+                        {
+                            picker.NullableDate = DateTime.Parse(dateSet);
                         }
                     }
                     catch (Exception ex)
@@ -1636,7 +1640,7 @@ namespace LandeTec.Application.FormFactory
                         break;
                 }
             }
-            if (!string.IsNullOrEmpty(lbl.Text.Trim()))
+            if (!string.IsNullOrEmpty(lbl.Text?.Trim()))
             {
                 if (raw.FirstLvlNodes.ContainsKey("mandatory") && string.Compare(raw.FirstLvlNodes["mandatory"], "true", true) == 0)
                 {
@@ -2082,8 +2086,12 @@ namespace LandeTec.Application.FormFactory
             pickerView.SelectedIndexChanged += form.OnPickerClicked;
             if (name.Length >= 1)
             {
-                // Add throws if this name is already registered in AwnssersViews.
-                form.AwnssersViews.Add(name, new List<View> { pickerView });
+                // Pickers that share a name are kept together in one list.
+                if (!form.AwnssersViews.ContainsKey(name))
+                {
+                    form.AwnssersViews.Add(name, new List<View>());
+                }
+                form.AwnssersViews[name].Add(pickerView);
             }
             if (Raw.FirstLvlNodes.ContainsKey("code"))
             {
@@ -2324,9 +2332,11 @@ namespace LandeTec.Application.FormFactory
                 };
                 entry.WidthRequest = width;
 
-                // No guard here. This relies on the registration above having created the list;
-                // without a "code" key it throws.
-                form.AwnssersViews[Raw.FirstLvlNodes["code"]].Add(entry2);
+                // The second entry is registered under the same conditions as the first.
+                if (isTemplate && (Raw.FirstLvlNodes.ContainsKey("control") || Raw.FirstLvlNodes.ContainsKey("controlType")) && Raw.FirstLvlNodes.ContainsKey("code"))
+                {
+                    form.AwnssersViews[Raw.FirstLvlNodes["code"]].Add(entry2);
+                }
 
                 entry2.Keyboard = entry.Keyboard;
                 entry2.WidthRequest = entry.WidthRequest;
