@@ -141,8 +141,8 @@ namespace LandeTec.Application.IconLogic
 
 		/// <summary>
 		/// Builds panels for the current orientation. It only does so the first time for that
-		/// orientation, or when the configured columns or rows differ from the stored ones.
-		/// Otherwise the existing panels are reused and nodes are ignored.
+		/// orientation, when the configured columns or rows differ from the stored ones, or when
+		/// the stored list is empty. Otherwise the existing panels are reused and nodes are ignored.
 		/// </summary>
 		internal void SetupIcons(Dictionary<int, Dictionary<string, string>> nodes, Dictionary<string, string> config)
 		{
@@ -255,7 +255,8 @@ namespace LandeTec.Application.IconLogic
 
 		/// <summary>
 		/// Returns true and removes the stored panels when the config's columns or rows differ from
-		/// the first existing panel's. Missing keys keep the current values.
+		/// the first existing panel's, or when the stored list is empty. Missing keys keep the
+		/// current values.
 		/// </summary>
 		private bool UpdateIconPanel(Dictionary<string, string> config)
 		{
@@ -263,8 +264,13 @@ namespace LandeTec.Application.IconLogic
 			if (_panels.ContainsKey(LandeTec.Ui.Dynamic.Page.PageData.PageOrientation))
 			{
 				var panel = _panels[LandeTec.Ui.Dynamic.Page.PageData.PageOrientation];
-				// Assumes the list for this orientation has at least one panel. An empty list
-				// would throw here.
+				// An empty list from an earlier build is removed so the panels are built again.
+				if (panel.Count == 0)
+				{
+					_panels.Remove(LandeTec.Ui.Dynamic.Page.PageData.PageOrientation);
+					Index = 0;
+					return true;
+				}
 				int columns = panel[0].ItemsPerRow;
 				int rows = panel[0].NumberOfRows;
 				if (config.ContainsKey("columns"))
