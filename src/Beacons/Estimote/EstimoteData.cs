@@ -236,14 +236,16 @@ namespace LandeTec.Beacons.Estimote
 
         /// <summary>
         /// Once the lifetime has passed, drops every cached answer and starts a new lifetime of
-        /// CacheAddNumber days.
+        /// CacheAddNumber units of CacheAdd.
         /// </summary>
         private void UpdateCache()
         {
             if (CacheTimeToLive < DateTime.Now)
             {
                 CacheData = new Dictionary<string, List<string>>();
-                CacheTimeToLive = DateTime.Now.AddDays(CacheAddNumber);
+                CacheTimeToLive = CacheAdd == MINUTES ? DateTime.Now.AddMinutes(CacheAddNumber)
+                    : CacheAdd == HOURS ? DateTime.Now.AddHours(CacheAddNumber)
+                    : DateTime.Now.AddDays(CacheAddNumber);
             }
         }
 
