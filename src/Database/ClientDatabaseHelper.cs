@@ -151,7 +151,7 @@ namespace LandeTec.Database
         public void SaveApplicationUrl(string urlName, string applicationVersion, string applicationId, string code)
         {
             // Inserts only when no row matches; an existing entry keeps its old version.
-            if (_database.Table<ClientAPITable>().Where(row => row.URLName == urlName && row.App_ID == applicationId && row.Key == Settings.APP_CODE).CountAsync().Result <= 0)
+            if (_database.Table<ClientAPITable>().Where(row => row.URLName == urlName && row.App_ID == applicationId && row.Key == code).CountAsync().Result <= 0)
             {
                 ClientAPITable item = new ClientAPITable { URLName = urlName, Version = applicationVersion, App_ID = applicationId, Key = code };
                 _database.InsertAsync(item).Wait();
