@@ -86,6 +86,7 @@ namespace LandeTec.Database
             Log.Information("Re-Initializing the application database connection.");
             lock (CreationLock)
             {
+                _database = null;
                 _instance = new DatabaseHelper();
             }
         }
@@ -165,6 +166,7 @@ namespace LandeTec.Database
 
             connection.Insert(CodeEntryData);
             connection.Insert(CodeDownloadButtonData);
+            connection.Commit();
             connection.Close();
         }
 
@@ -961,9 +963,9 @@ namespace LandeTec.Database
         {
             Boolean flag = false;
 
-            var cursor = _database.QueryAsync<SendData>("SELECT [Data] FROM " +
-                                                        "[SendData] WHERE " +
-                                                        "[Name] = ?;", AppName);
+            var cursor = _database.QueryAsync<SaveDataTable>("SELECT [Data] FROM " +
+                                                        "[SaveDataTable] WHERE " +
+                                                        "[AppName] = ?;", AppName);
 
             if (cursor.Result.Count > 0)
             {
@@ -1124,7 +1126,7 @@ namespace LandeTec.Database
                 var storedData = new SendData();
                 storedData.data = thisRow.Data;
                 var prams = thisRow.Prams.Split(new[] {','});
-                for (var i = 0; i < prams.Length; i++)
+                for (var i = 0; i + 1 < prams.Length; i++)
                 {
                     storedData.Prams.Add(prams[i], prams[++i]);
                 }
@@ -1264,12 +1266,12 @@ namespace LandeTec.Database
                     case "savedatatable":
                         var savedTable =
                             _database.QueryAsync<SaveDataTable>(
-                                "SELECT [SaveDataTable] FROM [SaveDataTable] ORDER BY [LastUpdate] DESC LIMIT 1;");
+                                "SELECT [LastUpdate] FROM [SaveDataTable] ORDER BY [LastUpdate] DESC LIMIT 1;");
 
                         returnMe = savedTable.Result[0].LastUpdate;
                         break;
                     case "settingstable":
-                        var settingsTask = _database.QueryAsync<SettingsTable>("SELECT [SettingsTable] FROM " +
+                        var settingsTask = _database.QueryAsync<SettingsTable>("SELECT [LastUpdate] FROM " +
                                                                                "[SettingsTable] " +
                                                                                "ORDER BY [LastUpdate] DESC LIMIT 1;");
 
@@ -1299,28 +1301,28 @@ namespace LandeTec.Database
                     case "formtemplatesmetadatatable":
                         var metaDataTask =
                             _database.QueryAsync<FormTemplatesMetadataTable>(
-                                "SELECT [LastUpdate] FROM [FormTemplatesMetadataTable] WHERE" +
+                                "SELECT [LastUpdate] FROM [FormTemplatesMetadataTable]" +
                                 " ORDER BY [LastUpdate] DESC LIMIT 1;");
 
                         returnMe = metaDataTask.Result[0].LastUpdate;
                         break;
                     case "usertable":
                         var userMetaTask = _database.QueryAsync<UserTable>("SELECT [LastUpdate] FROM " +
-                                                                           "[UserTable] WHERE " +
+                                                                           "[UserTable] " +
                                                                            "ORDER BY [LastUpdate] DESC LIMIT 1;");
 
                         returnMe = userMetaTask.Result[0].LastUpdate;
                         break;
                     case "htmltable":
                         var htmlMetaTask = _database.QueryAsync<HTMLTable>("SELECT [LastUpdate] FROM " +
-                                                                           "[HTMLTable] WHERE" +
+                                                                           "[HTMLTable]" +
                                                                            " ORDER BY [LastUpdate] DESC LIMIT 1;");
 
                         returnMe = htmlMetaTask.Result[0].LastUpdate;
                         break;
                     case "storeddatatable":
                         var storeDataTask = _database.QueryAsync<StoredDataTable>("SELECT [LastUpdate] FROM " +
-                                                                                  "[StoredDataTable] WHERE " +
+                                                                                  "[StoredDataTable] " +
                                                                                   "ORDER BY [LastUpdate] DESC LIMIT 1;");
 
                         returnMe = storeDataTask.Result[0].LastUpdate;
@@ -1426,7 +1428,7 @@ namespace LandeTec.Database
         public String getStoredForm(String appid, String prams, String methodName)
         {
             var _returnMe = _database.QueryAsync<StoredFormTable>("SELECT [Data] FROM " +
-                                                                  "[StoredDataTable] WHERE" +
+                                                                  "[StoredFormTable] WHERE" +
                                                                   " [Name]=?" +
                                                                   " AND [appId]= ?" +
                                                                   "AND [Prams]= ? LIMIT 1;", methodName, appid, prams);
