@@ -84,9 +84,8 @@ namespace LandeTec.Database
         {
             try
             {
-                // The lookup matches Data HTML-encoded, but the insert stores it raw, so data that
-                // changes when encoded is never matched and is inserted again each time.
-                List<HotListTable> list = _database.QueryAsync<HotListTable>("SELECT *  FROM [HotListTable] WHERE [ListName] = ? AND [APP_APPID] = ? AND [Key] = ? AND [Data] = ?; ", ListName, AppID, key, WebUtility.HtmlEncode(Data)).Result;
+                // The lookup matches Data as given, the same form the insert stores.
+                List<HotListTable> list = _database.QueryAsync<HotListTable>("SELECT *  FROM [HotListTable] WHERE [ListName] = ? AND [APP_APPID] = ? AND [Key] = ? AND [Data] = ?; ", ListName, AppID, key, Data).Result;
 
                 if (list.Count > 0)
                 {
