@@ -76,25 +76,26 @@ namespace LandeTec.Database
 
         public bool HasValueForKey(string key)
         {
-            // Throws when no row exists or the value is null, instead of returning false.
-            return !string.IsNullOrEmpty(_database.Table<SystemSettingTable>().Where(row => row.Key == key && row.URL == Settings.GARNELOR_SERVER_URL).FirstAsync().Result.Value.Trim());
+            // Returns false when no row exists or the value is null or blank.
+            SystemSettingTable item = _database.Table<SystemSettingTable>().Where(row => row.Key == key && row.URL == Settings.GARNELOR_SERVER_URL).FirstOrDefaultAsync().Result;
+            return item != null && !string.IsNullOrWhiteSpace(item.Value);
         }
 
         public string GetValueforKey(string key)
         {
-            // These getters ignore the server URL and take the first row for the key; they throw
+            // These getters take the row for the key and the current server URL; they throw
             // if none exists.
-            return _database.Table<SystemSettingTable>().Where(row => row.Key == key).FirstAsync().Result.Value;
+            return _database.Table<SystemSettingTable>().Where(row => row.Key == key && row.URL == Settings.GARNELOR_SERVER_URL).FirstAsync().Result.Value;
         }
 
         public string GetTokenforKey(string key)
         {
-            return _database.Table<SystemSettingTable>().Where(row => row.Key == key).FirstAsync().Result.Token;
+            return _database.Table<SystemSettingTable>().Where(row => row.Key == key && row.URL == Settings.GARNELOR_SERVER_URL).FirstAsync().Result.Token;
         }
 
         public string GetExtaforKey(string key)
         {
-            return _database.Table<SystemSettingTable>().Where(row => row.Key == key).FirstAsync().Result.Extra;
+            return _database.Table<SystemSettingTable>().Where(row => row.Key == key && row.URL == Settings.GARNELOR_SERVER_URL).FirstAsync().Result.Extra;
         }
 
         private static void MakeTables()
