@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security;
 using LandeTec.Application.ActionLogic;
 using LandeTec.Application.FormFactory;
 using LandeTec.Ui.Dynamic;
@@ -43,7 +44,7 @@ namespace LandeTec.GarneLorMods
                 }
             }
 
-            return RemoveCombined(metaData, data);
+            return metaData.getActionList().ContainsKey("xmlBuilder") ? RemoveCombined(metaData, data) : data;
         }
 
         /// <summary>
@@ -234,15 +235,15 @@ namespace LandeTec.GarneLorMods
                         if (String.IsNullOrEmpty(rootNode))
                         {
                             rootNode = Keys[++i];
-                            xml = "<" + rootNode + ">";
+                            xml += "<" + rootNode + ">";
                         }
                         else
                         {
-                            xml = "</" + rootNode + ">";
+                            xml += "</" + rootNode + ">";
                             rootNode = Keys[++i];
                             if (!String.IsNullOrEmpty(rootNode))
                             {
-                                xml = "<" + rootNode + ">";
+                                xml += "<" + rootNode + ">";
                             }
                         }
                         break;
@@ -278,7 +279,7 @@ namespace LandeTec.GarneLorMods
                         xml += "<" + aliasKey + ">";
                         if (data.ContainsKey(key))
                         {
-                            xml += data[key];
+                            xml += SecurityElement.Escape(data[key]);
                         }
 
                         xml += "</" + aliasKey + ">";
@@ -288,6 +289,16 @@ namespace LandeTec.GarneLorMods
                         break;
 
                 }
+            }
+
+            if (!String.IsNullOrEmpty(node))
+            {
+                xml += "</" + node + ">";
+            }
+
+            if (!String.IsNullOrEmpty(rootNode))
+            {
+                xml += "</" + rootNode + ">";
             }
 
             return xml;
