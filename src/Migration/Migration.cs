@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Serilog;
 using LandeTec.Migration.Comparers;
 
@@ -107,7 +108,7 @@ namespace LandeTec.Migration
             {
                 // Only non-abstract Patch subclasses in this exact namespace are picked up; each
                 // needs a parameterless constructor for CreateInstance.
-                var match = AppDomain.CurrentDomain.GetAssemblies().SelectMany(type => type.GetTypes()).Where(type => type.IsClass && type.Namespace == "LandeTec.Migration.Migrations" && type.IsSubclassOf(typeof(Patch)) && !type.IsAbstract);
+                var match = AppDomain.CurrentDomain.GetAssemblies().SelectMany(assembly => GetLoadableTypes(assembly)).Where(type => type.IsClass && type.Namespace == "LandeTec.Migration.Migrations" && type.IsSubclassOf(typeof(Patch)) && !type.IsAbstract);
                 foreach (Type v in match)
                 {
                     Patch migration = (Patch)Activator.CreateInstance(v);
@@ -120,6 +121,18 @@ namespace LandeTec.Migration
                 // A failure here leaves fewer patches loaded, yet the release is still recorded as
                 // migrated.
                 GarneLorMods.Utilities.Log("Exception loading migrations: " + e);
+            }
+        }
+
+        private static IEnumerable<Type> GetLoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null);
             }
         }
     }
