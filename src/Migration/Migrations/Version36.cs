@@ -30,6 +30,11 @@ namespace LandeTec.Migration.Migrations
                         try
                         {
                             var newPath = Actions.GetDatabaseFolderPath(Path.GetFileName(filePath));
+                            // Where both folders are the same there is nothing to move.
+                            if (newPath == filePath)
+                            {
+                                continue;
+                            }
                             Log.Information("Migrating file {0} to {1}", filePath, newPath);
                             // Any file already at the target is deleted first, since Move fails
                             // when the target exists.
@@ -39,9 +44,12 @@ namespace LandeTec.Migration.Migrations
                         catch (IOException e)
                         {
                             Log.Warning("Failed to migrate database to 3.6 {0}.", e);
-                            // On an IO failure the source file is deleted, so that database starts
-                            // empty afterwards.
-                            File.Delete(filePath);
+                            // On an IO failure the source file is kept unless it already reached
+                            // the target, so no database is lost.
+                            if (File.Exists(Actions.GetDatabaseFolderPath(Path.GetFileName(filePath))))
+                            {
+                                File.Delete(filePath);
+                            }
                         }
                     }
                 }
