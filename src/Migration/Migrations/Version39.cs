@@ -31,31 +31,26 @@ namespace LandeTec.Migration.Migrations
 
                     using (SQLiteConnection conn = new SQLiteConnection(ClientDatabaseHelper.DatabasePath, true))
                     {
-                        // Drop and create use separate connections, each committed before the next
-                        // step.
-                        conn.DropTable<ClientURLTable>();
-                        conn.Commit();
-                    }
+                        // Drop, create and reinsert run in one transaction, so a failure rolls
+                        // back to the original table and rows.
+                        conn.RunInTransaction(() =>
+                        {
+                            conn.DropTable<ClientURLTable>();
+                            conn.CreateTable<ClientURLTable>();
 
-                    using (SQLiteConnection conn = new SQLiteConnection(ClientDatabaseHelper.DatabasePath, true))
-                    {
-                        conn.CreateTable<ClientURLTable>();
-                        conn.Commit();
-                    }
-
-                    // Rows are reinserted through the async connection opened before the drop.
-                    foreach (ClientURLTable item in urlList)
-                    {
-                        // might not have the color for some of the servers
-                        item.Color = string.IsNullOrEmpty(item.Color) ? "#6696C8" : item.Color;
-                        database.InsertAsync(item).Wait();
+                            foreach (ClientURLTable item in urlList)
+                            {
+                                // might not have the color for some of the servers
+                                item.Color = string.IsNullOrEmpty(item.Color) ? "#6696C8" : item.Color;
+                                conn.Insert(item);
+                            }
+                        });
                     }
                 }
             }
             catch (Exception e)
             {
-                // Any failure is only logged; rows read before a failed drop stay on disk, rows
-                // lost after it are not restored.
+                // Any failure is only logged; the transaction leaves the original rows on disk.
                 Utilities.Log("Exception Version39 Failed to update ClientURLTable: " + e);
             }
 
