@@ -187,7 +187,7 @@ namespace LandeTec
                 if (server != null && server.Count > 0)
                 {
                     // ServerIndicatorColor is given the production colour here and when no row is
-                    // found. A non-production row leaves the colour as it already was.
+                    // found. A non-production row is given the test server colour.
                     if (server[0].Type == 1)
                     {
                         ServerIndicatorColor = DEFAULT_SERVER_COLOR;
@@ -195,6 +195,7 @@ namespace LandeTec
                     }
                     else
                     {
+                        ServerIndicatorColor = DEFAULT_TEST_SERVER_COLOR;
                         IsProductionType = false;
                     }
                 }
