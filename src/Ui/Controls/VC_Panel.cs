@@ -69,8 +69,8 @@ namespace LandeTec.Ui.Controls
                     rnt = ((VC_Editor)v).Text.RemoveEmoji();
                     break;
                 case "VC_CheckBox":
-                    // Writes IsEnabled as "True" or "False".
-                    rnt = ((VC_CheckBox)v).IsEnabled.ToString();
+                    // Writes Checked as "True" or "False".
+                    rnt = ((VC_CheckBox)v).Checked.ToString();
                     break;
             }
             return rnt;
