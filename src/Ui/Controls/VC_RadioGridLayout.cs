@@ -117,13 +117,14 @@ namespace LandeTec.Ui.Controls
         }
 
         /// <summary>
-        /// Nothing is drawn until titles and buttons both exist. Children are never cleared here,
-        /// so each redraw adds new views on top of the old ones.
+        /// Nothing is drawn until titles and buttons both exist. Children are cleared here,
+        /// so each redraw replaces the old views.
         /// </summary>
         private void UpdateGrid()
         {
             if (_optionTitles.Count > 0 && _radioOptions.Count > 0)
             {
+                Children.Clear();
                 ColumnDefinitions.Clear();
                 RowDefinitions.Clear();
                 MakeHeader();
