@@ -26,8 +26,8 @@ namespace LandeTec.Ui.Dynamic
         {
             Dictionary<int, Dictionary<string, string>> nodes = new Dictionary<int, Dictionary<string, string>>();
             // An empty name falls back to the constructor's node name. After the Config
-            // constructor that key is null, and ContainsKey(null) throws.
-            NodeName = NodeName.Length < 1 ? DefalutNodeKey : NodeName;
+            // constructor that key is null, and an empty name is looked up instead.
+            NodeName = NodeName.Length < 1 ? (DefalutNodeKey ?? "") : NodeName;
             if (Nodes.ContainsKey(NodeName))
             {
                 nodes = Nodes[NodeName];
@@ -74,12 +74,12 @@ namespace LandeTec.Ui.Dynamic
             {
                 foreach (ComplexObject childNode in node.ChildNodes)
                 {
-                    // Once a recursive call finds a match, the next iteration returns that child
+                    // Once a recursive call finds a match, the next iteration returns that match
                     // instead of searching further.
                     if (!GarnelorXamarinApplication.strEq(Return.NodeName, LookingForNode, true))
                         Return = this.getNode(childNode, LookingForNode);
                     else
-                        return childNode;
+                        return Return;
                 }
             }
             return Return;
@@ -116,9 +116,13 @@ namespace LandeTec.Ui.Dynamic
             foreach (string NodeName in node.LeafNodes.Keys)
             {
                 // make buidl node <node>data</node>
-                nodexml += "<" + NodeName + ">" + node.LeafNodes[NodeName] + "</" + NodeName + ">";
+                nodexml += "<" + NodeName + ">" + EscapeText(node.LeafNodes[NodeName]) + "</" + NodeName + ">";
             }
             return nodexml;
+        }
+        private static string EscapeText(string text)
+        {
+            return text == null ? "" : text.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
         }
         public void PopData(string xml)
         {
@@ -172,9 +176,10 @@ namespace LandeTec.Ui.Dynamic
                         }
                         else
                         {
-                            // Dictionary.Add throws on a repeated element name. The catch below
-                            // then ends the loop, so the later siblings are not read.
-                            coNode.LeafNodes.Add(node.Name, node.InnerText == null ? "" : node.InnerText);
+                            // A repeated element name keeps its first value, and the later
+                            // siblings are still read.
+                            if (!coNode.LeafNodes.ContainsKey(node.Name))
+                                coNode.LeafNodes.Add(node.Name, node.InnerText == null ? "" : node.InnerText);
                         }
                     }
                 }
