@@ -132,7 +132,14 @@ namespace LandeTec.Ui.Dynamic
 			{
 				// Runs first so config can rename the home and login pages; a bad config is logged
 				// and defaults are kept.
-				setupConfig(config);
+				try
+				{
+					setupConfig(config);
+				}
+				catch (Exception configException)
+				{
+					GarneLorMods.Utilities.Log("class Assessment -> Setup", "Exception Content application config:" + (applicationName ?? ""), configException, true);
+				}
 
 				DatabaseHelper dbh = DatabaseHelper.Instance;
 				Name = applicationName;
@@ -151,9 +158,10 @@ namespace LandeTec.Ui.Dynamic
 						BeaconManagement.BeaconsUpdatedHandler += (object sender, List<LandeTec.Models.Transfer.EstimoteBeacon> list) => {
 							try
 							{
-								if (newPage.hasLoaded && Utilities.Soap.HasLoggedIn)
+								Page shownPage;
+								if (_pages.TryGetValue(p.Name, out shownPage) && shownPage.hasLoaded && Utilities.Soap.HasLoggedIn)
 								{
-									newPage.UpdateBeaconsViews(list);
+									shownPage.UpdateBeaconsViews(list);
 								}
 							}
 							catch (Exception e)
@@ -425,6 +433,10 @@ namespace LandeTec.Ui.Dynamic
             Page p = null;
 			if (LandeTec.GarnelorXamarinApplication.strEq(pageId, "lastPage", true))
 			{
+				if (null == LastPage)
+				{
+					return getPage();
+				}
 				currentPage = LastPage.Name;
 				return LastPage;
 			}
@@ -478,6 +490,10 @@ namespace LandeTec.Ui.Dynamic
 		internal async void HideHeaderAsync(bool isHeaderVisable)
 		{
 			Page page = getPage();
+			if (null == page)
+			{
+				return;
+			}
 			// Save the offset before the header changes size, so it can be restored once the
 			// header is shown again.
 			if (null != page.ScrollView)
