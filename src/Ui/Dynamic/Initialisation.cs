@@ -28,8 +28,8 @@ namespace LandeTec.Ui.Dynamic
         public static void StartInstallation(string accessCode)
         {
             Serilog.Log.Information("Start installation");
-            // A null code throws here, before any check, because Trim is called on it.
-            if (!string.IsNullOrEmpty(accessCode.Trim()))
+            // A null, empty or blank code goes to the branch that logs and alerts the user.
+            if (!string.IsNullOrWhiteSpace(accessCode))
             {
                 Serilog.Log.Information("Started");
                  PrepareInstallation(accessCode);
