@@ -1358,6 +1358,7 @@ namespace LandeTec.Ui.Dynamic
                         break;
                 }
             }
+            checkBox.CheckedChanged -= page.OnCheck;
             checkBox.CheckedChanged += page.OnCheck;
             page.addView(Title, checkBox);
             return checkBox;
@@ -1831,7 +1832,7 @@ namespace LandeTec.Ui.Dynamic
                                 double height;
                                 // Drops the trailing "*" and reads the weight, so "2.5*" becomes a
                                 // 2.5 star weight.
-                                if (double.TryParse(cdAttributes.Value.Trim().Remove(cdAttributes.Value.Length - 1), out height))
+                                if (double.TryParse(cdAttributes.Value.Trim().Remove(cdAttributes.Value.Trim().Length - 1), out height))
                                 {
                                     cd.Width = new GridLength(height, GridUnitType.Star);
                                 }
@@ -1883,7 +1884,7 @@ namespace LandeTec.Ui.Dynamic
                                 double height;
                                 // Drops the trailing "*" and reads the weight, so "3*" becomes a 3
                                 // star weight.
-                                if (double.TryParse(rdAttributes.Value.Trim().Remove(rdAttributes.Value.Length - 1), out height))
+                                if (double.TryParse(rdAttributes.Value.Trim().Remove(rdAttributes.Value.Trim().Length - 1), out height))
                                 {
                                     rd.Height = new GridLength(height, GridUnitType.Star);
                                 }
