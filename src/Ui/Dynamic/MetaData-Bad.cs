@@ -504,12 +504,11 @@ namespace LandeTec.Ui.Dynamic
                                     var select = (VC_Picker)page.getView(Tag);
                                     if (select == null)
                                         break;
-                                    // Compares against nodes[vName], not data, so a value found
-                                    // only in SavedData throws KeyNotFound here. The last matching
-                                    // item wins.
+                                    // Compares against the resolved data. The last matching item
+                                    // wins.
                                     for (var i = 0; i < select.Items.Count; i++)
                                     {
-                                        if (GarnelorXamarinApplication.strEq(select.Items[i], nodes[vName], true))
+                                        if (GarnelorXamarinApplication.strEq(select.Items[i], data, true))
                                             select.SelectedIndex = i;
                                     }
                                     break;
@@ -520,8 +519,8 @@ namespace LandeTec.Ui.Dynamic
                                     // Normalises to "dd MM yyyy". For example, "5-Oct-2017"
                                     // becomes "5 10 2017". "sept" must be replaced before "sep".
                                     // Single-digit months are padded only when they sit between
-                                    // slashes, and single-digit days are not padded, so ParseExact
-                                    // fails and only logs.
+                                    // slashes. Single-digit days are accepted by the parse, and
+                                    // other text fails and only logs.
                                     var vals1 = data.ToLower();
                                     if (vals1.Length <= 1)
                                         break;
@@ -551,10 +550,10 @@ namespace LandeTec.Ui.Dynamic
                                     vals1 = vals1.Replace("/", " ");
                                     try
                                     {
-                                        // Sets a fixed date first, so the picker keeps that date
-                                        // when parsing the real value fails.
-                                        picker.Date = DateTime.ParseExact("05 10 2017", "dd MM yyyy", System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.None);
-                                        picker.Date = DateTime.ParseExact(vals1, "dd MM yyyy", System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.None);
+                                        // The picker keeps its current date when parsing the real
+                                        // value fails.
+                                        var parsedDate = DateTime.ParseExact(vals1, new[] { "dd MM yyyy", "d MM yyyy" }, System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.None);
+                                        picker.Date = parsedDate;
                                     }
                                     catch (Exception ex)
                                     {
@@ -829,9 +828,10 @@ namespace LandeTec.Ui.Dynamic
                                 break;
                             case "pickervalue":
                                 var getPicker = (VC_Picker)page.getView(getSub[k]);
-                                // A picker with nothing selected has SelectedIndex -1, so the item
-                                // lookup throws.
-                                newV = getPicker.Items[getPicker.SelectedIndex];
+                                // A picker with nothing selected has SelectedIndex -1 and leaves
+                                // the value empty.
+                                if (getPicker.SelectedIndex >= 0)
+                                    newV = getPicker.Items[getPicker.SelectedIndex];
                                 break;
 
                         }
