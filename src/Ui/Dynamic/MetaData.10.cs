@@ -29,11 +29,12 @@ namespace LandeTec.Ui.Dynamic
                 if (pi.buttonSettings.ContainsKey("getPage"))
                 {
                     // With "getPage", the data is saved on that page rather than the current one.
-                    // If the lookup fails, p stays null and the writes below will throw.
+                    // If the lookup fails, the error is logged and nothing further is done.
                     p = pi.ph.page.ContentApplication.getPageL(pi.buttonSettings["getPage"]);
                     if (p == null)
                     {
                         Log.Error("Failed to find Page: {0}, Tag: {1}", pi.buttonSettings["getPage"], pi.ph.Tag);
+                        return;
                     }
                 }
                 // Without a "key" setting, the data is still saved under the empty string key.
@@ -186,6 +187,7 @@ namespace LandeTec.Ui.Dynamic
                     if (p == null)
                     {
                         Log.Error("Failed to find Page: {0} Tag: {1}", holder.buttonSettings["getPage"], holder.ph.Tag);
+                        return;
                     }
                 }
                 string key = "";
@@ -295,6 +297,7 @@ namespace LandeTec.Ui.Dynamic
                     if (p == null)
                     {
                         Log.Error("Failed to find Page: {0} Tag: {1}", holder.buttonSettings["getPage"], holder.ph.Tag);
+                        return;
                     }
                 }
                 string key = "";
@@ -404,6 +407,7 @@ namespace LandeTec.Ui.Dynamic
                     if (p == null)
                     {
                         Utilities.Log("Failed to find Page: " + holder.buttonSettings["getPage"] + " Tag: " + holder.ph.Tag);
+                        return;
                     }
                 }
                 string key = "";
