@@ -88,7 +88,7 @@ namespace LandeTec.Ui.Dynamic {
                         }
                         count++;
                     }
-                    if (sub != null && sub.oChildren.ContainsKey(leaf)) {
+                    if (sub != null && leaf != null && sub.oChildren.ContainsKey(leaf)) {
                         sub = sub.oChildren[leaf];
                         Dictionary<string, string> tempLeaf = null;
                         foreach (var temp in sub.oChildren.Values) {
@@ -467,15 +467,15 @@ namespace LandeTec.Ui.Dynamic {
             // With no source rows nothing is recorded and no action runs.
             if (source == null || source.Count == 0) { return; }
             var id = 0;
-            foreach (var at in nodes.Keys) {
-                if (nodes[at].ContainsValue(Code)) {
+            foreach (var at in source.Keys) {
+                if (source[at].ContainsValue(Code)) {
                     // There is no break, so the last matching row wins. Without a match, id stays
                     // 0.
                     id = at;
                 }
             }
 
-            page.ExtralTag = Tag;
+            page.ExtralTag = source_tag;
             page.ExtralPageName = page.Name;
             page.ExtralId = id;
 
