@@ -110,7 +110,7 @@ namespace LandeTec.Ui.Dynamic
 					}
 				}
 
-				if (subActions.ContainsKey("clearControl"))
+				if (setPage != null && subActions.ContainsKey("clearControl"))
 				{
 					string[] cc = ActionRoute.GetPrams(subActions["clearControl"]);
 					bool doDel = true;
@@ -151,13 +151,13 @@ namespace LandeTec.Ui.Dynamic
 											// rather than the view itself. Nodes, groups and the
 											// last response are reset, then the list is rebuilt
 											// from that empty state.
-											if (page.PageLogic.ContainsKey(cc[x]))
+											if (setPage.PageLogic.ContainsKey(cc[x]))
 											{
-												MetaData md = page.PageLogic[cc[x]];
+												MetaData md = setPage.PageLogic[cc[x]];
 												md.nodes = new Dictionary<int, Dictionary<string, string>>();
 												md.GroupItems = new GroupedListViewDataModel[] { };
 												md.LastloadResponce = "";
-												page.RemakeListView(md.Tag);
+												setPage.RemakeListView(md.Tag);
 											}
 										}
 
@@ -227,7 +227,7 @@ namespace LandeTec.Ui.Dynamic
 				}
 
 
-				if (value.Length >= 0)
+				if (setPage != null && value.Length >= 0)
 				{
 					// The value is written under the resolved key. With no "key" sub-action, the
 					// key stays empty.
@@ -433,13 +433,13 @@ namespace LandeTec.Ui.Dynamic
 					GarneLorMods.Utilities.Log("No key is set for Tag: " + Tag + " on Page: " + page.Name + " Method: setSaveData");
 				}
 
-				if (subActions.ContainsKey("setDisplay"))
+				if (setPage != null && subActions.ContainsKey("setDisplay"))
 				{
 					string dispay = nds.node.ContainsKey(subActions["setDisplay"]) ? nds.node[subActions["setDisplay"]] : subActions["setDisplay"];
 					setPage.setSaveData(key, value);
 					setPage.setSaveDataDisplay(key, dispay);
 				}
-				else {
+				else if (setPage != null) {
 					setPage.setSaveData(key, value);
 					// With no "setDisplay", the display text equals the stored value.
 					setPage.setSaveDataDisplay(key, value);
@@ -493,9 +493,10 @@ namespace LandeTec.Ui.Dynamic
 							// "Code". With no namespace, LastIndexOf returns -1 and the whole name
 							// is kept.
 							keyString = keyString.Substring(keyString.LastIndexOf('}') + 1, keyString.Length - (keyString.LastIndexOf('}') + 1));
-							// keycheck is never filled, so a repeated child element name makes Add
-							// throw an ArgumentException.
+							// keycheck records each name, so a repeated child element name keeps
+							// its first value.
 							tnode.Add(keyString, element.Value);
+							keycheck.Add(element.Name.ToString(), element.Value);
 						}
 					}
 					tnodes.Add(tnodes.Count, tnode);
@@ -689,7 +690,7 @@ namespace LandeTec.Ui.Dynamic
 						VCXMLNode vc = new VCXMLNode();
 
 						foreach (XElement element in elements) {
-							if (!x.ContainsKey(element.Name.ToString())) {
+							if (!x.ContainsKey(element.Name.LocalName)) {
 								string keyString = element.Name.ToString();
 								keyString = keyString.Substring(keyString.LastIndexOf('}') + 1, keyString.Length - (keyString.LastIndexOf('}') + 1));
 								x.Add(keyString, element.Value);
