@@ -764,7 +764,7 @@ namespace LandeTec.Ui.Dynamic
                                 // Strips the "{namespace}" prefix, e.g. "{urn:x}Name" becomes
                                 // "Name".
                                 name = name.Substring(name.LastIndexOf('}') + 1, name.Length - (name.LastIndexOf('}') + 1));
-                                theseNodes.Add(name, node.Value);
+                                if (!theseNodes.ContainsKey(name)) theseNodes.Add(name, node.Value);
                             }
                         }
 
