@@ -283,8 +283,8 @@ namespace LandeTec.Ui.Dynamic
                     foreach (var item in search)
                     {
                         // When a child element name repeats, only its first occurrence is kept.
-                        // The check uses the full name, including any namespace.
-                        if (!node.ContainsKey(item.Name.ToString()))
+                        // The check uses the local name, without any namespace.
+                        if (!node.ContainsKey(item.Name.LocalName))
                         {
                             string keyName = item.Name.ToString();
                             // Removes the "{namespace}" prefix from the expanded name, for example
@@ -557,13 +557,13 @@ namespace LandeTec.Ui.Dynamic
 
         public void UpdateGroupItem(WrappedSelection<ListViewData> GroupItem)
         {
-            // Without "multiselect" in "meta", toggle stays true and only the tapped item flips.
-            // With "multiselect" present, toggle is false, and every other item is cleared and
-            // given the fixed unselected image.
+            // With "multiselect" in "meta", toggle is true and only the tapped item flips.
+            // Without "multiselect" in a present "meta", toggle is false, and every other item is
+            // cleared and given the fixed unselected image.
             bool toggle = true;
             if (ActionList.ContainsKey("meta"))
             {
-                toggle = !ActionRoute.GetSubActions(ActionList, "meta").ContainsKey("multiselect");
+                toggle = ActionRoute.GetSubActions(ActionList, "meta").ContainsKey("multiselect");
             }
             for (int iGroup = 0; iGroup < GroupItems.Length; iGroup++)
             {
