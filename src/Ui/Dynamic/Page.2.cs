@@ -325,11 +325,10 @@ namespace LandeTec.Ui.Dynamic {
                   {
                     if (viewlist.ContainsKey(clearActions[i]))
                     {
-                      // Each listed view that exists gets focus, but only the first listed view
-                      // has its data cleared.
+                      // Each listed view that exists gets focus and has its data cleared.
                       viewlist[clearActions[i]].Focus();
 
-                      this.ClearViewData(clearActions[0]);
+                      this.ClearViewData(clearActions[i]);
                     }
                   }
                 }
@@ -535,7 +534,10 @@ namespace LandeTec.Ui.Dynamic {
                 }
             }
 
-            // With exactly one option, no sheet is shown and that option is taken directly.
+            // With no option nothing is shown; with exactly one, no sheet is shown and that
+            // option is taken directly.
+            if (options.Length == 0)
+                return;
             string action = options[0];
             if (options.Length > 1)
             {
@@ -661,7 +663,7 @@ namespace LandeTec.Ui.Dynamic {
                     {
                         // Any node whose display text matches the choice switches to the page
                         // named in its "nodePage" column.
-                        if (nodesMeta[key].ContainsKey(updateViewKeyVals["nodePage"]) && nodesMeta[key].ContainsKey(valueToPass) && GarnelorXamarinApplication.strEq(nodesMeta[key][toDisplay], action, true))
+                        if (nodesMeta[key].ContainsKey(updateViewKeyVals["nodePage"]) && nodesMeta[key].ContainsKey(valueToPass) && nodesMeta[key].ContainsKey(toDisplay) && GarnelorXamarinApplication.strEq(nodesMeta[key][toDisplay], action, true))
                         {
                             this.ContentApplication.setPage(nodesMeta[key][updateViewKeyVals["nodePage"]]);
                             this.ContentApplication.RefreshPage(true);
