@@ -96,7 +96,7 @@ namespace LandeTec.Ui.Dynamic
 
                 // Holds the elements whose cReset entries are turned off for this click. They are
                 // turned back on near the end of the method, once the actions have run.
-                Dictionary<string, MetaData> reset = new Dictionary<string, MetaData>();
+                List<KeyValuePair<string, MetaData>> reset = new List<KeyValuePair<string, MetaData>>();
                 if (actions.ContainsKey("noReset"))
                 {
                     var noResets = ActionRoute.GetSubActions(actions, "noReset");
@@ -112,10 +112,9 @@ namespace LandeTec.Ui.Dynamic
                                 MetaData data = PageLogic[nor[x]];
                                 if (data != null)
                                 {
-                                    reset[nor[x]] = data;
-                                    // Only the first tag of each pair is recorded in reset, so the
-                                    // restore loop removes cReset[tag], not the second value that
-                                    // was set here.
+                                    reset.Add(new KeyValuePair<string, MetaData>(nor[x + 1], data));
+                                    // The key of each pair is recorded in reset, so the restore
+                                    // loop removes the same cReset entry that was set here.
                                     data.cReset[nor[x = x + 1]] = false;
                                 }
                             } 
@@ -1261,9 +1260,8 @@ namespace LandeTec.Ui.Dynamic
                                 }
                                 break;
                             case "saveform":
-                                // Reads the "submiteform" parameters, not "saveform", so this
-                                // throws when "submiteform" is not also configured.
-                                string[] formpram = ActionRoute.GetPrams(onClicks["submiteform"]);
+                                // Reads the "saveform" parameters.
+                                string[] formpram = ActionRoute.GetPrams(onClicks["saveform"]);
                                 form.getFormXML();
                                 break;
                             case "removeKey":
@@ -1312,9 +1310,8 @@ namespace LandeTec.Ui.Dynamic
                                 {
                                     for (int p = 0; p < op2.Length; p++)
                                     {
-                                        // The word is lower-cased first, so the mixed-case
-                                        // "getPage" case never matches. Only "page" switches the
-                                        // page.
+                                        // The word is lower-cased first, so the cases are
+                                        // written in lower case.
                                         switch (op2[p].ToLower())
                                         {
                                             case "key":
@@ -1323,7 +1320,7 @@ namespace LandeTec.Ui.Dynamic
                                                 pageselect.setSaveData(key_save, "");
                                                 pageselect.setSaveDataDisplay(key_save, "");
                                                 break;
-                                            case "getPage":
+                                            case "getpage":
                                             case "page":
                                                 pageselect = ContentApplication.getPageL(op2[p = p + 1]);
                                                 break;
