@@ -420,11 +420,10 @@ namespace LandeTec.Ui.Dynamic
                         int numOfItems = 0;
                         if (PageLogic[Tag].GroupItems != null)
                         {
-                            // numOfItems ends as the size of the last group, not a total across
-                            // groups.
+                            // numOfItems is the total across all groups.
                             foreach (var group in PageLogic[Tag].GroupItems)
                             {
-                                numOfItems = group.Count;
+                                numOfItems += group.Count;
                             }
                         }
                         // One extra row of height is added when there are items, e.g. 4 items with
@@ -585,9 +584,8 @@ namespace LandeTec.Ui.Dynamic
                             parentValue = parentPage.SavedData[prams[i]];
                             break;
                         case "tag":
-                            // "tag" does not advance i, so it looks up SavedData using the literal
-                            // "tag" and the value is then read as the next keyword.
-                            parentTag = parentPage.SavedData[prams[i]];
+                            // "tag" consumes the following value as the view tag to hide or show.
+                            parentTag = prams[++i];
                             break;
                         case "logic":
                             if (GarnelorXamarinApplication.strEq(parentValue, prams[++i], true))
@@ -898,10 +896,8 @@ namespace LandeTec.Ui.Dynamic
                         try
                         {
                             string type = prams[i];
-                            // MetaData is looked up on this page even when another page is
-                            // targeted, so a view on another page is only cleared if this page has
-                            // the same tag.
-                            MetaData metaToUpdate = PageLogic.ContainsKey(type) ? PageLogic[type] : null;
+                            // MetaData is looked up on the targeted page.
+                            MetaData metaToUpdate = page.PageLogic.ContainsKey(type) ? page.PageLogic[type] : null;
                             if (metaToUpdate != null)
                             {
                                 metaToUpdate.HasData = false;
@@ -929,7 +925,10 @@ namespace LandeTec.Ui.Dynamic
                                     }
                                     break;
                             }
-                            ClearView(metaToUpdate);
+                            if (metaToUpdate != null)
+                            {
+                                page.ClearView(metaToUpdate);
+                            }
                         }
                         catch (Exception ex)
                         {
