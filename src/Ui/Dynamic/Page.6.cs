@@ -767,7 +767,7 @@ namespace LandeTec.Ui.Dynamic
                 // The ExtralTag check sets the same values as the plain SavedData check below, so
                 // that block alone decides whether saving happens.
                 if (PageLogic.ContainsKey(ExtralTag) && SavedData.ContainsKey(key) && PageLogic[ExtralTag].nodes.Count > 0 &&
-                       PageLogic[ExtralTag].nodes.Count >= ExtralId &&
+                       PageLogic[ExtralTag].nodes.ContainsKey(ExtralId) &&
                        PageLogic[ExtralTag].nodes[ExtralId].ContainsKey(key))
                 {
                     isOk_toSave = true;
