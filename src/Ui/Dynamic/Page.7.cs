@@ -487,7 +487,7 @@ namespace LandeTec.Ui.Dynamic
 									break;
 								case "clearPageData":
 									//Clear all the back log data from the current page.
-									ClearPageData(ActionRoute.GetPrams(listActions["clearPageData"]));
+									ClearPageData(ActionRoute.GetPrams(onSelection["clearPageData"]));
 									break;
 								//This function puts data into a save key for later
 								case "saveValueTo":
