@@ -61,7 +61,7 @@ namespace LandeTec.Ui.Dynamic
                                     // Later "tag" and "key" parts read from this page, so the
                                     // order of parts in "add" decides which page supplies each
                                     // value.
-                                    page = ContentApplication.getPageL(pdat[++i]);
+                                    page = ContentApplication.getPageL(pdat[++i]) ?? this;
                                 }
                                 else if (GarnelorXamarinApplication.strEq(pdat[i], "tag", true))
                                 {
@@ -78,9 +78,9 @@ namespace LandeTec.Ui.Dynamic
                         }
                         else
                         {
-                            // A single parameter is treated as a tag on this page, even when
-                            // "getPage" chose another page.
-                            key = getValueForTag(prams["add"]);
+                            // A single parameter is treated as a tag on the page chosen by
+                            // "getPage", or this page when none was chosen.
+                            key = page.getValueForTag(prams["add"]);
                         }
                         // An empty key would collide across lists, so it is replaced with
                         // "default".
@@ -259,8 +259,8 @@ namespace LandeTec.Ui.Dynamic
             base.OnDisappearing();
             if (ScrollView != null)
             {
-                // AnchorY is stored and later passed negated to ScrollToAsync on iOS.
-                LastScrollViewY = ScrollView.AnchorY;
+                // The scroll offset is stored and later passed to ScrollToAsync on iOS.
+                LastScrollViewY = ScrollView.ScrollY;
             }
         }
 
@@ -280,7 +280,7 @@ namespace LandeTec.Ui.Dynamic
             {
                 if (ScrollView != null)
                 {
-                   await ScrollView.ScrollToAsync(LastScrollViewX, -LastScrollViewY, false);
+                   await ScrollView.ScrollToAsync(LastScrollViewX, LastScrollViewY, false);
                 }
             }
             
