@@ -445,16 +445,10 @@ namespace LandeTec.Ui.Dynamic
 						{
 							if (nodes.ContainsKey(PramArray[1]))
 							{
-								if (!nodes.ContainsKey(nodes[PramArray[1]]))
+								// Only an image's node value names another node.
+								if (!nodes.ContainsKey(nodes[PramArray[1]]) && GarnelorXamarinApplication.strEq(type, "image", true))
 								{
-									if (!GarnelorXamarinApplication.strEq(type, "image", true))
-									{
-										nodes.Add(PramArray[1], "Value not found");
-									}
-									else // type image
-									{
-										Utilities.Log("Image not found in ExNode on Page: " + sPage.Name);
-									}
+									Utilities.Log("Image not found in ExNode on Page: " + sPage.Name);
 								}
 							}
 
