@@ -128,7 +128,7 @@ namespace LandeTec.Ui.Dynamic
                                     tempPage = _temp = _page.ContentApplication.getPageL(pars[++i]);
                                     if (_temp == null)
                                     {
-                                        _temp = _page;
+                                        tempPage = _temp = _page;
                                         Utilities.Log("PageToXML failed to find Page:" + pars[i]);
                                         Utilities.Log("Class PageToXML", "PageToXML failed to find Page:" + pars[i], null, true);
                                     }
