@@ -48,6 +48,7 @@ namespace LandeTec.Ui.Dynamic
                 // Repeated sibling names get numbered keys. Three <b> elements become b, b1 and
                 // b2.
                 int i = 0;
+                Dictionary<string, int> oRepeatCounts = new Dictionary<string, int>();
                 foreach (var child in oElement.Elements())
                 {
                     VCXMLNode oNode = new VCXMLNode();
@@ -58,7 +59,9 @@ namespace LandeTec.Ui.Dynamic
                     }
                     else
                     {
+                        oRepeatCounts.TryGetValue(child.Name.LocalName, out i);
                         i++;
+                        oRepeatCounts[child.Name.LocalName] = i;
                         string sKey = child.Name.LocalName + i.ToString();
                         // The indexer assignment overwrites an existing entry. A numbered key that
                         // matches a real sibling's name replaces that sibling.
