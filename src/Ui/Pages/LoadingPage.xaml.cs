@@ -38,6 +38,10 @@ namespace LandeTec.Ui.Pages
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            if (_downloadThread != null)
+            {
+                return;
+            }
             InitializeDownload();
         }
 
@@ -153,9 +157,14 @@ namespace LandeTec.Ui.Pages
             }
 
             var currentProgress = 0.0f;
+            var allCompleted = _loadingStateList.Count > 0;
             foreach (var app in _loadingStateList.Keys)
             {
                 var completion = (float)_loadingStateList[app].Completed;
+                if (completion < 100)
+                {
+                    allCompleted = false;
+                }
                 // Each app contributes its Completed value divided by the app count, so the result
                 // is an average. For example, two apps at 100 and 50 give 50 + 25 = 75.
                 currentProgress += completion / _loadingStateList.Count;
@@ -168,7 +177,7 @@ namespace LandeTec.Ui.Pages
 
             // Both handlers are removed before setup runs, so a later download callback cannot
             // start the applications a second time.
-            if (currentProgress >= 100)
+            if (allCompleted)
             {
                 // Clean up event handlers
                 Events.Events.ContentServerOfflineEvent -= ContentServerOffline;
