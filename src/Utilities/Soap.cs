@@ -427,9 +427,9 @@ namespace LandeTec.Utilities
 
             string rntTxt = ExecuteSoapMethod(method, prams);
 
-            // Results are passed on only when the reply has no WebError; the return value is true
-            // when an error was found.
-            bool HadErrors = TestForError(rntTxt);
+            // Results are passed on only when the reply is non-empty and has no WebError; the return
+            // value is true when an error was found or no reply came back.
+            bool HadErrors = string.IsNullOrEmpty(rntTxt) || TestForError(rntTxt);
 
             //If there were not errors.  Return the results.
 
