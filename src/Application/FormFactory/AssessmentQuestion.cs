@@ -358,15 +358,13 @@ namespace LandeTec.Application.FormFactory
                 string compareValue = "";
                 string answerString = "";
                 bool hasAnswerString = false;
-                if (HasMyDependentAnswer)
+                if (MyDependentAnswer != null)
                 {
-                    compareValue = oForm.GetValue(MyDependentAnswer["vOID"]);
                     hasAnswerString = MyDependentAnswer.ContainsKey("vAnswerString");
                     answerString = hasAnswerString ? MyDependentAnswer["vAnswerString"] : "";
                 }
-                // The parent question's answer replaces the value read through MyDependentAnswer,
-                // so the final comparison uses the parent question's value.
-                if (HasMyDependentQuestion)
+                // The final comparison uses the parent question's value.
+                if (MyDependentQuestion != null && MyDependentQuestion.ContainsKey("vOID"))
                 {
                     compareValue = oForm.GetValue(MyDependentQuestion["vOID"]);
                     if (hasAnswerString)

@@ -48,10 +48,6 @@ namespace LandeTec.Application.FormFactory
 
             string AnswerString = "";
             string AnswerFormat = "";
-            // This lookup is overwritten below, but it still throws if "vOID" is missing from
-            // MyDependentAnswer.
-            AnswerString = oForm.GetValue(MyDependentAnswer["vOID"]);
-
             bool bAnswerString = MyDependentAnswer.ContainsKey("vAnswerString");
 
             AnswerFormat = bAnswerString ? MyDependentAnswer["vAnswerString"] : "";
