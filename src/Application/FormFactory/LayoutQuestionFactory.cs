@@ -1845,7 +1845,7 @@ namespace LandeTec.Application.FormFactory
                                 // Strips the last character as the star. For example "2*" gives 2
                                 // stars; a value whose star is not last fails to parse and leaves
                                 // the default width.
-                                if (double.TryParse(attrib.Value.Trim().Remove(attrib.Value.Length - 1), out var col))
+                                if (double.TryParse(attrib.Value.Trim().Remove(attrib.Value.Trim().Length - 1), out var col))
                                 {
                                     columnDefinition.Width = new GridLength(col, GridUnitType.Star);
                                 }
@@ -1905,7 +1905,7 @@ namespace LandeTec.Application.FormFactory
                             else if (attrib.Value.ToLower().Contains("*"))
                             {
 
-                                if (double.TryParse(attrib.Value.Trim().Remove(attrib.Value.Length - 1), out var row))
+                                if (double.TryParse(attrib.Value.Trim().Remove(attrib.Value.Trim().Length - 1), out var row))
                                 {
                                     rowDefinition.Height = new GridLength(row, GridUnitType.Star);
                                 }
