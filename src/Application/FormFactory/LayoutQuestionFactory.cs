@@ -976,7 +976,7 @@ namespace LandeTec.Application.FormFactory
                             // Re-formatted so the time part can be split off. For example,
                             // 2019-03-05 14:30 gives "05/03/2019 14:30:00", so timePart is
                             // "14:30:00".
-                            dateSet = d.ToString("dd/MM/yyyy HH:mm:ss");
+                            dateSet = d.ToString("dd/MM/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 
                              var dta = dateSet.Split(' ');
                             if (dta.Count() >= 2)
