@@ -342,7 +342,7 @@
                        var dataCollected = new Dictionary<string, string>();
                        foreach (var node in xElements)
                        {
-                           if (!dataCollected.ContainsKey(node.Name.ToString()))
+                           if (!dataCollected.ContainsKey(node.Name.LocalName))
                            {
                                var nodeName2 = node.Name.ToString();
                                // Removes the "{namespace}" prefix, so "{urn:x}Photo" becomes
