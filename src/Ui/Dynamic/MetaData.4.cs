@@ -922,9 +922,8 @@ namespace LandeTec.Ui.Dynamic
                             {
                                 if (GarnelorXamarinApplication.strEq(prams[i], "getPage", true))
                                 {
-                                    // getPage can set newpage to null here, and a later tag or key
-                                    // part then throws.
-                                    newpage = page.ContentApplication.getPageL(prams[++i]);
+                                    // An unknown page name falls back to this page.
+                                    newpage = page.ContentApplication.getPageL(prams[++i]) ?? page;
                                 }
                                 else if (GarnelorXamarinApplication.strEq(prams[i], "tag", true))
                                 {
@@ -938,7 +937,7 @@ namespace LandeTec.Ui.Dynamic
                         }
                         else
                         {
-                            key = page.getValueForTag(action["add"]);
+                            key = newpage.getValueForTag(action["add"]);
                         }
                         if (key.Length < 1)
                         {
