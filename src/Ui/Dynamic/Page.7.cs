@@ -497,7 +497,7 @@ namespace LandeTec.Ui.Dynamic
 									}
 									break;
 								case "store":
-									string[] stuff = ActionRoute.GetPrams(listActions["store"]);
+									string[] stuff = ActionRoute.GetPrams(onSelection["store"]);
 									//Used for storing data be it into a database or something.
 									break;
 								case "saveAllChecks":
