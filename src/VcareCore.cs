@@ -87,7 +87,8 @@ namespace LandeTec
                 {
                     sentTo.QuestionSubmitResults(response);
                 }
-                return LandeTec.Utilities.Soap.Net.TestForError(response);
+                // No reply at all counts as an error.
+                return string.IsNullOrEmpty(response) || LandeTec.Utilities.Soap.Net.TestForError(response);
             }
             catch (Exception e)
             {
