@@ -343,12 +343,15 @@ namespace LandeTec.Ui.Dynamic
                                             newKey = getValueForTag(onClicks["getValue"]);
                                             // The URL name and the saved server are cleared so that
                                             // installation picks the default server of the new client
-                                            // code. Both catch branches put the URL name back; the
-                                            // error one the saved ones too (the offline retry needs
-                                            // them cleared).
-                                            Settings.URLName = "";//use url in new client code
-                                            DatabaseHelper.Instance.SaveSettings(Settings.URL_NAME, "");
-                                            DatabaseHelper.Instance.SaveSettings(Settings.CLIENT_SERVER_KEY, "");
+                                            // code; a blank code, which only alerts, keeps them. Both
+                                            // catch branches put the URL name back; the error one the
+                                            // saved ones too (the offline retry needs them cleared).
+                                            if (!string.IsNullOrWhiteSpace(newKey))
+                                            {
+                                                Settings.URLName = "";//use url in new client code
+                                                DatabaseHelper.Instance.SaveSettings(Settings.URL_NAME, "");
+                                                DatabaseHelper.Instance.SaveSettings(Settings.CLIENT_SERVER_KEY, "");
+                                            }
                                             Initialisation.StartInstallation(newKey);
                                         }
                                     }
