@@ -33,6 +33,10 @@ namespace LandeTec.Tests
                     typeof(UserTable), typeof(HTMLTable), typeof(StoredAssessmentTable), typeof(AppsTable),
                     typeof(LastValueTable), typeof(PageSaveDataTableV2), typeof(QuickModeTable), typeof(CacheTable));
                 AssertTables(Path.Combine(host.Documents, "ClientURLdb.db3"), typeof(ClientAPITable), typeof(ClientURLTable));
+                // The first use also stores the code entry app's two rows.
+                using (var db = new SQLiteConnection(Path.Combine(host.Documents, "landetecdb.db3"), SQLiteOpenFlags.ReadOnly))
+                    Assert.Equal(new[] { "Download", "codeDownload" },
+                        db.Table<MetaDataTable>().Where(m => m.APP_APPID == "-1").Select(m => m.Tag).OrderBy(t => t, StringComparer.Ordinal).ToArray());
 
                 // Started again on the same folder, no patch runs again.
                 using (var again = HostSession.Start(host.Home, null))
@@ -43,6 +47,29 @@ namespace LandeTec.Tests
                 log = File.ReadAllText(host.LogFile);
                 Assert.Equal(3, Regex.Matches(log, @"Migration to version \S+ completed\.").Count);
                 Assert.Contains("Migrations have already run for this release.", log);
+            }
+        }
+
+        [Fact]
+        public void UpgradeFromBefore36_KeepsTheDatabases()
+        {
+            using (var host = HostSession.Start())
+            {
+                host.WaitFor("(ClientKeyPage)");
+                Assert.Equal(0, host.Quit());
+                string database = Path.Combine(host.Documents, "landetecdb.db3");
+                using (var db = new SQLiteConnection(database))
+                    db.Insert(new SettingsTable { Name = "marker", Value = "kept" });
+                File.WriteAllText(Path.Combine(host.Documents, "migration_data"), "35");
+
+                using (var again = HostSession.Start(host.Home, null))
+                {
+                    again.WaitFor("(ClientKeyPage)");
+                    Assert.Equal(0, again.Quit());
+                }
+                Assert.Equal(2, Regex.Matches(File.ReadAllText(host.LogFile), @"Migration to version 3\.6 completed\.").Count);
+                using (var db = new SQLiteConnection(database, SQLiteOpenFlags.ReadOnly))
+                    Assert.Equal("kept", db.Table<SettingsTable>().Where(r => r.Name == "marker").First().Value);
             }
         }
 
