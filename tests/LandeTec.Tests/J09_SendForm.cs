@@ -39,11 +39,12 @@ namespace LandeTec.Tests
                 Assert.Equal("C", visit["psMood"]);
                 Assert.Equal("visit", visit["psKind"]);   // sendconfig~sendValue: the literal
 
-                // sendex with xmlBuilder: the values go as one XML parameter.
+                // sendex with xmlBuilder: the values go as one XML parameter, escaped as XML text.
                 host.Do("tap btnBack", "(Page Visit)");
+                host.Send("type txtName Smith & Jones");
                 host.Do("tap btnSendXml", "(Page VisitDone)");
                 var xml = SoapCalls.WaitFor(_server, "recordVisitXml");
-                Assert.Equal("<visit><psName>Mrs Smith</psName><psRoom>12</psRoom><psMood>C</psMood></visit>", xml["psVisitXML"]);
+                Assert.Equal("<visit><psName>Smith &amp; Jones</psName><psRoom>12</psRoom><psMood>C</psMood></visit>", xml["psVisitXML"]);
                 Assert.False(xml.ContainsKey("psName"));
 
                 // The review form: submiteform lists the missing mandatory answers and sends nothing;
