@@ -429,7 +429,6 @@ namespace LandeTec.Ui.Dynamic
                         // One extra row of height is added when there are items, e.g. 4 items with
                         // a 50 TemplateHeight give 250. With no items the height stays 0.
                         numOfItems = numOfItems <= 0 ? numOfItems : numOfItems += 1;
-                        numOfItems = numOfItems;
                         int totalHeight = numOfItems * lv.TemplateHeight;
                         lv.HeightRequest = totalHeight;
                         stack.HeightRequest = totalHeight;
