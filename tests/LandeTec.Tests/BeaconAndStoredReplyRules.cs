@@ -7,7 +7,7 @@ using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>The rules J19 and J26 rest on, in-process: which cached beacon rows are active, and the
+    /// <summary>The rules beacons and offline replies rest on, in-process: which cached beacon rows are active, and the
     /// parameter key a stored reply is saved and found under.</summary>
     public class BeaconAndStoredReplyRules
     {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>The page rows behind J3: sendCode's rows are stored only when every required field has text (InstallAppNode.isValid).</summary>
+    /// <summary>The page rows behind the content download: sendCode's rows are stored only when every required field has text (InstallAppNode.isValid).</summary>
     public class ContentDownloadRules
     {
         private static InstallAppNode Page() => new InstallAppNode

@@ -1,6 +1,6 @@
 namespace LandeTec.Tests
 {
-    /// <summary>Starting the Extras client's app (stubs/Server/data/jobd) and signing in, as jobs J17-J20, J25, J26 begin.</summary>
+    /// <summary>Starting the Extras client's app (stubs/Server/data/jobd) and signing in, as the Extras client's tests begin.</summary>
     public static class ExtrasSession
     {
         public const string Code = "EXTRAS1";

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>The list rows behind J8: filterNodes' match (Pagination.FilterBy) and the index a next page follows (LastOid).</summary>
+    /// <summary>The list rows behind search and paging: filterNodes' match (Pagination.FilterBy) and the index a next page follows (LastOid).</summary>
     public class PaginationRules
     {
         private static Dictionary<int, Dictionary<string, string>> Rows(params string[] names)

@@ -2,13 +2,13 @@ using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>J26: with the device off line, offline~ metadata runs (messages, hidden views) and the
+    /// <summary>With the device off line, offline~ metadata runs (messages, hidden views) and the
     /// stored methods (signIn, getClientExtended) are answered by their last good replies.</summary>
-    public class J26_Offline : IClassFixture<ServerFixture>
+    public class OfflineTests : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture _server;
 
-        public J26_Offline(ServerFixture server)
+        public OfflineTests(ServerFixture server)
         {
             _server = server;
         }

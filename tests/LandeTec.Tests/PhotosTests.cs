@@ -5,14 +5,14 @@ using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>J15: the stand-in camera's picture is shown, listed and sent (base64) to the data server.</summary>
-    public class J15_Photos : IClassFixture<ServerFixture>
+    /// <summary>The stand-in camera's picture is shown, listed and sent (base64) to the data server.</summary>
+    public class PhotosTests : IClassFixture<ServerFixture>
     {
         private static readonly byte[] PngSignature = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A };
 
         private readonly ServerFixture _server;
 
-        public J15_Photos(ServerFixture server)
+        public PhotosTests(ServerFixture server)
         {
             _server = server;
         }

@@ -3,12 +3,12 @@ using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>J17: onLoad~getHTML shows the stored HTML; update~action:displaysettings and method:getsettingshtml show the settings page.</summary>
-    public class J17_HtmlAndSettings : IClassFixture<ServerFixture>
+    /// <summary>OnLoad~getHTML shows the stored HTML; update~action:displaysettings and method:getsettingshtml show the settings page.</summary>
+    public class HtmlAndSettingsTests : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture _server;
 
-        public J17_HtmlAndSettings(ServerFixture server)
+        public HtmlAndSettingsTests(ServerFixture server)
         {
             _server = server;
         }

@@ -4,13 +4,13 @@ using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>J8: a search bar's text goes with the list's method, rows are grouped, pages of rows
+    /// <summary>A search bar's text goes with the list's method, rows are grouped, pages of rows
     /// follow the last one shown, and filterNodes keeps the rows matching an entry.</summary>
-    public class J08_SearchAndPages : IClassFixture<ServerFixture>
+    public class SearchAndPagesTests : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture _server;
 
-        public J08_SearchAndPages(ServerFixture server)
+        public SearchAndPagesTests(ServerFixture server)
         {
             _server = server;
         }

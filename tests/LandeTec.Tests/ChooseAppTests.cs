@@ -2,12 +2,12 @@ using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>J4: with several apps installed, the home app lists them; a tile opens its app's login page.</summary>
-    public class J04_ChooseApp : IClassFixture<ServerFixture>
+    /// <summary>With several apps installed, the home app lists them; a tile opens its app's login page.</summary>
+    public class ChooseAppTests : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture _server;
 
-        public J04_ChooseApp(ServerFixture server)
+        public ChooseAppTests(ServerFixture server)
         {
             _server = server;
         }

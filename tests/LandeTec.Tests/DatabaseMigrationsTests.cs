@@ -8,8 +8,8 @@ using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>J23: the first use of the database runs the patches newer than the stored version, once, in order.</summary>
-    public class J23_DatabaseMigrations
+    /// <summary>The first use of the database runs the patches newer than the stored version, once, in order.</summary>
+    public class DatabaseMigrationsTests
     {
         [Fact]
         public void FreshFolder_RunsThePatchesOnceInOrder_AndCreatesTheTables()

@@ -2,12 +2,12 @@ using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>J14: an icon panel built from the server's rows; an icon opens its page or runs a tag's action.</summary>
-    public class J14_IconPanel : IClassFixture<ServerFixture>
+    /// <summary>An icon panel built from the server's rows; an icon opens its page or runs a tag's action.</summary>
+    public class IconPanelTests : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture _server;
 
-        public J14_IconPanel(ServerFixture server)
+        public IconPanelTests(ServerFixture server)
         {
             _server = server;
         }

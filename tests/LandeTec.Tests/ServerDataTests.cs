@@ -2,12 +2,12 @@ using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>J7: a data server's reply fills a list and a label.</summary>
-    public class J07_ServerData : IClassFixture<ServerFixture>
+    /// <summary>A data server's reply fills a list and a label.</summary>
+    public class ServerDataTests : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture _server;
 
-        public J07_ServerData(ServerFixture server)
+        public ServerDataTests(ServerFixture server)
         {
             _server = server;
         }

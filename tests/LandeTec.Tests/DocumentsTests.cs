@@ -5,12 +5,12 @@ using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>J16: a document from the data server is written to the app folder and handed to the device's viewer.</summary>
-    public class J16_Documents : IClassFixture<ServerFixture>
+    /// <summary>A document from the data server is written to the app folder and handed to the device's viewer.</summary>
+    public class DocumentsTests : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture _server;
 
-        public J16_Documents(ServerFixture server)
+        public DocumentsTests(ServerFixture server)
         {
             _server = server;
         }

@@ -7,12 +7,12 @@ using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>J24: action:clearDB rebuilds the database and installs the apps again; action:loadHomePage loads the apps again.</summary>
-    public class J24_ClearData : IClassFixture<ServerFixture>
+    /// <summary>Action:clearDB rebuilds the database and installs the apps again; action:loadHomePage loads the apps again.</summary>
+    public class ClearDataTests : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture _server;
 
-        public J24_ClearData(ServerFixture server)
+        public ClearDataTests(ServerFixture server)
         {
             _server = server;
         }

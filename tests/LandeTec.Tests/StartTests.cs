@@ -2,8 +2,8 @@ using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>J1: the host's start with nothing installed shows the access-code page.</summary>
-    public class J01_Start
+    /// <summary>The host's start with nothing installed shows the access-code page.</summary>
+    public class StartTests
     {
         [Fact]
         public void NothingInstalled_ShowsTheAccessCodePage()

@@ -7,13 +7,13 @@ using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>J2: activating with an access code fetches and saves the client's configuration and URLs;
+    /// <summary>Activating with an access code fetches and saves the client's configuration and URLs;
     /// an empty or unknown code is refused with an alert; an offline server is waited for.</summary>
-    public class J02_Activation : IClassFixture<ServerFixture>
+    public class ActivationTests : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture _server;
 
-        public J02_Activation(ServerFixture server)
+        public ActivationTests(ServerFixture server)
         {
             _server = server;
         }

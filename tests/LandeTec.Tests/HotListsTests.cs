@@ -6,12 +6,12 @@ using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>J12: a tapped list row goes on the hot list (addToHotList) and another page lists it (getHotList).</summary>
-    public class J12_HotLists : IClassFixture<ServerFixture>
+    /// <summary>A tapped list row goes on the hot list (addToHotList) and another page lists it (getHotList).</summary>
+    public class HotListsTests : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture _server;
 
-        public J12_HotLists(ServerFixture server)
+        public HotListsTests(ServerFixture server)
         {
             _server = server;
         }

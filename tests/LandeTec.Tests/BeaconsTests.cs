@@ -2,13 +2,13 @@ using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>J19: with client_estimote on, the device scans; beacons it reports are looked up (updateCache,
+    /// <summary>With client_estimote on, the device scans; beacons it reports are looked up (updateCache,
     /// beaconsConfig) and the beacon view shows the residents near them.</summary>
-    public class J19_Beacons : IClassFixture<ServerFixture>
+    public class BeaconsTests : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture _server;
 
-        public J19_Beacons(ServerFixture server)
+        public BeaconsTests(ServerFixture server)
         {
             _server = server;
         }

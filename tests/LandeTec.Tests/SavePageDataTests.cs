@@ -2,13 +2,13 @@ using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>J10: saved page values (save, picker saveValue, saveKey, saveNodeKey, saveRadio, saveAllChecks, saveXML, a stored
+    /// <summary>Saved page values (save, picker saveValue, saveKey, saveNodeKey, saveRadio, saveAllChecks, saveXML, a stored
     /// assessment through loadStored and loadDB) come back into the views and the sent data, also after a restart.</summary>
-    public class J10_SavePageData : IClassFixture<ServerFixture>
+    public class SavePageDataTests : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture _server;
 
-        public J10_SavePageData(ServerFixture server)
+        public SavePageDataTests(ServerFixture server)
         {
             _server = server;
         }

@@ -2,12 +2,12 @@ using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>J6: pages are built from their XML with their metadata; setPage and setPage:lastPage move between them, as do the back key and swipes.</summary>
-    public class J06_NavigatePages : IClassFixture<ServerFixture>
+    /// <summary>Pages are built from their XML with their metadata; setPage and setPage:lastPage move between them, as do the back key and swipes.</summary>
+    public class NavigatePagesTests : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture _server;
 
-        public J06_NavigatePages(ServerFixture server)
+        public NavigatePagesTests(ServerFixture server)
         {
             _server = server;
         }

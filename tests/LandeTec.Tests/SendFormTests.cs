@@ -2,13 +2,13 @@ using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>J9: a filled-in form reaches the data server (send, sendex with xmlBuilder, submiteform); the reply or
+    /// <summary>A filled-in form reaches the data server (send, sendex with xmlBuilder, submiteform); the reply or
     /// setPageForm picks the next page; missing mandatory answers are listed instead.</summary>
-    public class J09_SendForm : IClassFixture<ServerFixture>
+    public class SendFormTests : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture _server;
 
-        public J09_SendForm(ServerFixture server)
+        public SendFormTests(ServerFixture server)
         {
             _server = server;
         }

@@ -2,12 +2,12 @@ using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>J13: alertPanel~make lays the server's alert rows out as a grid with a More button; loadalertslist lists them all.</summary>
-    public class J13_AlertsPanel : IClassFixture<ServerFixture>
+    /// <summary>AlertPanel~make lays the server's alert rows out as a grid with a More button; loadalertslist lists them all.</summary>
+    public class AlertsPanelTests : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture _server;
 
-        public J13_AlertsPanel(ServerFixture server)
+        public AlertsPanelTests(ServerFixture server)
         {
             _server = server;
         }

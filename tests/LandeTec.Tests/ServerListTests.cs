@@ -7,12 +7,12 @@ using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>J22: the server list shows the stored data servers; choosing another makes it the data server and downloads the app again.</summary>
-    public class J22_ServerList : IClassFixture<ServerFixture>
+    /// <summary>The server list shows the stored data servers; choosing another makes it the data server and downloads the app again.</summary>
+    public class ServerListTests : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture _server;
 
-        public J22_ServerList(ServerFixture server)
+        public ServerListTests(ServerFixture server)
         {
             _server = server;
         }

@@ -2,12 +2,12 @@ using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>J25: openuri and openBrowser~fixedURL hand the link to the device's browser.</summary>
-    public class J25_OpenLinks : IClassFixture<ServerFixture>
+    /// <summary>Openuri and openBrowser~fixedURL hand the link to the device's browser.</summary>
+    public class OpenLinksTests : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture _server;
 
-        public J25_OpenLinks(ServerFixture server)
+        public OpenLinksTests(ServerFixture server)
         {
             _server = server;
         }

@@ -2,12 +2,12 @@ using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>J18: views with mod="name" take that quick mode's settings, downloaded from the content server.</summary>
-    public class J18_QuickModes : IClassFixture<ServerFixture>
+    /// <summary>Views with mod="name" take that quick mode's settings, downloaded from the content server.</summary>
+    public class QuickModesTests : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture _server;
 
-        public J18_QuickModes(ServerFixture server)
+        public QuickModesTests(ServerFixture server)
         {
             _server = server;
         }

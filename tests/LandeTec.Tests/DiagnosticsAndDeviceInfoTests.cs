@@ -2,13 +2,13 @@ using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>J20: update:senddiagostics posts the diagnostics; LoadCode posts the device information
+    /// <summary>Update:senddiagostics posts the diagnostics; LoadCode posts the device information
     /// (here from the Device page's btnLoad: onClick~LoadCode:txtKey).</summary>
-    public class J20_DiagnosticsAndDeviceInfo : IClassFixture<ServerFixture>
+    public class DiagnosticsAndDeviceInfoTests : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture _server;
 
-        public J20_DiagnosticsAndDeviceInfo(ServerFixture server)
+        public DiagnosticsAndDeviceInfoTests(ServerFixture server)
         {
             _server = server;
         }

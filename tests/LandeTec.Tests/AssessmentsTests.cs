@@ -7,16 +7,16 @@ using Xunit;
 namespace LandeTec.Tests
 {
     /// <summary>
-    /// J11: an assessment built from the content server's form template and the data server's
+    /// An assessment built from the content server's form template and the data server's
     /// questions (stubs/Server/data/templates): dependencies show and hide a question and a section,
     /// the score follows the scoring rules, a missing mandatory answer is listed, and submiteform
     /// sends the answers XML.
     /// </summary>
-    public class J11_Assessments : IClassFixture<ServerFixture>
+    public class AssessmentsTests : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture _server;
 
-        public J11_Assessments(ServerFixture server)
+        public AssessmentsTests(ServerFixture server)
         {
             _server = server;
         }

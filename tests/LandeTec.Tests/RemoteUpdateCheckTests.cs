@@ -9,12 +9,12 @@ using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>J21: on sign-out the app asks updateChecker; a changed URL date fetches the URLs again, changed content downloads the app again.</summary>
-    public class J21_RemoteUpdateCheck : IClassFixture<ServerFixture>
+    /// <summary>On sign-out the app asks updateChecker; a changed URL date fetches the URLs again, changed content downloads the app again.</summary>
+    public class RemoteUpdateCheckTests : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture _server;
 
-        public J21_RemoteUpdateCheck(ServerFixture server)
+        public RemoteUpdateCheckTests(ServerFixture server)
         {
             _server = server;
         }

@@ -7,12 +7,12 @@ using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>J5: sign-in (wrong and right password), sign-out, and a session the server ended.</summary>
-    public class J05_SignInOut : IClassFixture<ServerFixture>
+    /// <summary>Sign-in (wrong and right password), sign-out, and a session the server ended.</summary>
+    public class SignInOutTests : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture _server;
 
-        public J05_SignInOut(ServerFixture server)
+        public SignInOutTests(ServerFixture server)
         {
             _server = server;
         }

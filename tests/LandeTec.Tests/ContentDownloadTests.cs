@@ -8,12 +8,12 @@ using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>J3: the loading page downloads and stores an app's content (here again, from update:cleanupdate, which while the content server is offline leaves the page answering), then opens the app.</summary>
-    public class J03_ContentDownload : IClassFixture<ServerFixture>
+    /// <summary>The loading page downloads and stores an app's content (here again, from update:cleanupdate, which while the content server is offline leaves the page answering), then opens the app.</summary>
+    public class ContentDownloadTests : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture _server;
 
-        public J03_ContentDownload(ServerFixture server)
+        public ContentDownloadTests(ServerFixture server)
         {
             _server = server;
         }
