@@ -616,15 +616,15 @@ namespace LandeTec.Database
 
         public int DeactivateApps()
         {
-            var eeacitvatedallapps = _database.QueryAsync<AppsTable>("UPDATE [AppsTable] SET [IsActivated] = '0';");
-            return eeacitvatedallapps.Result.Count;
+            var updatedApps = _database.QueryAsync<AppsTable>("UPDATE [AppsTable] SET [IsActivated] = '0';");
+            return updatedApps.Result.Count;
         }
 
         public int ActivateApp(String appId)
         {
-            var eeacitvatedallapps = _database.QueryAsync<AppsTable>(
+            var updatedApps = _database.QueryAsync<AppsTable>(
                 "UPDATE [AppsTable] SET [IsActivated] = '1' WHERE [APP_APPID] =?;", appId);
-            return eeacitvatedallapps.Result.Count;
+            return updatedApps.Result.Count;
         }
 
         public int saveMetaData(String app, String appName, String page, String tag,

@@ -675,7 +675,7 @@ namespace LandeTec.Application.FormFactory
                     }
                     catch (Exception ex)
                     {
-                        string ssi = "value:" + value + ", key:" + key + ", assessmentSection.AssessmentQuestions[key]:" + toUpdate[key].ControlType;
+                        string errorDetails = "value:" + value + ", key:" + key + ", assessmentSection.AssessmentQuestions[key]:" + toUpdate[key].ControlType;
 
                     }
                 }

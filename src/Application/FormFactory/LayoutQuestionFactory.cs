@@ -407,7 +407,7 @@ namespace LandeTec.Application.FormFactory
                 case "panel":
                     // An empty string means the panel has no groupBy attribute and is returned on
                     // its own.
-                    string groupName = IsPanelGrouped(childnode);
+                    string groupName = GetPanelGroupBy(childnode);
                     try
                     {
                         if (groupName.Length > 0)
@@ -551,19 +551,19 @@ namespace LandeTec.Application.FormFactory
             return rs;
         }
 
-        private string IsPanelGrouped(XmlNode node)
+        private string GetPanelGroupBy(XmlNode node)
         {
-            string isgroup = "";
+            string groupBy = "";
 
             foreach (XmlNode attrib in node.Attributes)
             {
                 string attribname = attrib.LocalName.ToLower();
                 if (attribname == "groupby")
                 {
-                    isgroup = attrib.Value;
+                    groupBy = attrib.Value;
                 }
             }
-            return isgroup;
+            return groupBy;
         }
         /// <summary>
         /// make a list view with a checklist 

@@ -44,7 +44,7 @@ namespace LandeTec.Application.FormFactory
 
         public bool evaluateExpression(VC_FormFactory oForm)
         {
-            bool bBruh = false;
+            bool bMatch = false;
 
             string AnswerString = "";
             string AnswerFormat = "";
@@ -60,22 +60,22 @@ namespace LandeTec.Application.FormFactory
                 // Case-sensitive exact match. For multi-select answers joined with "|", wrapping
                 // both sides in pipes checks for a whole item: "a|b" matches "b" but "ab|c" does
                 // not match "b".
-                bBruh = string.Compare(AnswerFormat, AnswerString, false) == 0;
+                bMatch = string.Compare(AnswerFormat, AnswerString, false) == 0;
 
-                if (!bBruh && AnswerString.Contains("|"))
+                if (!bMatch && AnswerString.Contains("|"))
                 {
                     AnswerString = "|" + AnswerString + "|";
-                    bBruh = AnswerString.Contains("|" + AnswerFormat + "|");
+                    bMatch = AnswerString.Contains("|" + AnswerFormat + "|");
                 }
             }
             else
             {
                 // With no expected answer string, the condition holds when the answer is "false"
                 // (ignoring case) or empty.
-                bBruh = GarnelorXamarinApplication.strEq("false", AnswerString, true) || AnswerString.Length < 1;
+                bMatch = GarnelorXamarinApplication.strEq("false", AnswerString, true) || AnswerString.Length < 1;
             }
 
-            return bBruh;
+            return bMatch;
 
         }
     }

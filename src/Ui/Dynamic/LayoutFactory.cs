@@ -3153,9 +3153,9 @@ namespace LandeTec.Ui.Dynamic
                 picker.NullableTime = null;
             }
             page.addView(Name, picker);
-            // tongue and wrapper are built but not returned. The picker itself is what the parent
+            // back and wrapper are built but not returned. The picker itself is what the parent
             // receives.
-            var tongue = new VC_StackLayout
+            var back = new VC_StackLayout
             {
                 BackgroundColor = Color.FromHex("#d3d3d3"),
                 Padding = new Thickness(2, 2, 2, 2)
@@ -3214,7 +3214,7 @@ namespace LandeTec.Ui.Dynamic
             {
                 page.addView(Name, dp);
             }
-            var tongue = new VC_StackLayout
+            var back = new VC_StackLayout
             {
                 BackgroundColor = Color.FromHex("#d3d3d3"),
                 Padding = new Thickness(2, 2, 2, 2)

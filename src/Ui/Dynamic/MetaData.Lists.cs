@@ -944,9 +944,9 @@ namespace LandeTec.Ui.Dynamic
                             key = "default";
                         }
                     }
-                    HotLists Hoot = new HotLists();
+                    HotLists hotlist = new HotLists();
                     StoreGroupItems = getGroupListArray();
-                    this.nodes = Hoot.getHotList(Settings.AppID, hn, key, limit);
+                    this.nodes = hotlist.getHotList(Settings.AppID, hn, key, limit);
                     // Rebuilds the groups from the fetched hot list, after resetting the buckets,
                     // and then refreshes the view.
                     this.GroupItems = setupListViewData(true);

@@ -597,7 +597,7 @@ namespace LandeTec.Ui.Dynamic
             }
         }
 
-        private void isLoggedIn(string data)
+        private void readSignInReply(string data)
         {
             if (data != null && data.Length > 1)
             {

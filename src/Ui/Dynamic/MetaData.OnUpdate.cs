@@ -35,7 +35,7 @@ namespace LandeTec.Ui.Dynamic
 
                 if (GarnelorXamarinApplication.strEq(Tag, "Login",true))
                 {
-                    isLoggedIn(xml);
+                    readSignInReply(xml);
                 }
 
                 // updatePage runs before onUpdate, so a page switch or saved value from this block

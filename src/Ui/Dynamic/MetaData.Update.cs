@@ -624,9 +624,9 @@ namespace LandeTec.Ui.Dynamic
                         }
                         else
                         {
-                            var sss = "";
+                            var joinedValues = "";
                             foreach (var s in vals)
-                                sss += s + ",";
+                                joinedValues += s + ",";
                             LandeTec.GarneLorMods.Utilities.Log("Failed to find node with Name: " + vName + " for Page: " + page.Name + " Tag: " + Tag);
                         }
                     }
@@ -744,7 +744,7 @@ namespace LandeTec.Ui.Dynamic
                         else
                         {
                             var key = Prams[i];
-                            var lool = Prams[++i].ToLower();
+                            var valueName = Prams[++i].ToLower();
                             if (pageExNodes.ContainsKey(Prams[i]))
                             {
                                 newVars.Add(key, pageExNodes[Prams[i]]);

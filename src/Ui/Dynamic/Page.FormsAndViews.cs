@@ -512,13 +512,13 @@ namespace LandeTec.Ui.Dynamic
 
             if (metaData.getActionList().ContainsKey("sendconfig"))
             {
-                Dictionary<string, string> verd = ActionRoute.GetSubActions(metaData.getActionList(), "sendconfig");
-                if (verd.ContainsKey("sendblank"))
+                Dictionary<string, string> sendConfig = ActionRoute.GetSubActions(metaData.getActionList(), "sendconfig");
+                if (sendConfig.ContainsKey("sendblank"))
                 {
                     // sendblank is read in pairs of tag and flag. With the flag "false", a value
                     // that is empty or equals the flag text blocks setup. When a popup is
                     // configured, only the popup value is checked.
-                    string[] a = ActionRoute.GetPrams(verd["sendblank"]);
+                    string[] a = ActionRoute.GetPrams(sendConfig["sendblank"]);
                     for (int i = 0; i < a.Length; i++)
                     {
                         string v = getValueForTag(a[i]);
