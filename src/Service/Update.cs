@@ -183,7 +183,7 @@ namespace LandeTec.Service
         {
             Log.Information("Downloading quick modes");
             var quickModes = Operations.GetQuickModes(
-                    DatabaseHelper.Instance.getLastUpdateDate(QuickModeTable.TABLE_SEND_DATA)).Result;
+                    DatabaseHelper.Instance.getLastUpdateDate(QuickModeTable.TABLE_QUICK_MODES)).Result;
             foreach (var quickMode in quickModes)
             {
                 DatabaseHelper.Instance.saveQuickMode(quickMode);

@@ -8,7 +8,7 @@ namespace LandeTec.Database.Models
     public class CacheTable
     {
 
-        public static readonly string TABLE_SEND_DATA = "CacheTable";
+        public static readonly string TABLE_CACHE = "CacheTable";
         [PrimaryKey, AutoIncrement]
         public int Id { set; get; }
         public string Key { set; get; }

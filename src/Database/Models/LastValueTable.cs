@@ -7,7 +7,7 @@ namespace LandeTec.Database.Models
     [Preserve(AllMembers = true), Table("LastValueTable")]
     public class LastValueTable
     {
-        public static readonly string TABLE_SEND_DATA = "LastValueTable";
+        public static readonly string TABLE_LAST_VALUES = "LastValueTable";
 
         [PrimaryKey, AutoIncrement]
         public int Id { set; get; }

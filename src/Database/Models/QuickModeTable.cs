@@ -7,7 +7,7 @@ namespace LandeTec.Database.Models
     [Preserve(AllMembers = true), Table("QuickModeTable")]
     public class QuickModeTable
     {
-        public static readonly string TABLE_SEND_DATA = "QuickModeTable";
+        public static readonly string TABLE_QUICK_MODES = "QuickModeTable";
 
         [PrimaryKey, AutoIncrement]
         public int Id { set; get; }

@@ -7,7 +7,7 @@ namespace LandeTec.Database.Models
     [Preserve(AllMembers = true), Table("SystemSettingTable")]
     public class SystemSettingTable
     {
-        public static readonly string TABLE_SAVE_DATA = "SaveDataTable";
+        public static readonly string TABLE_SYSTEM_SETTINGS = "SystemSettingTable";
         [PrimaryKey, AutoIncrement]
         public int Id { set; get; }
         public string Key { set; get; }

@@ -7,7 +7,7 @@ namespace LandeTec.Database.Models.LandeTec.Database.Models
     [Table("BeaconRegionTable")]
     public class BeaconRegionTable
     {
-        public static readonly string TABLE_APPS = "BeaconRegionTable";
+        public static readonly string TABLE_BEACON_REGIONS = "BeaconRegionTable";
         [PrimaryKey, AutoIncrement]
         public int Id { set; get; }
         public string Identifier { set; get; }
