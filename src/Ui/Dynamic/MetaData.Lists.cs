@@ -452,7 +452,7 @@ namespace LandeTec.Ui.Dynamic
                             // The bucket is picked from the first character of the value. An empty
                             // value throws at Substring and ends the whole setup through the outer
                             // catch.
-                            StoreGroupItems[(int)Utilities.GetAlphabetNumber(d.raw[GroupBy].Substring(0, 1))].Add(item);
+                            StoreGroupItems[Utilities.GetAlphabetNumber(d.raw[GroupBy].Substring(0, 1))].Add(item);
                         }
                     }
                     else

@@ -591,7 +591,7 @@ namespace LandeTec.Ui.Dynamic
                                     else if (v.GetType() == typeof(Image))
                                         ((Image)page.getView(Tag)).Source = ImageTransform.GetImageSource(data);
                                     else if (v.GetType() == typeof(VC_CircleImage))
-                                        ((Image)(VC_CircleImage)page.getView(Tag)).Source = ImageTransform.GetImageSource(data);
+                                        ((VC_CircleImage)page.getView(Tag)).Source = ImageTransform.GetImageSource(data);
                                     break;
                                 case "label":
                                     var lavel = data;

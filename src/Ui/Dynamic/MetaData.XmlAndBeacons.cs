@@ -438,7 +438,7 @@ namespace LandeTec.Ui.Dynamic
 
                         var oldNode = pageParent.PageLogic[source].nodes.Where(node => node.Value.ContainsValue(oid)).First();
 
-                        var model = groupedDataModels.SelectMany(child =>child.ToList()).Where(item => (item.Item as ListViewData).vOID == oid).FirstOrDefault();
+                        var model = groupedDataModels.SelectMany(child =>child.ToList()).Where(item => item.Item.vOID == oid).FirstOrDefault();
 
                         //remove from view nodes
                         nodes.Remove(oldNode.Key);
@@ -493,7 +493,7 @@ namespace LandeTec.Ui.Dynamic
                             foreach (var key in residentsToAdd)
                             {
                                 // An oid without a matching list item gets no panel.
-                                var node = groupItems.SelectMany(child => child.ToList()).Where(model => (model.Item as ListViewData).vOID == key);
+                                var node = groupItems.SelectMany(child => child.ToList()).Where(model => model.Item.vOID == key);
 
                                 if (node.Any())
                                 {

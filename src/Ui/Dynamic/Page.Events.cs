@@ -882,9 +882,9 @@ namespace LandeTec.Ui.Dynamic {
         if (conditions[0].StartsWith("node."))
         {
           string[] jump = conditions[0].Split('.');
-          string pagename = (string)jump[1];
-          string meta = (string)jump[2];
-          string nodecheck = (string)jump[3];
+          string pagename = jump[1];
+          string meta = jump[2];
+          string nodecheck = jump[3];
           Page cpage = this.ContentApplication.getPageL(pagename);
           if (cpage != null) {
             MetaData metachk = cpage.getMetaDataForTag(meta);

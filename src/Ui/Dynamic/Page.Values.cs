@@ -291,11 +291,11 @@ namespace LandeTec.Ui.Dynamic
 
                 if (Settings.os == Settings.IOS)
                 {
-                    File.WriteAllBytes(docPath, (byte[])bytes);
+                    File.WriteAllBytes(docPath, bytes);
                 }
                 else
                 {
-                    File.WriteAllBytes(Actions.GetFileFolderPath("correspondence.pdf"), (byte[])bytes);
+                    File.WriteAllBytes(Actions.GetFileFolderPath("correspondence.pdf"), bytes);
                 }
 
                 ((PDFWebView)viewlist[tag]).PDFString = xml;
@@ -324,11 +324,11 @@ namespace LandeTec.Ui.Dynamic
                     // The document type is set on the static PDFWebView field only on iOS, and it
                     // affects every PDFWebView.
                     PDFWebView.docType = docType.ToString();
-                    File.WriteAllBytes(docPath, (byte[])bytes);
+                    File.WriteAllBytes(docPath, bytes);
                 }
                 else
                 {
-                    File.WriteAllBytes(Actions.GetFileFolderPath(fileName), (byte[])bytes);
+                    File.WriteAllBytes(Actions.GetFileFolderPath(fileName), bytes);
                 }
 
                 ((PDFWebView)viewlist[viewToUpdate]).PDFString = s64baseBlob;

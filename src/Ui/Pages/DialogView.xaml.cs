@@ -93,7 +93,7 @@ namespace LandeTec.Ui.Pages
                 {
                     var btn = new VC_Button()
                     {
-                        name = _buttons[buttonKey] as string,
+                        name = _buttons[buttonKey],
                         Text = buttonKey ,
                         TextColor = LayoutFactory.getColor("vcarebluelight"),
                         BackgroundColor = Color.White
