@@ -604,14 +604,10 @@ namespace LandeTec.Database
 
         public bool HasApp(string AppId)
         {
-            var returnMe = false;
-
             var loadAppsData = _database.QueryAsync<AppsTable>(
                 "SELECT DISTINCT [APP_APPID] FROM [AppsTable] WHERE [APP_APPID] = ? Limit 1", AppId);
 
-            returnMe = loadAppsData.Result.Count > 0;
-
-            return returnMe;
+            return loadAppsData.Result.Count > 0;
         }
 
         public int DeactivateApps()
@@ -1420,9 +1416,7 @@ namespace LandeTec.Database
                 sqlArgs = new object[] { data, methodName, appID, prams };
             }
 
-            var returnMe = _database.QueryAsync<StoredFormTable>(sqlStr, sqlArgs).Result.Count;
-
-            return returnMe;
+            return _database.QueryAsync<StoredFormTable>(sqlStr, sqlArgs).Result.Count;
         }
 
         public String getStoredForm(String appid, String prams, String methodName)
@@ -1453,10 +1447,8 @@ namespace LandeTec.Database
                          timeStamp + "'," +
                          Settings.USER_id + ");";
 
-            var returnMe = _database.QueryAsync<StoredAssessmentTable>(sqlStr, Settings.AppID, method, prams,
+            return _database.QueryAsync<StoredAssessmentTable>(sqlStr, Settings.AppID, method, prams,
                 clientvOID, name, data).Result.Count;
-
-            return returnMe;
         }
 
         public List<Dictionary<String, String>> getAssessments(String vOID)
@@ -1596,8 +1588,6 @@ namespace LandeTec.Database
 
         public int SaveReturnData(String AppName, String Key, String Data, String Code)
         {
-            var returnMe = 0;
-
             var _metaTask =
                 _database.QueryAsync<ReturnedData>("SELECT * FROM [ReturnedData] WHERE [Key] = ?" +
                                                    " AND [Code]=? AND [Name]=?;", Key, Code, AppName);
@@ -1616,8 +1606,7 @@ namespace LandeTec.Database
                 sqlArgs = new object[] { Data, Key, Code, AppName };
             }
 
-            returnMe = _database.QueryAsync<ReturnedData>(sqlStr, sqlArgs).Result.Count;
-            return returnMe;
+            return _database.QueryAsync<ReturnedData>(sqlStr, sqlArgs).Result.Count;
         }
 
         public int SaveHTMLData(string type, string name, string data, string time)

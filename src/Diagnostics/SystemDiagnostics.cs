@@ -50,8 +50,7 @@ namespace LandeTec.Diagnostics
                 apps += "[" + DefaultPages.GetApplicationName(item) + "," + ClientDatabaseHelper.Instance.GetClientApplicationVersion(item.APP_APPID, Settings.URLName) + "]";
             }
             param.Add("apps", apps);
-            var result = Network.Operations.PostRequest(ContentServerApiUrls.SaveDiagnosticsUrl, param);
-            return result;
+            return Network.Operations.PostRequest(ContentServerApiUrls.SaveDiagnosticsUrl, param);
         }
     }
 }

@@ -86,8 +86,7 @@ namespace LandeTec.Ui.Dynamic
         }
         public String MakeJSON()
         {
-            String json = "";
-            return json;
+            return "";
         }
         public string MakeXML()
         {

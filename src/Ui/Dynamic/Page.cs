@@ -144,10 +144,7 @@ namespace LandeTec.Ui.Dynamic
 
 		public List<String> getAllSavedForms()
 		{
-			List<String> forms = new List<String>();
-			
-
-			return forms;
+			return new List<String>();
 		}
 
 		/// <summary>
