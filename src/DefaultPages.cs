@@ -69,7 +69,7 @@ namespace LandeTec
 
             // Any non-zero beacon configuration (ESTIMOTE_NEARABLES, ESTIMOTE_BEACONS or
             // ESTIMOTE_BOTH) counts as enabled; only ESTIMOTE_NONE shows False.
-            string ShowBeacon = Settings.EstimoteConfig > 0 ? "True" : "False";
+            string ShowBeacon = Settings.EstimoteConfig > Settings.ESTIMOTE_NONE ? "True" : "False";
 
             HtmlWebViewSource htmlSource = new HtmlWebViewSource();
             // The css argument is put inside <head> as it is, so the caller must pass complete

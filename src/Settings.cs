@@ -188,7 +188,7 @@ namespace LandeTec
                 {
                     // ServerIndicatorColor is given the production colour here and when no row is
                     // found. A non-production row is given the test server colour.
-                    if (server[0].Type == 1)
+                    if (server[0].Type == ClientDatabaseHelper.PRODUCTION_TYPE)
                     {
                         ServerIndicatorColor = DEFAULT_SERVER_COLOR;
                         IsProductionType = true;

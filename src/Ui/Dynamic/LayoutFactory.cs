@@ -611,7 +611,7 @@ namespace LandeTec.Ui.Dynamic
                     case "isbeacon":
                         // With beacons not configured, beacon-only content is hidden and collapsed
                         // to zero height.
-                        if (Settings.EstimoteConfig == 0)
+                        if (Settings.EstimoteConfig == Settings.ESTIMOTE_NONE)
                         {
                             view.IsVisible = false;
                             view.HeightRequest = 0;
@@ -873,7 +873,7 @@ namespace LandeTec.Ui.Dynamic
                         IsCorrespondenceSpecific = true;
                         break;
                     case "isbeacon":
-                        if (Settings.EstimoteConfig == 0)
+                        if (Settings.EstimoteConfig == Settings.ESTIMOTE_NONE)
                         {
                             stackLayout.IsVisible = false;
                         }
@@ -1465,7 +1465,7 @@ namespace LandeTec.Ui.Dynamic
                 switch (childnode.LocalName)
                 {
                     case "IsBeacon":
-                        if (Settings.EstimoteConfig == 0)
+                        if (Settings.EstimoteConfig == Settings.ESTIMOTE_NONE)
                         {
                             label.IsVisible = false;
                         }
@@ -1644,7 +1644,7 @@ namespace LandeTec.Ui.Dynamic
                 switch (childnode.LocalName)
                 {
                     case "IsBeacon":
-                        if (Settings.EstimoteConfig == 0)
+                        if (Settings.EstimoteConfig == Settings.ESTIMOTE_NONE)
                         {
                             label.IsVisible = false;
                         }
@@ -3263,7 +3263,7 @@ namespace LandeTec.Ui.Dynamic
                         }
                         break;
                     case "isbeacon":
-                        if (Settings.EstimoteConfig == 0)
+                        if (Settings.EstimoteConfig == Settings.ESTIMOTE_NONE)
                         {
                             v.IsVisible = false;
                             v.HeightRequest = 0;
@@ -3506,7 +3506,7 @@ namespace LandeTec.Ui.Dynamic
             }
             // The first time a beacon element is seen, while beacons are configured, its stored
             // page-logic nodes are emptied so the beacon logic starts afresh.
-            if ((isbeacon) && (name.Length > 0) && (Settings.EstimoteConfig > 0) && (!page.BeaconsList.Contains(name)))
+            if ((isbeacon) && (name.Length > 0) && (Settings.EstimoteConfig > Settings.ESTIMOTE_NONE) && (!page.BeaconsList.Contains(name)))
             {
                 // this setting is use to clean out the beacons to use them again.
                 if (page.PageLogic.ContainsKey(name))
