@@ -40,9 +40,10 @@ namespace LandeTec.Tests
                 first.Do("tap btnBack", "(Page Visit)");
                 first.Do("tap btnBack", "(Page Main)");
 
-                // Rounds: the ticked row is kept under Main's saveNodeKey and ticked again when the
+                // Rounds: the ticked rows are kept under Main's saveNodeKey and ticked again when the
                 // page is shown again; saveRadio keeps the risk answered.
                 first.Do("tap btnRounds", "row 1: \"Medication \"");
+                first.Send("select VC_ListView 0");
                 first.Send("select VC_ListView 1");
                 first.Do("tap Label", "radio VC_RadioStackLayout:0 ( ) \"Yes\"");
                 first.Send("check VC_RadioStackLayout:0");
@@ -50,7 +51,7 @@ namespace LandeTec.Tests
                 first.Do("tap btnRounds", "row 1: \"Medication \"");
                 first.Send("tap btnSendRounds");
                 var rounds = SoapCalls.WaitFor(_server, "saveRounds");
-                Assert.Equal("T2", rounds["psTasks"]);
+                Assert.Equal("T1-T2", rounds["psTasks"]);
                 Assert.Equal("Y", rounds["psRisks"].Trim());
                 first.Do("tap btnBack", "(Page Main)");
 
