@@ -95,7 +95,11 @@ namespace LandeTec.Application
                         /*We need to check if the last urlUpdatedate was the last one we completed
                          * If the dates match we need to do nothing
                          * */
-                        LandeTec.Ui.Dynamic.Page page = GarnelorXamarinApplication.Instance.getCurrentPage();
+                        // The current page is read on the main thread (its first read sets the page up);
+                        // the rest of the check stays off it.
+                        var pagePromise = new TaskCompletionSource<LandeTec.Ui.Dynamic.Page>(TaskCreationOptions.RunContinuationsAsynchronously);
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() => pagePromise.SetResult(GarnelorXamarinApplication.Instance.getCurrentPage()));
+                        LandeTec.Ui.Dynamic.Page page = await pagePromise.Task;
 
                         foreach (RemoteUpdateNode node in results)
                         {
