@@ -1,10 +1,17 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using LandeTec.Network;
 using LandeTec.nodes;
 using Xunit;
 
 namespace LandeTec.Tests
 {
-    /// <summary>The page rows behind the content download: sendCode's rows are stored only when every required field has text (InstallAppNode.isValid).</summary>
+    /// <summary>The page rows behind the content download: sendCode's rows are stored only when every required field has text (InstallAppNode.isValid);
+    /// a content request the server answers 503 is sent again.</summary>
     public class ContentDownloadRules
     {
         private static InstallAppNode Page() => new InstallAppNode
@@ -35,6 +42,42 @@ namespace LandeTec.Tests
             node.page_version = null;
 
             Assert.Throws<NullReferenceException>(() => node.isValid());
+        }
+
+        [Fact]
+        public async Task ARequestAnswered503_IsSentAgain_WithItsForm()
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            string url = $"http://127.0.0.1:{((IPEndPoint)free.LocalEndpoint).Port}/";
+            free.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            try
+            {
+                // The server is busy once (503), then answers with the form it received.
+                _ = Task.Run(() =>
+                {
+                    for (int status = 503; ; status = 200)
+                    {
+                        var context = listener.GetContext();
+                        string form = new StreamReader(context.Request.InputStream).ReadToEnd();
+                        context.Response.StatusCode = status;
+                        using (var writer = new StreamWriter(context.Response.OutputStream))
+                            writer.Write(form);
+                    }
+                });
+
+                var reply = Task.Run(() => Operations.PostRequest(url + "getURL.php", new Dictionary<string, string> { { "code", "DEMO1" } }));
+
+                Assert.Same(reply, await Task.WhenAny(reply, Task.Delay(TimeSpan.FromSeconds(30))));
+                Assert.Equal("code=DEMO1", await reply);
+            }
+            finally
+            {
+                listener.Close();
+            }
         }
     }
 }

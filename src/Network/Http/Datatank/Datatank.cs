@@ -96,6 +96,8 @@ namespace LandeTec.Network.Http.Datatank
                         }
                         else
                         {
+                            // A sent message can't be sent again, so the retry sends a copy.
+                            request.RequestMessage = new System.Net.Http.HttpRequestMessage(request.RequestMessage.Method, request.RequestMessage.RequestUri) { Content = request.RequestMessage.Content };
                             _currentRequests.Enqueue(request);
                         }
 
