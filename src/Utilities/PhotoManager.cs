@@ -275,11 +275,11 @@ namespace LandeTec.Utilities
                                 {
                                     if (int.TryParse(node[key], out index))
                                     {
-                                        // The node value is the photo's key in the default
-                                        // collection, as written under IdNode by PhotoListToNode.
-                                        // Non-numeric values are ignored, and other collections
-                                        // are never touched here.
-                                        RemovePhoto(index);
+                                        // The node value is the photo's key in the list's
+                                        // collection (the node's AttID, else the default), as
+                                        // written by PhotoListToNode. Non-numeric values are
+                                        // ignored.
+                                        RemovePhoto(index, node.ContainsKey(AttID) ? node[AttID] : DEFAULT);
                                     }
                                 }
                             }
@@ -329,7 +329,7 @@ namespace LandeTec.Utilities
                                 {
                                     if (int.TryParse(node[key], out index))
                                     {
-                                        RemovePhoto(index);
+                                        RemovePhoto(index, node.ContainsKey(AttID) ? node[AttID] : DEFAULT);
                                     }
                                 }
                             }
@@ -416,7 +416,7 @@ namespace LandeTec.Utilities
             {
                 PhotoSize = PhotoSize.Medium,
                 Directory = "Sample",
-                Name = $"{DateTime.UtcNow}.jpg",
+                Name = $"{DateTime.UtcNow:yyyyMMddHHmmss}.jpg",
                 AllowCropping = true
             };
 
@@ -719,7 +719,7 @@ namespace LandeTec.Utilities
                 Page pg = _page;
                 if (photosPage != null)
                 {
-                    pg = _page.ContentApplication.getPageL(photosPage);
+                    pg = _page.ContentApplication.getPageL(photosPage) ?? _page;
                 }
                 // webServiceProg is read as pairs of parameter name and source token. The
                 // exception is "method", which is followed by the SOAP method name. When the

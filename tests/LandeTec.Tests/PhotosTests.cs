@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using LandeTec.Utilities;
 using Xunit;
@@ -28,8 +29,9 @@ namespace LandeTec.Tests
                 host.Do("tap Login", "(Page Main)");
                 host.Do("tap btnPhotos", "(Page Photos)");
 
-                // photo:update,imgPhoto,takephoto: the picture is shown.
+                // photo:update,imgPhoto,takephoto: the picture is shown; its file, named by the time, is in Sample itself.
                 host.Do("tap btnTake", "image imgPhoto (stream)");
+                Assert.Single(Directory.GetFiles(Path.Combine(host.Documents, "Sample"), "*.jpg"));
                 // savetolist with config nametag,txtCaption: no caption, no entry.
                 host.Do("tap btnKeep", "alert \"Error:\" \"Please provide a Name for this correspondent\"");
                 host.Do("answer Ok", "list VC_ListView (0 rows)");
@@ -48,7 +50,7 @@ namespace LandeTec.Tests
                 var sent = SoapCalls.WaitFor(_server, "savePhoto", p => p["psName"] == "Garden", count: 2);
                 Assert.Equal(last, Convert.FromBase64String(sent["psPhoto"]));
 
-                // A second photo; delete drops the selected row, clearphoto the rest.
+                // A second photo; delete drops the selected row from the list's collection (attid visit), clearphoto the rest.
                 host.Send("type txtCaption Hall");
                 host.Do("tap btnTake", "image imgPhoto (stream)");
                 host.Do("tap btnKeep", "row 1: \"Hall ");
