@@ -324,8 +324,9 @@ namespace LandeTec.Ui.Dynamic
                         {
                             // plugInList is name/value pairs. "method,Name" sets the SOAP method.
                             // "param,source" looks the source up in external nodes, then this
-                            // page's external nodes, then saved data. "param,&photo" sends the
-                            // last photo as Base64, or an empty string when there is none.
+                            // page's external nodes, then saved data; a source found nowhere
+                            // leaves that parameter out. "param,&photo" sends the last photo as
+                            // Base64, or an empty string when there is none.
                             var pram = plugInList[i + 1];
 
                             if (String.Compare("method", plugInList[i], true) == 0)//function name
@@ -357,6 +358,8 @@ namespace LandeTec.Ui.Dynamic
                                 callPoint = plugInList[i];
                                 ++i;
                             }
+                            else
+                                ++i;
                         }
 
                         if (string.IsNullOrEmpty(callPoint))
