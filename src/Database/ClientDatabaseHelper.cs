@@ -160,10 +160,9 @@ namespace LandeTec.Database
 
         public string GetClientApplicationVersion(string applicationId, string serverName)
         {
-            // FirstAsync throws when no row matches.
-            var idlist = _database.Table<ClientAPITable>().Where(row => row.App_ID == applicationId && row.URLName == serverName).FirstAsync().Result;
-            // A stored null version reads as "0".
-            return idlist.Version != null ? idlist.Version : "0";
+            var idlist = _database.Table<ClientAPITable>().Where(row => row.App_ID == applicationId && row.URLName == serverName).FirstOrDefaultAsync().Result;
+            // No stored row, or a stored null version, reads as "0".
+            return idlist?.Version != null ? idlist.Version : "0";
         }
 
         internal List<string> GetApplicationIds(string urlName, string key)

@@ -140,6 +140,11 @@ namespace LandeTec.Service
                 Utilities.Log($@"Content server offline, download round ended: {e}");
                 return;
             }
+            catch (Exception e)
+            {
+                DatabaseHelper.SavedWithoutError = false;
+                Utilities.Log($@"Failed to retrieve HTML content or quick modes: {e}");
+            }
 
             if (!DatabaseHelper.SavedWithoutError)
             {

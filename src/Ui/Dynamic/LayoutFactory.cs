@@ -2508,9 +2508,9 @@ namespace LandeTec.Ui.Dynamic
             view.TextColor = Color.White;
             view = (VC_Button)setCommonAttributes(view, node, page);
             view.Clicked += page.OnButtonClicked;
-            // Before the first layout pass Height is -1, so this normally requests 49. Any later
-            // "height" attribute is not applied over it.
-            view.HeightRequest = (view.Height < 50) ? view.Height + 50 : view.HeightRequest;
+            // Without a "height" attribute (HeightRequest still -1) this requests 49, as Height is
+            // -1 before the first layout pass.
+            view.HeightRequest = (view.HeightRequest < 0) ? view.Height + 50 : view.HeightRequest;
             foreach (XmlNode childnode in node.Attributes)
             {
                 String ChildNodeName;

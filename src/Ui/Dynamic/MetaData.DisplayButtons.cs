@@ -139,6 +139,7 @@ namespace LandeTec.Ui.Dynamic
                                             if (tempPage == null)
                                             {
                                                 Utilities.Log("Failed to find Page: " + buttonSettings["getPage"] + " Tag: " + Tag);
+                                                return;
                                             }
                                         }
                                         if (buttonSettings.ContainsKey("key"))
@@ -317,9 +318,9 @@ namespace LandeTec.Ui.Dynamic
                                         if (buttonSettings.ContainsKey("labelNode") && nodes[nodeNum].ContainsKey(buttonSettings["labelNode"]))
                                         {
                                             // "textColor" names a record field that holds the
-                                            // colour name. A record without that field gets the
-                                            // default colour.
-                                            var txtColor = nodes[nodeNum].ContainsKey(buttonSettings["textColor"]) ? nodes[nodeNum][buttonSettings["textColor"]] : "vcarebluedark";
+                                            // colour name. Without that setting, or a record without
+                                            // that field, the tile gets the default colour.
+                                            var txtColor = buttonSettings.ContainsKey("textColor") && nodes[nodeNum].ContainsKey(buttonSettings["textColor"]) ? nodes[nodeNum][buttonSettings["textColor"]] : "vcarebluedark";
 
                                             backColor.Children.Add(new Controls.VC_Label()
                                             {

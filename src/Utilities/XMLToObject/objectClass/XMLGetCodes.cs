@@ -4,12 +4,12 @@ using System.Xml.Serialization;
 namespace LandeTec.Utilities.XMLToObject.objectClass
 {
     /// <summary>
-    /// Maps a poAllCodes reply; Codes is not public, so XmlSerializer leaves it unset.
+    /// Maps a poAllCodes reply.
     /// </summary>
     [XmlRootAttribute("poAllCodes")]
     public class XMLGetCodes
     {
-        List<CodeNode> Codes { get; set; }
+        public List<CodeNode> Codes { get; set; }
     }
 
     /// <summary>
