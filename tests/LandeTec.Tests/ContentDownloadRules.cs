@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using LandeTec.Network;
 using LandeTec.nodes;
@@ -47,10 +46,7 @@ namespace LandeTec.Tests
         [Fact]
         public async Task ARequestAnswered503_IsSentAgain_WithItsForm()
         {
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            string url = $"http://127.0.0.1:{((IPEndPoint)free.LocalEndpoint).Port}/";
-            free.Stop();
+            string url = $"http://127.0.0.1:{ServerFixture.FreePort()}/";
             var listener = new HttpListener();
             listener.Prefixes.Add(url);
             listener.Start();

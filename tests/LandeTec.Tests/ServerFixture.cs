@@ -19,11 +19,7 @@ namespace LandeTec.Tests
 
         public ServerFixture()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            BaseUrl = $"http://127.0.0.1:{port}";
+            BaseUrl = $"http://127.0.0.1:{FreePort()}";
 
             var output = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
             string dll = Path.Combine(HostSession.RepositoryRoot, "stubs", "Server", "bin", output.Parent.Name, output.Name, "Server.dll");
@@ -52,6 +48,16 @@ namespace LandeTec.Tests
                     Thread.Sleep(200);
                 }
             }
+        }
+
+        /// <summary>A port no one listens on now.</summary>
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         public string BaseUrl { get; }
